@@ -1,0 +1,98 @@
+using UnityEngine;
+using UnityEngine.UI;
+using I2.Loc;
+
+/// <summary>
+/// Fills one progress label and fill bar per accessory group and totals them into a completion
+/// ratio each time the screen is enabled.
+/// </summary>
+public class UIAccessoriesUnlocked : MonoBehaviour
+{
+    #region Inspector Members
+
+    [SerializeField]
+    private Text m_wheelsText;
+    [SerializeField]
+    private Image m_wheelsBackingImage;
+
+    [SerializeField]
+    private Text m_aerialsText;
+    [SerializeField]
+    private Image m_aerialsBackingImage;
+
+    [SerializeField]
+    private Text m_decalsText;
+    [SerializeField]
+    private Image m_decalsBackingImage;
+
+    [SerializeField]
+    private Text m_hornsText;
+    [SerializeField]
+    private Image m_hornsBackingImage;
+
+    #endregion
+
+    #region Public Members
+
+    public float m_completionRatio = 0;
+    public int m_allUnlocked = 0;
+    public int m_allCount = 0;
+
+    #endregion
+
+    private void OnEnable()
+    {
+        SetUp(InventoryManager.ItemGroup.Wheels, m_wheelsText,  m_wheelsBackingImage, "Change Wheels");
+        SetUp(InventoryManager.ItemGroup.Aerials, m_aerialsText, m_aerialsBackingImage, "Change Aerials");
+        SetUp(InventoryManager.ItemGroup.Decals, m_decalsText, m_decalsBackingImage, "Apply Decals");
+        SetUp(InventoryManager.ItemGroup.Horns, m_hornsText, m_hornsBackingImage, "Customise Horn");
+
+        // With no Bootstrap instance the totals stay at zero, and 0 / 0 in float gives NaN rather
+        // than throwing.
+        m_completionRatio = (float) m_allUnlocked / (float) m_allCount;
+    }
+
+    /// <summary>
+    /// Adds this group's counts onto the shared totals, so the totals grow with every call and
+    /// every enable.
+    /// </summary>
+    private void SetUp(InventoryManager.ItemGroup item, Text t, Image i, string s)
+    {
+        int unlocked = 0;
+        int max = 0;
+
+        // Leaves the label and bar untouched when no Bootstrap instance exists.
+        if (Bootstrap.Instance == null)
+            return;
+
+        foreach (EquipItemProperties x in Bootstrap.Instance.InventoryManager.GetItemListSorted(item))
+        {
+            if (Bootstrap.Instance.InventoryManager.HasItem(x))
+            {
+                unlocked++;
+
+                m_allUnlocked++;
+            }
+
+            max++;
+            m_allCount++;
+        }
+
+        // Decals and aerials each take one entry off both the owned count and the total, in the
+        // group figures and in the running totals alike.
+        if (item == InventoryManager.ItemGroup.Decals || item == InventoryManager.ItemGroup.Aerials)
+        {
+            unlocked--;
+            m_allUnlocked--;
+
+            m_allCount--;
+            max--;
+        }
+
+        t.text = ScriptLocalization.GetFormat("Unlocked Progress", unlocked.ToString(), max.ToString(), ScriptLocalization.Get(s));
+
+        // For example, 3 of 12 unlocked gives a fill of 0.25. A group whose max is zero gives a
+        // NaN fill.
+        i.fillAmount = (float)unlocked / (float)max;
+    }
+}

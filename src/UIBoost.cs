@@ -1,0 +1,107 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIBoost : MonoBehaviour
+{
+    [SerializeField]
+    private Vector3 m_leftPos;
+    [SerializeField]
+    private Vector3 m_rightPos;
+
+    [SerializeField]
+    private UIWeaponAmmo m_boostAmmo;
+
+    [SerializeField]
+    private UIButtonSlideOnOff m_buttonSlideOnOff;
+
+    [SerializeField]
+    private Button3D m_button;
+    private RectTransform m_buttonRect;
+
+    [SerializeField]
+    private Vector2 m_shakeAmplitude;
+    [SerializeField]
+    private float m_shakeTime;
+    private float m_currentShakeTime;
+
+
+    private void OnEnable()
+    {
+        m_buttonRect = m_button.transform.parent.GetComponent<RectTransform>();
+        m_buttonSlideOnOff.SetButtonPos();
+
+        // The tutorial scene always starts with 3 boost charges instead of the perk-derived
+        // starting ammo.
+        if (SceneManagerHelper.ActiveSceneName == "tutorial")
+        {
+            m_boostAmmo.SetUpAmmo(3);
+        }
+        else {
+            m_boostAmmo.SetUpAmmo(Car.LocalPlayerCar.GetPerkIntValue(3, PerkDefinition.PerkItem.ApplyTo.BoostAmmo, "m_startingAmmo", string.Empty));
+        }
+        m_buttonSlideOnOff.ShowButton();
+    }
+
+    public void TakeBoostAmmoVisual()
+    {
+        m_boostAmmo.SpendAmmo();
+    }
+
+    public void RefillAmmo(int amount)
+    {
+        m_boostAmmo.SetUpAmmo(amount);
+    }
+
+    public static void SetButtonDown(bool val)
+    {
+        Game.Instance.BoostButton.SetForcedDown(val);
+    }
+
+    public void ForceUpdate()
+    {
+        m_buttonSlideOnOff.ForceUpdate();
+    }
+
+    public void Boost()
+    {
+        // Shake only when there is no ammo and no boost is already running, so pressing during an
+        // active boost gives no empty feedback.
+        if (!Car.LocalPlayerCar.HasBoostAmmo && !Car.LocalPlayerCar.IsBoosting)
+            Shake();
+        if (Car.LocalPlayerCar.CanBoost)
+            Car.LocalPlayerCar.StartBoostTest(false);
+
+    }
+
+    public void Update()
+    {
+        // Each branch only fires on a state change, so Hide/Show are called once per shop entry or
+        // exit, not every frame.
+        if (m_buttonSlideOnOff.m_isButtonShowing && Car.LocalPlayerCar.InShop)
+        {
+            m_buttonSlideOnOff.HideButton();
+        }
+        else if (!m_buttonSlideOnOff.m_isButtonShowing && !Car.LocalPlayerCar.InShop)
+        {
+            m_buttonSlideOnOff.ShowButton();
+        }
+
+        // The shake offset is only applied while the button is showing, and it is applied around
+        // OnScreenPos, so a shake never fights the slide animation. The timer still only counts
+        // down while showing.
+        if(m_buttonSlideOnOff.m_isButtonShowing)
+
+            if (m_currentShakeTime > 0)
+        {
+            m_buttonRect.anchoredPosition = 
+                new Vector2(m_buttonSlideOnOff.OnScreenPos.x, m_buttonSlideOnOff.OnScreenPos.y) + 
+                new Vector2(Random.Range(-m_shakeAmplitude.x, m_shakeAmplitude.x), Random.Range(-m_shakeAmplitude.y, m_shakeAmplitude.y));
+            MathExtensions.TimerTowardsZero(ref m_currentShakeTime);
+        }
+    }
+
+    public void Shake()
+    {
+        m_currentShakeTime = m_shakeTime;
+    }
+}

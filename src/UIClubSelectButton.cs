@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds references for one club choice button and has no behaviour of its own.
+/// </summary>
+public class UIClubSelectButton : MonoBehaviour
+{
+	[SerializeField] public GameObject m_bonusTag;
+	[SerializeField] public GameObject m_fullTag;
+	[SerializeField] public TeamProperties m_teamProps;
+	[SerializeField] public Button3D m_button;
+}
