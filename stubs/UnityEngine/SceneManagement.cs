@@ -1,0 +1,99 @@
+// Stand-in for the engine's scene loading (not the engine itself): scenes hold nothing here; a load
+// destroys the objects not kept by DontDestroyOnLoad and changes the active scene's name.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode { Single, Additive }
+
+	public partial struct Scene
+	{
+		internal string m_name;
+		internal int m_buildIndex;
+		public string name { get { return m_name; } }
+		public int buildIndex { get { return m_buildIndex; } }
+		public bool isLoaded { get { return m_name != null; } }
+		public bool IsValid() { return m_name != null; }
+		public static bool operator ==( Scene a, Scene b ) { return a.m_name == b.m_name; }
+		public static bool operator !=( Scene a, Scene b ) { return a.m_name != b.m_name; }
+		public override bool Equals( object o ) { return o is Scene s && s == this; }
+		public override int GetHashCode() { return m_name?.GetHashCode() ?? 0; }
+	}
+
+	public static partial class SceneManager
+	{
+		static readonly List<string> s_buildOrder = new List<string> { "loading", "tutorial", "mainMenu", "game" };
+		static Scene s_active = new Scene { m_name = "loading" };
+		static readonly List<(string name, AsyncOperation op)> s_pending = new List<(string, AsyncOperation)>();
+
+		public static event Action<Scene, LoadSceneMode> sceneLoaded;
+		public static event Action<Scene> sceneUnloaded;
+		public static event Action<Scene, Scene> activeSceneChanged;
+
+		/// <summary>Every scene activated, in order, for the host and the tests.</summary>
+		public static readonly List<string> History = new List<string>();
+
+		public static int sceneCount { get { return 1; } }
+		public static int sceneCountInBuildSettings { get { return s_buildOrder.Count; } }
+		public static Scene GetActiveScene() { return s_active; }
+		public static Scene GetSceneAt( int index ) { return s_active; }
+		public static Scene GetSceneByName( string name ) { return name == s_active.m_name ? s_active : new Scene(); }
+		public static bool SetActiveScene( Scene scene ) { return scene == s_active; }
+
+		public static void LoadScene( string sceneName ) { LoadScene( sceneName, LoadSceneMode.Single ); }
+		public static void LoadScene( string sceneName, LoadSceneMode mode ) { s_pending.Add( (sceneName, new AsyncOperation()) ); }
+		public static void LoadScene( int sceneBuildIndex ) { LoadScene( NameOf( sceneBuildIndex ) ); }
+
+		public static AsyncOperation LoadSceneAsync( string sceneName ) { return LoadSceneAsync( sceneName, LoadSceneMode.Single ); }
+		public static AsyncOperation LoadSceneAsync( string sceneName, LoadSceneMode mode )
+		{
+			var op = new AsyncOperation();
+			s_pending.Add( (sceneName, op) );
+			return op;
+		}
+		public static AsyncOperation LoadSceneAsync( int sceneBuildIndex ) { return LoadSceneAsync( NameOf( sceneBuildIndex ) ); }
+		public static AsyncOperation UnloadSceneAsync( string sceneName ) { var op = new AsyncOperation(); op.Complete(); return op; }
+
+		static string NameOf( int index ) { return index >= 0 && index < s_buildOrder.Count ? s_buildOrder[index] : "scene" + index; }
+
+		/// <summary>At the end of a frame: an operation allowed to activate replaces the scene; one
+		/// that is held waits at 0.9 progress.</summary>
+		internal static void RunPendingLoads()
+		{
+			for ( int i = 0; i < s_pending.Count; i++ )
+			{
+				var (name, op) = s_pending[i];
+				if ( op.m_progress < 0.9f ) { op.m_progress = 0.9f; continue; }
+				if ( !op.allowSceneActivation ) continue;
+				s_pending.RemoveAt( i );
+				Activate( name );
+				op.Complete();
+				return;
+			}
+		}
+
+		static void Activate( string name )
+		{
+			Scene old = s_active;
+			EngineLoop.UnloadScene();
+			sceneUnloaded?.Invoke( old );
+			s_active = new Scene { m_name = name, m_buildIndex = s_buildOrder.IndexOf( name ) };
+			History.Add( name );
+			Time.LevelLoaded();
+			Debug.Log( "Scene activated: " + name );
+			activeSceneChanged?.Invoke( old, s_active );
+			sceneLoaded?.Invoke( s_active, LoadSceneMode.Single );
+		}
+
+		internal static void ResetScenes()
+		{
+			s_pending.Clear();
+			History.Clear();
+			s_active = new Scene { m_name = "loading", m_buildIndex = 0 };
+			sceneLoaded = null;
+			sceneUnloaded = null;
+			activeSceneChanged = null;
+		}
+	}
+}

@@ -1,0 +1,72 @@
+// Stand-in for the engine's serialized events (not the engine itself): listeners added in code,
+// and persistent calls (a target object and a method name) as a data file writes them.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>( T0 arg0 );
+	public delegate void UnityAction<T0, T1>( T0 arg0, T1 arg1 );
+
+	[Serializable]
+	public class PersistentCall
+	{
+		public Object m_target;
+		public string m_methodName;
+		public string m_stringArgument;
+	}
+
+	[Serializable]
+	public abstract class UnityEventBase
+	{
+		public List<PersistentCall> m_persistentCalls = new List<PersistentCall>();
+
+		public int GetPersistentEventCount() { return m_persistentCalls.Count; }
+		public string GetPersistentMethodName( int index ) { return m_persistentCalls[index].m_methodName; }
+		public Object GetPersistentTarget( int index ) { return m_persistentCalls[index].m_target; }
+
+		protected void InvokePersistent( object arg )
+		{
+			foreach ( PersistentCall call in m_persistentCalls.ToArray() )
+			{
+				if ( call.m_target == null ) continue;
+				EngineLoop.SendNow( call.m_target, call.m_methodName, call.m_stringArgument ?? arg );
+			}
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		[NonSerialized] List<UnityAction> m_calls = new List<UnityAction>();
+
+		List<UnityAction> Calls { get { return m_calls ?? ( m_calls = new List<UnityAction>() ); } }
+		public void AddListener( UnityAction call ) { Calls.Add( call ); }
+		public void RemoveListener( UnityAction call ) { Calls.Remove( call ); }
+		public void RemoveAllListeners() { Calls.Clear(); }
+
+		public void Invoke()
+		{
+			InvokePersistent( null );
+			foreach ( UnityAction a in Calls.ToArray() ) a();
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		[NonSerialized] List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
+
+		List<UnityAction<T0>> Calls { get { return m_calls ?? ( m_calls = new List<UnityAction<T0>>() ); } }
+		public void AddListener( UnityAction<T0> call ) { Calls.Add( call ); }
+		public void RemoveListener( UnityAction<T0> call ) { Calls.Remove( call ); }
+		public void RemoveAllListeners() { Calls.Clear(); }
+
+		public void Invoke( T0 arg0 )
+		{
+			InvokePersistent( arg0 );
+			foreach ( UnityAction<T0> a in Calls.ToArray() ) a( arg0 );
+		}
+	}
+}
