@@ -39,6 +39,8 @@ namespace UnityEngine
 		public void SetPixels( Color[] colors ) { }
 		public Color GetPixel( int x, int y ) { return Color.white; }
 		public Color[] GetPixels() { return new Color[width * height]; }
+		public Color32[] GetPixels32() { return new Color32[width * height]; }
+		public void SetPixels32( Color32[] colors ) { }
 		public void ReadPixels( Rect source, int destX, int destY ) { }
 		public void ReadPixels( Rect source, int destX, int destY, bool recalculateMipMaps ) { }
 		public void Apply() { }
@@ -171,6 +173,7 @@ namespace UnityEngine
 		public void SetColors( List<Color> c ) { colors = c.ToArray(); }
 		public int[] GetTriangles( int submesh ) { return triangles; }
 		public void MarkDynamic() { }
+		public void UploadMeshData( bool markNoLongerReadable ) { }
 	}
 
 	public partial class Renderer : Component
@@ -323,6 +326,38 @@ namespace UnityEngine
 		public static bool fog { get; set; }
 		public static Color fogColor { get; set; }
 		public static float fogDensity { get; set; }
+	}
+
+	public static partial class GUI
+	{
+		public static int depth { get; set; }
+		public static Color color { get; set; } = Color.white;
+		public static void DrawTexture( Rect position, Texture image ) { }
+		public static void Label( Rect position, string text ) { }
+		public static bool Button( Rect position, string text ) { return false; }
+	}
+
+	public static partial class ColorUtility
+	{
+		public static bool TryParseHtmlString( string htmlString, out Color color )
+		{
+			color = Color.white;
+			if ( string.IsNullOrEmpty( htmlString ) || htmlString[0] != '#' ) return false;
+			string hex = htmlString.Substring( 1 );
+			if ( hex.Length == 3 || hex.Length == 4 )
+			{
+				var expanded = new System.Text.StringBuilder();
+				foreach ( char ch in hex ) expanded.Append( ch ).Append( ch );
+				hex = expanded.ToString();
+			}
+			if ( hex.Length != 6 && hex.Length != 8 ) return false;
+			if ( !uint.TryParse( hex, System.Globalization.NumberStyles.HexNumber, null, out uint v ) ) return false;
+			if ( hex.Length == 6 ) v = ( v << 8 ) | 0xFF;
+			color = new Color32( (byte)( v >> 24 ), (byte)( v >> 16 ), (byte)( v >> 8 ), (byte)v );
+			return true;
+		}
+		public static string ToHtmlStringRGB( Color color ) { Color32 c = color; return string.Format( "{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b ); }
+		public static string ToHtmlStringRGBA( Color color ) { Color32 c = color; return string.Format( "{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a ); }
 	}
 
 	public static partial class GeometryUtility
