@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[CollectionDefinition( "engine", DisableParallelization = true )]
+public class EngineCollection { }
+
+/// <summary>Each test starts clean: engine reset, a new data folder (PlayerPrefs and the stand-in
+/// server's records), the game's static event bus emptied; the log is kept for assertions.</summary>
+[Collection( "engine" )]
+public abstract class GameTest : IDisposable
+{
+	protected readonly List<string> Log = new List<string>();
+	readonly Action<LogType, string> m_logger;
+
+	protected GameTest()
+	{
+		EngineLoop.Reset();
+		Application.persistentDataPath = Path.Combine( Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString( "N" ) );
+		var events = (System.Collections.IDictionary)typeof( GlobalEvents ).GetField( "m_events", BindingFlags.NonPublic | BindingFlags.Static ).GetValue( null );
+		events.Clear();
+		m_logger = ( type, text ) => { lock ( Log ) Log.Add( type + ": " + text ); };
+		Debug.LogMessageReceived += m_logger;
+	}
+
+	public void Dispose()
+	{
+		Debug.LogMessageReceived -= m_logger;
+		EngineLoop.Reset();
+	}
+
+	/// <summary>Runs frames until the condition holds; fails after the given game seconds.</summary>
+	protected static void RunUntil( Func<bool> condition, float seconds = 10f, string what = "condition" )
+	{
+		for ( float t = 0f; t < seconds; t += EngineLoop.FrameTime )
+		{
+			if ( condition() ) return;
+			EngineLoop.Step();
+		}
+		Assert.True( condition(), what + " not reached in " + seconds + " s" );
+	}
+
+	/// <summary>Opens the first scene as the host does: the loading prefab.</summary>
+	protected static GameObject OpenLoadingScene()
+	{
+		GameObject prefab = Resources.Load<GameObject>( "loading" );
+		GameObject scene = UnityEngine.Object.Instantiate( prefab );
+		scene.name = prefab.name;
+		return scene;
+	}
+}
