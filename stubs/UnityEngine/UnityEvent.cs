@@ -31,7 +31,8 @@ namespace UnityEngine.Events
 			foreach ( PersistentCall call in m_persistentCalls.ToArray() )
 			{
 				if ( call.m_target == null ) continue;
-				EngineLoop.SendNow( call.m_target, call.m_methodName, call.m_stringArgument ?? arg );
+				if ( call.m_target is GameObject go ) go.SendMessage( call.m_methodName, call.m_stringArgument ?? arg );
+				else EngineLoop.SendNow( call.m_target, call.m_methodName, call.m_stringArgument ?? arg );
 			}
 		}
 	}
