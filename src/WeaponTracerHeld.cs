@@ -86,5 +86,6 @@ public class WeaponTracerHeld : MonoBehaviour
 			m_target.TargetRing.GetComponent<TargetRingNewAnimations>().RemoveArrowObject();
 
 		Game.Instance.PooledDestroy(m_definition.m_visualTracer.gameObject, gameObject);
+		m_definition = null;
 	}
 }
