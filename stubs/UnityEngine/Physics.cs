@@ -50,6 +50,7 @@ namespace UnityEngine
 		public void AddRelativeForce( Vector3 force ) { AddForce( transform.TransformDirection( force ) ); }
 		public void AddRelativeForce( Vector3 force, ForceMode mode ) { AddForce( transform.TransformDirection( force ), mode ); }
 		public void AddTorque( Vector3 torque ) { }
+		public void AddTorque( float x, float y, float z ) { }
 		public void AddTorque( Vector3 torque, ForceMode mode ) { }
 		public void AddRelativeTorque( Vector3 torque ) { }
 		public void AddRelativeTorque( Vector3 torque, ForceMode mode ) { }
