@@ -491,7 +491,8 @@ namespace PlayFab.Server
 
 		/// <summary>
 		/// Draws the next six rewards by "Chance" and sets the next date from "DailyRewardTiming"
-		/// ("h:m:s", or "m:s" read as minutes, as the client reads them), one entry per gift taken.
+		/// ("h:m:s", or "m:s" read as minutes, as the client reads them): the client times the first
+		/// gift with the first entry, so the gift after the n-th waits for entry n (the last repeats).
 		/// </summary>
 		static void AdvanceDailyReward(PlayerRecord player, JObject answer)
 		{
@@ -506,7 +507,7 @@ namespace PlayFab.Server
 
 			JArray timing = JArray.Parse(Title("DailyRewardTiming"));
 			int count = ReadOnlyInt(player, "DailyRewardCount");
-			string[] wait = ((string)timing[Math.Min(count, timing.Count - 1)]).Split(':');
+			string[] wait = ((string)timing[Math.Min(count + 1, timing.Count - 1)]).Split(':');
 			int minutes = wait.Length == 3 ? int.Parse(wait[0]) * 60 + int.Parse(wait[1]) : wait.Length == 2 ? int.Parse(wait[0]) : 0;
 			string date = DateTime.UtcNow.AddMinutes(minutes).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
 

@@ -94,7 +94,8 @@ namespace PlayFab.Server
 
 		static void Save()
 		{
-			File.WriteAllText(s_file, JsonConvert.SerializeObject(Players, Formatting.Indented));
+			string text = JsonConvert.SerializeObject(Players, Formatting.Indented);
+			File.WriteAllText(s_file, text);
 		}
 
 		static PlayerRecord Session(string ticket)
