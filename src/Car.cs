@@ -744,8 +744,6 @@ public partial class Car : MonoBehaviour
 	[SerializeField]
 	private bool m_useFrontSkids = false;
 	
-	private int m_lastAxis = 0;
-	
 	private SkidReason m_currentFrontReasons = SkidReason.None;
 	private SkidReason m_currentBackReasons = SkidReason.None;
 	#endregion
@@ -836,7 +834,6 @@ public partial class Car : MonoBehaviour
 	private short m_lastSentROI = -1;
 	private int m_scoreFromSmashables = 0;
 	private int m_scoreFromPulse = 0;
-	private int m_lastScoreTickTime = 0;
 	private int m_currentROIPulseIndex;
 	
 	private int m_totalTokensSpawned = 0;

@@ -6,7 +6,6 @@ using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using System.Linq;
-using Events;
 
 /// <summary>
 /// Handles everything related to Playfab and titles, and stores data that can be retrieved later.
@@ -734,9 +733,9 @@ public class PlayfabManager : MonoBehaviour
             {
                 TimedEventsManager.EventFromServer eventFromServer =
                     Bootstrap.Instance.TimedEventsManager.CurrentEvent;
-                if (eventFromServer.IsActive && eventFromServer.HasGameModification(Event.GameChange.Property.DailyGems))
+                if (eventFromServer.IsActive && eventFromServer.HasGameModification(Events.Event.GameChange.Property.DailyGems))
                 {
-                    return eventFromServer.GetGameModificationAmount(Event.GameChange.Property.DailyGems);
+                    return eventFromServer.GetGameModificationAmount(Events.Event.GameChange.Property.DailyGems);
                 }
             }
 

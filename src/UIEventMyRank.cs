@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Events;
 
 /// <summary>
 /// Polls each frame until an event exists, then requests the leaderboard once and fills in rank and

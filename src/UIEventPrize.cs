@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Events;
 using I2.Loc;
 
 /// <summary>
