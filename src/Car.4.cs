@@ -628,12 +628,12 @@ public partial class Car : MonoBehaviour
 		}
 	}
 
-	public bool HasPerk(PerkDefinition.PerkItem.ApplyTo applyTo, string field)
+	public bool HasPerk(PerkDefinition.PerkItem.ApplyTo applyTo, string field = "")
 	{
 		foreach (PerkDefinition perk in m_perks)
 		{
-			// Perks marked Client are ignored by all the perk queries.
-			if (perk.m_serverClient == PerkDefinition.Client)
+			// Perks marked ServerOnly are the server's alone; all the perk queries skip them.
+			if (perk.m_serverClient == PerkDefinition.ServerClient.ServerOnly)
 				continue;
 			foreach (PerkDefinition.PerkItem item in perk.m_perkItems)
 			{
@@ -650,7 +650,7 @@ public partial class Car : MonoBehaviour
 	{
 		foreach (PerkDefinition perk in m_perks)
 		{
-			if (perk.m_serverClient == PerkDefinition.Client)
+			if (perk.m_serverClient == PerkDefinition.ServerClient.ServerOnly)
 				continue;
 			foreach (PerkDefinition.PerkItem item in perk.m_perkItems)
 			{
@@ -663,11 +663,11 @@ public partial class Car : MonoBehaviour
 		return false;
 	}
 
-	public float GetPerkFloatValue(float val, PerkDefinition.PerkItem.ApplyTo applyTo, string field, string weaponID)
+	public float GetPerkFloatValue(float val, PerkDefinition.PerkItem.ApplyTo applyTo, string field = "", string weaponID = "")
 	{
 		foreach (PerkDefinition perk in m_perks)
 		{
-			if (perk.m_serverClient == PerkDefinition.Client)
+			if (perk.m_serverClient == PerkDefinition.ServerClient.ServerOnly)
 				continue;
 			foreach (PerkDefinition.PerkItem item in perk.m_perkItems)
 			{
@@ -683,11 +683,11 @@ public partial class Car : MonoBehaviour
 		return val;
 	}
 
-	public int GetPerkIntValue(int val, PerkDefinition.PerkItem.ApplyTo applyTo, string field, string weaponID)
+	public int GetPerkIntValue(int val, PerkDefinition.PerkItem.ApplyTo applyTo, string field, string weaponID = "")
 	{
 		foreach (PerkDefinition perk in m_perks)
 		{
-			if (perk.m_serverClient == PerkDefinition.Client)
+			if (perk.m_serverClient == PerkDefinition.ServerClient.ServerOnly)
 				continue;
 			foreach (PerkDefinition.PerkItem item in perk.m_perkItems)
 			{

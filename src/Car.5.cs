@@ -74,7 +74,7 @@ public partial class Car : MonoBehaviour
 		ApplyForceEffect(effect, effect.m_direction, intensity);
 	}
 
-	public void ApplyForceEffect(ForceEffect effect, Vector3 direction, float intensity)
+	public void ApplyForceEffect(ForceEffect effect, Vector3 direction, float intensity = 1.0f)
 	{
 		if (effect.m_hasSuspension)
 		{
@@ -809,7 +809,7 @@ public partial class Car : MonoBehaviour
 		}
 	}
 
-	public void RemoveSkidReason(Car.SkidReason reason, CarWheel.IndexFlags wheels)
+	public void RemoveSkidReason(Car.SkidReason reason, CarWheel.IndexFlags wheels = CarWheel.IndexFlags.All)
 	{
 		if (m_useFrontSkids && (wheels & CarWheel.IndexFlags.Front) != 0)
 		{

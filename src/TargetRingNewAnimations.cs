@@ -45,7 +45,7 @@ public class TargetRingNewAnimations : MonoBehaviour
             SetColors(1, false);
         }
 
-        public void Show(bool isFriendly)
+        public void Show(bool isFriendly = false)
         {
             // An enabled renderer means the ring is already shown; repeat calls don't restart the
             // animation.

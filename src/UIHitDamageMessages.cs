@@ -77,7 +77,7 @@ public class UIHitDamageMessages : MonoBehaviour
         StartCoroutine(ShowDamage(g, hitType, _debugTransforms[0], Vector3.zero, damage, false));
     }
 
-    public void CreateMessage(int damage, WeaponInstance.HitType hitType, Transform target, Vector3 targetPosition, bool isWeaponHit)
+    public void CreateMessage(int damage, WeaponInstance.HitType hitType, Transform target, Vector3 targetPosition, bool isWeaponHit = true)
     {
         UIHitNumber g = Instantiate(m_template, transform, true);     
 
