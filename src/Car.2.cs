@@ -144,7 +144,7 @@ public partial class Car : MonoBehaviour
                 continue;
             }
 
-            if (pair.Value.NetworkShopState != CarInstanceDefinition.ShopState.RACE)
+            if (pair.Value.NetworkShopState != KinematicState.None)
             {
                 continue;
             }
@@ -252,7 +252,7 @@ public partial class Car : MonoBehaviour
         m_wobbleRollSign = Mathf.Sign(UnityEngine.Random.Range(-1.0f, 1.0f));
         m_wobblePitchSign = Mathf.Sign(UnityEngine.Random.Range(-1.0f, 1.0f));
 
-        for (CarWheel.Index iter = CarWheel.Index.First; iter < CarWheel.Index.Count; ++iter)
+        for (CarWheel.Index iter = CarWheel.Index.First; iter < CarWheel.Index.Max; ++iter)
         {
             m_wheels[(int)iter] = new CarWheel(iter, this);
         }
@@ -590,7 +590,7 @@ public partial class Car : MonoBehaviour
             if(IsMyCar)
             {
                 // Your own car's shield is scaled to zero outside the race state.
-                m_shieldInstance.transform.localScale = (NetworkShopState == CarInstanceDefinition.ShopState.RACE ? Vector3.one : Vector3.zero);
+                m_shieldInstance.transform.localScale = (NetworkShopState == KinematicState.None ? Vector3.one : Vector3.zero);
             }
         }
 

@@ -185,7 +185,7 @@ public partial class Car : MonoBehaviour
 		// fire weapons
 		if (TouchInput.TouchUpThisFrame && TouchInput.TouchTime <= m_propWeapons.m_attackTapTime)
 		{
-			if (TouchInput.DistanceMoved.magnitude <= m_propWeapons.m_attackTapMaxDistance && NetworkShopState == Car.KinematicState.Waiting && !m_isHighLatency)
+			if (TouchInput.DistanceMoved.magnitude <= m_propWeapons.m_attackTapMaxDistance && NetworkShopState == Car.KinematicState.None && !m_isHighLatency)
 			{
 				Plane[] frustum = GeometryUtility.CalculateFrustumPlanes(Game.Instance.Camera.Camera);
 				Vector3 touchWorldSpace = new Vector3(TouchInput.TouchPosition.x, TouchInput.TouchPosition.y, 0);
@@ -197,7 +197,7 @@ public partial class Car : MonoBehaviour
 				for (int x = 0; x < m_allCarsList.Count; x++)
 				{
 					Car car = m_allCarsList[x];
-					if (car == this || car.IsDead || car.IsDisabledForROI || car.NetworkShopState != Car.KinematicState.Waiting)
+					if (car == this || car.IsDead || car.IsDisabledForROI || car.NetworkShopState != Car.KinematicState.None)
 						continue;
 					// With no weapon, opponents are skipped, so only a non-opponent can be picked.
 					if (m_currentWeapon == null && IsOpponent(car))

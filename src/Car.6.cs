@@ -452,7 +452,7 @@ public partial class Car : MonoBehaviour
 
         foreach (Car c in m_enemiesInBounds)
         {
-            if (!c.IsDead && !c.IsDisabledForROI && c.NetworkShopState == KinematicState.Racing)
+            if (!c.IsDead && !c.IsDisabledForROI && c.NetworkShopState == KinematicState.None)
                 return c;
         }
 
@@ -469,7 +469,7 @@ public partial class Car : MonoBehaviour
 
     public void SetClosestTargetRings(bool enabled)
     {
-        if (NetworkShopState != KinematicState.Racing)
+        if (NetworkShopState != KinematicState.None)
             enabled = false;
 
         if (Game.Instance == null)
@@ -492,7 +492,7 @@ public partial class Car : MonoBehaviour
             {
                 bool showRing = true;
 
-                if (!m_allCarsList[i].IsDisabledForROI && !m_allCarsList[i].IsDead && m_allCarsList[i].NetworkShopState == KinematicState.Racing && m_allCarsList[i].gameObject.activeSelf)
+                if (!m_allCarsList[i].IsDisabledForROI && !m_allCarsList[i].IsDead && m_allCarsList[i].NetworkShopState == KinematicState.None && m_allCarsList[i].gameObject.activeSelf)
                 {
                     // Cars outside the camera frustum are skipped and keep their current ring
                     // state.

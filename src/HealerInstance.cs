@@ -36,8 +36,8 @@ public class HealerInstance : MonoBehaviour
 
 	public void SendHealthTo(Car target)
 	{
-		// Healing is allowed only while the car's network shop state is Open.
-		if (m_car.NetworkShopState != Car.ShopState.Open)
+		// Healing is allowed only while the car is out of the shop (network shop state None).
+		if (m_car.NetworkShopState != Car.KinematicState.None)
 			return;
 
         if (Bootstrap.Instance != null && Bootstrap.Instance.PhotonManager.IsHighLatency)

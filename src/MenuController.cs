@@ -699,7 +699,7 @@ public class MenuController : MonoBehaviour
                 {
                     m_eventsUI.CheckPopups(false);
 
-                    if (Bootstrap.Instance.NotificationManager.AskedState == NotificationManager.ENotificationAskState.NotAsked && Bootstrap.Instance.PlayfabManager.XPLevel >= 5)
+                    if (Bootstrap.Instance.NotificationManager.AskedState == NotificationManager.NotificationAskedState.NotAsked && Bootstrap.Instance.PlayfabManager.XPLevel >= 5)
                     {
                         m_messageManager.CreatePrefilledMessage(m_notificationAskPopup);
                     }

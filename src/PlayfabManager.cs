@@ -6,6 +6,7 @@ using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using System.Linq;
+using Constant = CrashyTownConstants;
 
 /// <summary>
 /// Handles everything related to Playfab and titles, and stores data that can be retrieved later.

@@ -162,7 +162,7 @@ public class WeaponInstance : MonoBehaviour
 		{
 			if (m_targets.Count == 0)
 			{
-				if (m_car.NetworkShopState == Car.ShopState.OffShop)
+				if (m_car.NetworkShopState == Car.KinematicState.None)
 				{
 					// FindClosestOtherTeam may return null; the null sweep below removes it on the
 					// same frame.
@@ -176,7 +176,7 @@ public class WeaponInstance : MonoBehaviour
 					Car target = m_targets[i];
 					// A target drops off when out of range, dead, disabled, or when either car is
 					// not off the shop.
-					if (target == null || (Vector3.Distance(m_car.transform.position, target.transform.position) > m_definition.m_lockOnRange) || target.IsDead || target.IsDisabledForROI || target.NetworkShopState != Car.ShopState.OffShop || m_car.NetworkShopState != Car.ShopState.OffShop)
+					if (target == null || (Vector3.Distance(m_car.transform.position, target.transform.position) > m_definition.m_lockOnRange) || target.IsDead || target.IsDisabledForROI || target.NetworkShopState != Car.KinematicState.None || m_car.NetworkShopState != Car.KinematicState.None)
 					{
 						// Stepping i back after RemoveAt keeps the next element from being
 						// skipped.
@@ -432,7 +432,7 @@ public class WeaponInstance : MonoBehaviour
 	//Called by the player touching a target
 	public void FireAt(Car target)
 	{
-		if (m_car.NetworkShopState != Car.ShopState.OffShop)
+		if (m_car.NetworkShopState != Car.KinematicState.None)
 		{
 			return;
 		}
@@ -452,7 +452,7 @@ public class WeaponInstance : MonoBehaviour
 				Car car = cars[i];
 				if (car == target)
 					continue;
-				if (car.IsDead || car.IsDisabledForROI || car.NetworkShopState != Car.ShopState.OffShop)
+				if (car.IsDead || car.IsDisabledForROI || car.NetworkShopState != Car.KinematicState.None)
 				{
 					continue;
 				}
