@@ -154,6 +154,15 @@ public class Bootstrap : MonoBehaviour {
         Achievement.Init();
 	}
 
+	/// <summary>
+	/// Race event codes; 74 is the checkpoint event RacingCheckpoint raises.
+	/// </summary>
+	public enum NetEventType
+	{
+		RaceCancelled = 72,
+		RaceTime = 73,
+	}
+
 	private void CancelError() 
 	{
 	}

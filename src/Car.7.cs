@@ -182,7 +182,7 @@ public partial class Car : MonoBehaviour
             if(m_timeTillROIPoll <= 0f)
             {
                 m_timeTillROIPoll = 1.5f;
-                PhotonNetwork.RaiseEvent((byte)PhotonEventCode.EventCode.ROIPoll, m_networkViewID, true, RaiseEventOptions.Default);
+                PhotonNetwork.RaiseEvent((byte)PhotonEventID.ROIPoll, m_networkViewID, true, RaiseEventOptions.Default);
             }
         }
 
@@ -479,7 +479,7 @@ public partial class Car : MonoBehaviour
 
         // Position updates are sent unreliably on sequence channel 1, and the receiver discards
         // anything out of order.
-        PhotonNetwork.RaiseEvent((byte)PhotonEventCode.EventCode.SetPosition, data, false, ops);
+        PhotonNetwork.RaiseEvent((byte)PhotonEventID.SetPosition, data, false, ops);
         if (m_debugNetworkInfo)
         {
             EnsureNetworkTR();
@@ -655,7 +655,7 @@ public partial class Car : MonoBehaviour
         {
             // The pulse goes out on a region change, on the repeat timer, or once on death.
             // Smashables are cleared only after they have been included in a pulse.
-            PhotonNetwork.RaiseEvent((byte)PhotonEventCode.EventCode.ROIPulse, new object[] {m_networkViewID, currentROI, m_smashablesSmashed.ToArray(),GetAndSaveROIPulseTracking() }, true, RaiseEventOptions.Default);
+            PhotonNetwork.RaiseEvent((byte)PhotonEventID.ROIPulse, new object[] {m_networkViewID, currentROI, m_smashablesSmashed.ToArray(),GetAndSaveROIPulseTracking() }, true, RaiseEventOptions.Default);
             m_lastSentROI = currentROI;
             m_smashablesSmashed.Clear();
             m_nextROIPulseSend = m_propNetworking.m_ROIPulseSendFrequency;

@@ -2148,7 +2148,7 @@ public class PlayfabManager : MonoBehaviour
     /// have passed. The comparison uses local time, which matches how m_lastReceivedTitleData is
     /// stamped.
     /// </summary>
-    void OnApplicationPaused(bool paused)
+    void OnApplicationPause(bool paused)
     {
         if (!paused)
         {

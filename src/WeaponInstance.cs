@@ -366,7 +366,7 @@ public class WeaponInstance : MonoBehaviour
 	{
 		if (Bootstrap.Instance != null && m_car == Car.LocalPlayerCar)
 		{
-			PhotonNetwork.RaiseEvent((byte)GameEvents.PhotonEventID.WeaponEnded, m_car.NetworkViewID, true, RaiseEventOptions.Default);
+			PhotonNetwork.RaiseEvent((byte)Car.PhotonEventID.WeaponEnded, m_car.NetworkViewID, true, RaiseEventOptions.Default);
 		}
 	}
 
@@ -540,7 +540,7 @@ public class WeaponInstance : MonoBehaviour
 				m_targetViewIDs = m_multiTargetIDs.ToArray(),
 				m_power = 1
 			};
-			PhotonNetwork.RaiseEvent((byte)GameEvents.PhotonEventID.WeaponFire, wfr, true, RaiseEventOptions.Default);
+			PhotonNetwork.RaiseEvent((byte)Car.PhotonEventID.WeaponFire, wfr, true, RaiseEventOptions.Default);
 		}
 
 		// Local resolution runs only when at least one target is not networked; networked targets
