@@ -99,7 +99,7 @@ public class UIEventLeaderboard : MonoBehaviour
         }
 
         // Repeat for surrounding 10 leaderboards
-        if (Bootstrap.Instance.TimedEventsManager.CurrentEvent.MyLeaderboardScore > 0 && Bootstrap.Instance.TimedEventsManager.CurrentEvent.MyLeaderboardPosition > 9)
+        if (Bootstrap.Instance.TimedEventsManager.CurrentEvent.MyLeaderboardScore > 0 && Bootstrap.Instance.TimedEventsManager.CurrentEvent.MyLeaderboardPosition > 10)
         {
             // The surrounding list is not cleared here, so a second call adds duplicate rows until
             // the next enable.

@@ -559,9 +559,8 @@ public class WeaponInstance : MonoBehaviour
 			}
 			else if (m_definition.m_weaponType == WeaponProperties.WeaponType.MultiHit)
 			{
-				// Both out arguments write to m_hits, so m_misses keeps its default here.
-				// GetHMCMultiHit sets hits to 1 and crits to 0.
-				GetHMCMultiHit(m_targets.Find(x => !x.IsNetworked), m_definition.m_attacksPerShot, out wfr.m_hits, out wfr.m_hits, out wfr.m_crits);
+				// GetHMCMultiHit sets hits to 1 and misses and crits to 0.
+				GetHMCMultiHit(m_targets.Find(x => !x.IsNetworked), m_definition.m_attacksPerShot, out wfr.m_misses, out wfr.m_hits, out wfr.m_crits);
 			}
 			else
 			{
