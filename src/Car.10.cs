@@ -8,10 +8,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 
 using Random = UnityEngine.Random;
-using ItemInstanceData = CrashyTownServerData.ItemInstanceData;
-using PVPHit = CrashyTownServerData.PVPHit;
-using UserData = CrashyTownServerData.UserData;
-using GenericStreamingEvent = CrashyTownServerData.APIEvent.GenericBonusResult;
 
 public partial class Car : MonoBehaviour {
     /// <summary>

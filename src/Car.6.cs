@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Stage.Util;
 using UnityEngine;
 
 public partial class Car : MonoBehaviour

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.LoadBalancing;
 using System.IO;
-using CrashyServerData;
 using DarkTonic.MasterAudio;
-using DamageClass = BoostClientData.DamageClass;
 
 public partial class Car : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Boomlagoon.JSON;
 
 public class CarCategories : ScriptableObject
 {

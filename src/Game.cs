@@ -6,7 +6,6 @@ using CrashyTownServerData;
 using System.Linq;
 using System;
 using UnityEngine.UI;
-using Prime31.ZestKit;
 using ExitGames.Client.Photon;
 
 public class Game : MonoBehaviour

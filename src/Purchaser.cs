@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.Purchasing;
-using Stores;
 using PlayFab;
 using PlayFab.ClientModels;
 using System.Xml.Serialization;

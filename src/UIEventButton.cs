@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using DorteMex;
 
 /// <summary>
 /// Opens the event screen when the current event is an active tournament; otherwise the non-"let's

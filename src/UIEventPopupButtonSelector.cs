@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using DorteMex;
 
 public class UIEventPopupButtonSelector : MonoBehaviour
 {

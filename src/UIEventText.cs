@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using DorteMex;
 
 /// <summary>
 /// Fills a Text with the title or description of either the current event or the event whose reward

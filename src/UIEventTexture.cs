@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using DorteMex;
 
 /// <summary>
 /// Shows the event image once its texture has arrived, keeping the loading indicator up until then.

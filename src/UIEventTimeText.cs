@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DorteMex;
 
 public class UIEventTimeText : MonoBehaviour
 {

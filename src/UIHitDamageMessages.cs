@@ -1,4 +1,3 @@
-using Assets.Scripts.Utils.ObjectModel.Utils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

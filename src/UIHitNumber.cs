@@ -1,4 +1,3 @@
-using Assets.Scripts.Utils.ObjectModel.Utils;
 using UnityEngine;
 
 /// <summary>

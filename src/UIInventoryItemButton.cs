@@ -1,5 +1,4 @@
 using UnityEngine.UI;
-using Assets.Scripts.Utils.ObjectModel.Utils;
 using UnityEngine;
 
 /// <summary>
