@@ -62,11 +62,8 @@ public class Upgrade : ScriptableObject
 	public ParticleAttachPoint m_attachPoint;
 
 	[Header("Audio")]
-	[MasterAudioBusGroup("Car")]
 	public MasterAudioLink m_equipAudioLink;
-	[MasterAudioBusGroup("Car")]
 	public MasterAudioLink m_loopAudioLink;
-	[MasterAudioBusGroup("Car")]
 	public MasterAudioLink m_durationEndAudioLink;
 
 	private uint m_crc;
