@@ -11,11 +11,11 @@ public static class CrashyTownConstants
 	[Serializable]
 	private class GameData
 	{
-		public int MaxDailyGems = 10;
+		public int MaxDailyGems = 5;
 		public float FirstPlacePointsMultiplier = 2.0f;
-		public float WreckedPointsMultiplier = 1.0f;
-		public float AssistPointsMultiplier = 0.5f;
-		public float BoostRunTimePerk = 3.0f;
+		public float WreckedPointsMultiplier = 0.5f;
+		public float AssistPointsMultiplier = 0.25f;
+		public float BoostRunTimePerk = 1.5f;
 	}
 
 	private static GameData s_data = new GameData();
