@@ -464,7 +464,7 @@ public class MenuController : MonoBehaviour
             break;
 
             case RateMeStatus.AskedChecked:
-            m_rateMeStatus = RateMeStatus.AskedHappy;
+            m_rateMeStatus = RateMeStatus.AskedUnhappy;
             m_messageManager.CreateMessage(m_rateMeMessage, "Rate Us Title", "Rate Us Fail", "Rate Us Fail Yes", "Rate Us Fail No", null);
             break;
 
@@ -699,7 +699,7 @@ public class MenuController : MonoBehaviour
                 {
                     m_eventsUI.CheckPopups(false);
 
-                    if (Bootstrap.Instance.NotificationManager.AskedState == NotificationManager.ENotificationAskState.NotAsked && Bootstrap.Instance.PlayfabManager.XPLevel >= 5)
+                    if (Bootstrap.Instance.NotificationManager.AskedState == NotificationManager.NotificationAskedState.NotAsked && Bootstrap.Instance.PlayfabManager.XPLevel >= 5)
                     {
                         m_messageManager.CreatePrefilledMessage(m_notificationAskPopup);
                     }
