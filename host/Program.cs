@@ -30,7 +30,7 @@ static class Program
 		Console.WriteLine( "host: opening scene loading" );
 
 		GameObject prefab = Resources.Load<GameObject>( "loading" );
-		GameObject scene = Object.Instantiate( prefab );
+		GameObject scene = UnityEngine.Object.Instantiate( prefab );
 		scene.name = prefab.name;
 
 		var clock = Stopwatch.StartNew();
