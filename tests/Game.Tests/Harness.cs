@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using PlayFab.Server;
 using UnityEngine;
 using Xunit;
 
@@ -13,6 +14,9 @@ public class EngineCollection { }
 [Collection( "engine" )]
 public abstract class GameTest : IDisposable
 {
+	/// <summary>The custom ID the tests' player logs in with.</summary>
+	protected const string PlayerId = "test-player";
+
 	protected readonly List<string> Log = new List<string>();
 	readonly Action<LogType, string> m_logger;
 
@@ -20,8 +24,7 @@ public abstract class GameTest : IDisposable
 	{
 		EngineLoop.Reset();
 		Application.persistentDataPath = Path.Combine( Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString( "N" ) );
-		var events = (System.Collections.IDictionary)typeof( GlobalEvents ).GetField( "m_events", BindingFlags.NonPublic | BindingFlags.Static ).GetValue( null );
-		events.Clear();
+		ClearGameStatics();
 		m_logger = ( type, text ) => { lock ( Log ) Log.Add( type + ": " + text ); };
 		Debug.LogMessageReceived += m_logger;
 	}
@@ -30,6 +33,12 @@ public abstract class GameTest : IDisposable
 	{
 		Debug.LogMessageReceived -= m_logger;
 		EngineLoop.Reset();
+	}
+
+	static void ClearGameStatics()
+	{
+		var events = (System.Collections.IDictionary)typeof( GlobalEvents ).GetField( "m_events", BindingFlags.NonPublic | BindingFlags.Static ).GetValue( null );
+		events.Clear();
 	}
 
 	/// <summary>Runs frames until the condition holds; fails after the given game seconds.</summary>
@@ -43,6 +52,8 @@ public abstract class GameTest : IDisposable
 		Assert.True( condition(), what + " not reached in " + seconds + " s" );
 	}
 
+	protected static void RunFor( float seconds ) { EngineLoop.Run( seconds ); }
+
 	/// <summary>Opens the first scene as the host does: the loading prefab.</summary>
 	protected static GameObject OpenLoadingScene()
 	{
@@ -51,4 +62,30 @@ public abstract class GameTest : IDisposable
 		scene.name = prefab.name;
 		return scene;
 	}
+
+	/// <summary>Starts the game as the tests' player and runs until the account data is in.</summary>
+	protected static void StartGame()
+	{
+		PlayerPrefs.SetString( "ID", PlayerId );
+		OpenLoadingScene();
+		RunUntil( () => Bootstrap.Instance != null && Bootstrap.Instance.PlayfabManager != null && Bootstrap.Instance.PlayfabManager.GotUserReadonlyData, 10f, "account data" );
+	}
+
+	/// <summary>Stops the running game and starts it again with the same data folder.</summary>
+	protected static void RestartGame()
+	{
+		EngineLoop.Reset();
+		ClearGameStatics();
+		StartGame();
+	}
+
+	/// <summary>Starts as a player who owns a car of the given model: the main menu's player.</summary>
+	protected static void StartWithCar( string model = "Compact1" )
+	{
+		StartGame();
+		StandInServer.GiveCar( PlayerId, model );
+		RestartGame();
+	}
+
+	protected static PlayerRecord Record { get { return StandInServer.Player( PlayerId ); } }
 }

@@ -66,6 +66,13 @@ namespace PlayFab.Server
 			Save();
 		}
 
+		/// <summary>Gives the player a fresh car of a catalogue model, e.g. "Compact1" (a test's own call).</summary>
+		public static void GiveCar(string customId, string model)
+		{
+			NewCar(Player(customId), "CAR_" + model);
+			Save();
+		}
+
 		internal class Refusal : Exception
 		{
 			public readonly PlayFabErrorCode Code;
