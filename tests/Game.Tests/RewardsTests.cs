@@ -1,0 +1,309 @@
+using System;
+using System.Linq;
+using PlayFab.Server;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class RewardsTests : GameTest
+{
+	const string SixCoinGifts = "[\"Coins:100:1\",\"Coins:100:1\",\"Coins:100:1\",\"Coins:100:1\",\"Coins:100:1\",\"Coins:100:1\"]";
+	const string FinishedTournament = "SCR 2020-01-01 to 2020-01-08";
+	const string RunningTournament = "SCR 2020-01-01 to 2100-01-01";
+
+	/// <summary>Starts as a player who owns a car, with the record set up first.</summary>
+	protected static void StartWithCar( Action<PlayerRecord> setUp )
+	{
+		StartGame();
+		setUp( Record );
+		StandInServer.GiveCar( PlayerId, "Compact1" );
+		RestartGame();
+	}
+
+	/// <summary>A player whose next daily gift, six coin gifts, is due.</summary>
+	protected static void StartWithGiftReady( int xpLevel = 0 )
+	{
+		StartWithCar( r =>
+		{
+			r.ReadOnlyData["DailyRewardNext"] = SixCoinGifts;
+			r.ReadOnlyData["DailyRewardNextDate"] = "2020-01-01T00:00:00";
+			r.Statistics["XPLevel"] = xpLevel;
+		} );
+	}
+
+	protected static Transform Screen( string prefab )
+	{
+		GameObject screen = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/" + prefab ) );
+		RunFor( 0.1f );
+		return screen.transform;
+	}
+
+	protected static void Press( Transform screen, string button )
+	{
+		screen.Find( button ).GetComponent<Button>().Press();
+	}
+
+	protected static string TextOf( Transform screen, string path )
+	{
+		return screen.Find( path ).GetComponent<Text>().text;
+	}
+
+	protected static bool Shown( Transform screen, string path )
+	{
+		return screen.Find( path ).gameObject.activeInHierarchy;
+	}
+
+	/// <summary>Opens the daily gift and runs until the spinner has landed on the claimed gift.</summary>
+	protected static Transform OpenGift()
+	{
+		Transform gift = Screen( "DailyGift" );
+		Press( gift, "PrePurchase/OpenButton" );
+		RunUntil( () => Shown( gift, "PostPurchase" ) && gift.GetComponent<CanvasGroup>().blocksRaycasts, 15f, "gift opened" );
+		return gift;
+	}
+
+	[Fact]
+	public void DailyGiftIsSpunClaimedAndCollected()
+	{
+		StartWithGiftReady();
+		DailyRewardManager gifts = Bootstrap.Instance.DailyRewardManager;
+		Assert.True( gifts.NextRewardReadyNow );
+
+		Transform gift = OpenGift();
+		Assert.Equal( "Sell for 2 gems", TextOf( gift, "PrePurchase/SellButton/Text" ) );
+		Assert.Equal( 600, Record.Currencies["CN"] );
+		Assert.Equal( "1", Record.ReadOnlyData["DailyRewardCount"] );
+		Assert.False( gifts.NextRewardReadyNow );
+		Assert.InRange( gifts.TimeTillNextReward.TotalMinutes, 235, 240 );
+		Assert.Equal( "Gift Desire 1", TextOf( gift, "PostPurchase/Heading" ) );
+		Assert.Equal( 500, Bootstrap.Instance.PlayfabManager.Coins );
+
+		Press( gift, "PostPurchase/CollectButton" );
+		RunFor( 1f );
+		Assert.Equal( 600, Bootstrap.Instance.PlayfabManager.Coins );
+	}
+
+	[Fact]
+	public void DailyGiftIsSoldForGems()
+	{
+		StartWithGiftReady();
+		Transform gift = Screen( "DailyGift" );
+		Press( gift, "PrePurchase/SellButton" );
+		RunUntil( () => Shown( gift, "PostSell" ), 10f, "gift sold" );
+		Assert.Equal( 22, Record.Currencies["GM"] );
+		Assert.Equal( 500, Record.Currencies["CN"] );
+		Assert.False( Shown( gift, "SpinnerParent" ) );
+		Assert.Equal( "2", TextOf( gift, "Stamp(Clone)/Amount" ) );
+		Assert.False( Bootstrap.Instance.DailyRewardManager.NextRewardReadyNow );
+	}
+
+	[Fact]
+	public void DailyGiftRefusedByTheServerShowsAnErrorAndLeaves()
+	{
+		StartWithGiftReady();
+		Record.ReadOnlyData["DailyRewardNextDate"] = DateTime.UtcNow.AddHours( 1 ).ToString( "yyyy-MM-ddTHH:mm:ss" );
+		Transform gift = Screen( "DailyGift" );
+		Press( gift, "PrePurchase/OpenButton" );
+		RunFor( 3f );
+		Assert.True( Shown( gift, "Messages/Error" ) );
+		Assert.False( Shown( gift, "PostPurchase" ) );
+		Assert.Equal( 500, Record.Currencies["CN"] );
+		Assert.Contains( Log, l => l.Contains( "Could not find a reward" ) );
+		Assert.Contains( Log, l => l.Contains( "exit showroom" ) );
+	}
+
+	[Fact]
+	public void MissionComesFromReadOnlyDataCountsSmashesAndSwaps()
+	{
+		StartWithCar( r =>
+		{
+			r.ReadOnlyData["Mission"] = "0";
+			r.ReadOnlyData["MissionProgress"] = "5";
+			r.Statistics["XPLevel"] = 1;
+		} );
+		MissionManager missions = Bootstrap.Instance.MissionManager;
+		Assert.Equal( "Smash", missions.CurrentMission.Key );
+		missions.Smash( "Barrel" );
+		missions.Smash( "Cone" );
+		Assert.Equal( 7f, missions.Progress );
+		Assert.Equal( "Smash 20 things: 13 to go", missions.CurrentMission.Localisation );
+
+		bool? swapped = null;
+		missions.SwapMission( ok => swapped = ok );
+		RunUntil( () => swapped != null, 2f, "swap answered" );
+		Assert.False( swapped );
+		Assert.Equal( "0", Record.ReadOnlyData["Mission"] );
+
+		swapped = null;
+		Bootstrap.Instance.PlayfabManager.SwapMission( ok => swapped = ok );
+		RunUntil( () => swapped != null, 2f, "server swap answered" );
+		Assert.True( swapped );
+		Assert.NotEqual( 0, missions.CurrentMissionIndex );
+		Assert.Equal( Record.ReadOnlyData["Mission"], missions.CurrentMissionIndex.ToString() );
+		Assert.Equal( 0f, missions.Progress );
+		missions.Smash( "Barrel" );
+		Assert.Equal( 0f, missions.Progress );
+	}
+
+	[Fact]
+	public void CappedMissionsWaitForAnAdOrTheServer()
+	{
+		StartWithCar( r =>
+		{
+			r.ReadOnlyData["MissionCap"] = "5";
+			r.ReadOnlyData["MissionTime"] = DateTime.UtcNow.ToString( "yyyy-MM-ddTHH:mm:ss" );
+			r.Statistics["XPLevel"] = 1;
+		} );
+		MissionManager missions = Bootstrap.Instance.MissionManager;
+		Assert.True( missions.IsCapped );
+		Assert.Null( missions.CurrentMission );
+		Assert.InRange( missions.TimeTillUncap.TotalHours, 23.9, 24 );
+
+		bool? renewed = null;
+		missions.NextMissionCapped( ok => renewed = ok );
+		RunUntil( () => renewed != null, 2f, "ad answered" );
+		Assert.False( renewed );
+		Assert.True( missions.IsCapped );
+
+		renewed = null;
+		Bootstrap.Instance.PlayfabManager.NextMissionCapped( ok => renewed = ok );
+		RunUntil( () => renewed != null, 2f, "server answered" );
+		Assert.True( renewed );
+		Assert.False( missions.IsCapped );
+		Assert.Equal( "4", Record.ReadOnlyData["MissionCap"] );
+	}
+
+	[Fact]
+	public void FinishedTournamentPrizeIsCollectedOnce()
+	{
+		StartWithCar( r =>
+		{
+			r.Statistics[FinishedTournament] = 700;
+			r.Statistics["XPLevel"] = 3;
+		} );
+		TimedEventsManager events = Bootstrap.Instance.TimedEventsManager;
+		RunUntil( () => events.PendingReward != null, 2f, "prize check" );
+		Assert.Equal( "Ended", events.PendingReward.TimeString() );
+
+		Transform screen = Screen( "Events" );
+		RunFor( 0.1f );
+		Assert.True( Shown( screen, "Messages/RewardPopup" ) );
+		Assert.Equal( "#1", TextOf( screen, "Messages/RewardPopup/Rank" ) );
+		Assert.Equal( "700", TextOf( screen, "Messages/RewardPopup/Score" ) );
+		Assert.Equal( "1,000", TextOf( screen, "Messages/RewardPopup/Prize/Card/Coins/Amount" ) );
+
+		Button3D collect = screen.Find( "Messages/RewardPopup/CollectButton" ).GetComponent<Button3D>();
+		collect.OnPointerDown( null );
+		collect.OnPointerUp( null );
+		RunFor( 1f );
+		Assert.Equal( 1500, Record.Currencies["CN"] );
+		Assert.Equal( 70, Record.Currencies["GM"] );
+		Assert.Equal( 1500, Bootstrap.Instance.PlayfabManager.Coins );
+		Assert.Null( events.PendingReward );
+		Assert.False( Shown( screen, "Messages/RewardPopup" ) );
+		Assert.True( Shown( screen, "Messages/EventPopup" ) );
+
+		RestartGame();
+		RunFor( 1f );
+		Assert.Null( Bootstrap.Instance.TimedEventsManager.PendingReward );
+	}
+
+	[Fact]
+	public void RefusedPrizeShowsAnErrorAndStaysPending()
+	{
+		StartWithCar( r => r.Statistics[FinishedTournament] = 700 );
+		TimedEventsManager events = Bootstrap.Instance.TimedEventsManager;
+		RunUntil( () => events.PendingReward != null, 2f, "prize check" );
+		Record.ReadOnlyData[FinishedTournament] = "Rewarded";
+
+		Transform screen = Screen( "Events" );
+		screen.Find( "Messages/RewardPopup" ).GetComponent<UICollectEventPrize>().CollectReward();
+		RunFor( 1f );
+		Assert.True( Shown( screen, "Messages/Error" ) );
+		Assert.Equal( 500, Record.Currencies["CN"] );
+		Assert.NotNull( events.PendingReward );
+	}
+
+	[Fact]
+	public void RunningTournamentShowsLeaderboardTimeAndPrizes()
+	{
+		StartWithCar( r => r.Statistics[RunningTournament] = 300 );
+		Transform screen = Screen( "Events" );
+		screen.Find( "Leaderboard" ).gameObject.SetActive( true );
+		RunFor( 0.5f );
+		TimedEventsManager.EventFromServer current = Bootstrap.Instance.TimedEventsManager.CurrentEvent;
+		Assert.True( current.IsLeaderboardLoaded );
+		Assert.Equal( 1, current.MyLeaderboardPosition );
+		Assert.Equal( "#1", TextOf( screen, "Leaderboard/MyRank" ) );
+		Assert.Equal( "300", TextOf( screen, "Leaderboard/MyScore" ) );
+		Assert.Equal( "Score Tournament", TextOf( screen, "Leaderboard/Title" ) );
+		Assert.StartsWith( "Ends in ", TextOf( screen, "Leaderboard/Time" ) );
+		Assert.Matches( @"^Ends in \d+d \d+h \d\dm \d\ds$", current.TimeString() );
+		Assert.Equal( 1000, current.RewardIfEndedNow.m_coinReward );
+		Transform rows = screen.Find( "Leaderboard/Board/Top" );
+		Assert.Equal( "300", rows.GetChild( 1 ).Find( "Score" ).GetComponent<Text>().text );
+	}
+
+	[Fact]
+	public void SmashEventsListTheCombosFoundBefore()
+	{
+		StartWithCar( r => r.UserData["Combo"] = "S5,P100" );
+		RestartGame();
+		Transform screen = Screen( "SmashEvents" );
+		Assert.Equal( "Smash Events: 2/5", TextOf( screen, "Heading" ) );
+		Assert.Equal( 0.4f, screen.GetComponent<UIProgressSmashEvents>().m_completionRatio );
+	}
+
+	[Fact]
+	public void InterstitialsWaitForLevelAndGamesAndRewardedVideoHasNoAd()
+	{
+		StartWithCar( r => r.Statistics["XPLevel"] = 2 );
+		AdManager ads = Bootstrap.Instance.AdManager;
+		for ( int game = 0; game < 3; game++ )
+		{
+			Assert.False( ads.WantInterstitial( true ) );
+			ads.PlayGameForInterstitial();
+		}
+		Assert.True( ads.WantInterstitial( true ) );
+		Assert.False( ads.WantInterstitial( false ) );
+
+		ads.LoadIntersitial();
+		RunFor( 0.1f );
+		Assert.False( ads.InterstitialReady );
+		Assert.False( ads.IsRewardedAdAvailable( "Shop" ) );
+		bool? watched = null;
+		ads.ShowRewardedVideoAd( "Shop", ok => watched = ok );
+		RunUntil( () => watched != null, 1f, "ad answered" );
+		Assert.False( watched );
+	}
+
+	[Fact]
+	public void NotificationsAreAskedScheduledAndTurnedOff()
+	{
+		StartWithGiftReady( 5 );
+		NotificationManager notifications = Bootstrap.Instance.NotificationManager;
+		Transform gift = OpenGift();
+		Press( gift, "PostPurchase/CollectButton" );
+		Assert.True( Shown( gift, "Messages/NotificationAsk" ) );
+		Press( gift, "Messages/NotificationAsk/Yes" );
+		Assert.Equal( NotificationManager.NotificationAskedState.AskedWant, notifications.AskedState );
+		Assert.False( Shown( gift, "Messages/NotificationAsk" ) );
+
+		Press( gift, "PostPurchase/NotifyButton" );
+		var giftNote = AndroidLocalNotification.Sent.Single( n => n.id == 1 );
+		Assert.Equal( "Your daily gift is ready!", giftNote.message );
+		Assert.InRange( giftNote.delaySeconds, 235 * 60, 240 * 60 );
+
+		Transform events = Screen( "Events" );
+		events.Find( "Leaderboard" ).gameObject.SetActive( true );
+		Press( events, "Leaderboard/BackButton" );
+		Assert.Contains( AndroidLocalNotification.Sent, n => n.id == 0 && n.message == "The tournament is over. Come and see how you did!" );
+
+		AndroidLocalNotification.Sent.Clear();
+		events.Find( "Messages/PushAsk" ).GetComponent<UIEventNotification>().AskDontWant();
+		RunFor( 0.1f );
+		Assert.Equal( NotificationManager.NotificationAskedState.AskedDoesntWant, notifications.AskedState );
+		Assert.Equal( "0000000000000", Record.PushToken );
+		Assert.Empty( AndroidLocalNotification.Sent );
+	}
+}
