@@ -47,7 +47,9 @@ namespace UnityEngine
 		public static void DontDestroyOnLoad( Object target )
 		{
 			GameObject go = target as GameObject ?? ( target as Component )?.gameObject;
-			if ( go != null ) go.transform.root.gameObject.m_dontDestroy = true;
+			if ( go == null ) return;
+			if ( go.transform.parent == null ) go.m_dontDestroy = true;
+			else Debug.LogWarning( "DontDestroyOnLoad only works for root GameObjects or components on root GameObjects." );
 		}
 
 		public static T Instantiate<T>( T original ) where T : Object { return (T)Cloner.Clone( original, null, false, null ); }
