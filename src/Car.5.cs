@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using Constant = CrashyTownConstants;
 
 public partial class Car : MonoBehaviour
 {
@@ -74,7 +75,7 @@ public partial class Car : MonoBehaviour
 		ApplyForceEffect(effect, effect.m_direction, intensity);
 	}
 
-	public void ApplyForceEffect(ForceEffect effect, Vector3 direction, float intensity)
+	public void ApplyForceEffect(ForceEffect effect, Vector3 direction, float intensity = 1.0f)
 	{
 		if (effect.m_hasSuspension)
 		{
@@ -809,7 +810,7 @@ public partial class Car : MonoBehaviour
 		}
 	}
 
-	public void RemoveSkidReason(Car.SkidReason reason, CarWheel.IndexFlags wheels)
+	public void RemoveSkidReason(Car.SkidReason reason, CarWheel.IndexFlags wheels = CarWheel.IndexFlags.All)
 	{
 		if (m_useFrontSkids && (wheels & CarWheel.IndexFlags.Front) != 0)
 		{

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Stage.Util;
 using UnityEngine;
 
 public partial class Car : MonoBehaviour
@@ -452,7 +451,7 @@ public partial class Car : MonoBehaviour
 
         foreach (Car c in m_enemiesInBounds)
         {
-            if (!c.IsDead && !c.IsDisabledForROI && c.NetworkShopState == KinematicState.Racing)
+            if (!c.IsDead && !c.IsDisabledForROI && c.NetworkShopState == KinematicState.None)
                 return c;
         }
 
@@ -469,7 +468,7 @@ public partial class Car : MonoBehaviour
 
     public void SetClosestTargetRings(bool enabled)
     {
-        if (NetworkShopState != KinematicState.Racing)
+        if (NetworkShopState != KinematicState.None)
             enabled = false;
 
         if (Game.Instance == null)
@@ -492,7 +491,7 @@ public partial class Car : MonoBehaviour
             {
                 bool showRing = true;
 
-                if (!m_allCarsList[i].IsDisabledForROI && !m_allCarsList[i].IsDead && m_allCarsList[i].NetworkShopState == KinematicState.Racing && m_allCarsList[i].gameObject.activeSelf)
+                if (!m_allCarsList[i].IsDisabledForROI && !m_allCarsList[i].IsDead && m_allCarsList[i].NetworkShopState == KinematicState.None && m_allCarsList[i].gameObject.activeSelf)
                 {
                     // Cars outside the camera frustum are skipped and keep their current ring
                     // state.

@@ -6,7 +6,7 @@ using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using System.Linq;
-using Events;
+using Constant = CrashyTownConstants;
 
 /// <summary>
 /// Handles everything related to Playfab and titles, and stores data that can be retrieved later.
@@ -734,9 +734,9 @@ public class PlayfabManager : MonoBehaviour
             {
                 TimedEventsManager.EventFromServer eventFromServer =
                     Bootstrap.Instance.TimedEventsManager.CurrentEvent;
-                if (eventFromServer.IsActive && eventFromServer.HasGameModification(Event.GameChange.Property.DailyGems))
+                if (eventFromServer.IsActive && eventFromServer.HasGameModification(Events.Event.GameChange.Property.DailyGems))
                 {
-                    return eventFromServer.GetGameModificationAmount(Event.GameChange.Property.DailyGems);
+                    return eventFromServer.GetGameModificationAmount(Events.Event.GameChange.Property.DailyGems);
                 }
             }
 
@@ -2148,7 +2148,7 @@ public class PlayfabManager : MonoBehaviour
     /// have passed. The comparison uses local time, which matches how m_lastReceivedTitleData is
     /// stamped.
     /// </summary>
-    void OnApplicationPaused(bool paused)
+    void OnApplicationPause(bool paused)
     {
         if (!paused)
         {

@@ -162,7 +162,7 @@ public class WeaponInstance : MonoBehaviour
 		{
 			if (m_targets.Count == 0)
 			{
-				if (m_car.NetworkShopState == Car.ShopState.OffShop)
+				if (m_car.NetworkShopState == Car.KinematicState.None)
 				{
 					// FindClosestOtherTeam may return null; the null sweep below removes it on the
 					// same frame.
@@ -176,7 +176,7 @@ public class WeaponInstance : MonoBehaviour
 					Car target = m_targets[i];
 					// A target drops off when out of range, dead, disabled, or when either car is
 					// not off the shop.
-					if (target == null || (Vector3.Distance(m_car.transform.position, target.transform.position) > m_definition.m_lockOnRange) || target.IsDead || target.IsDisabledForROI || target.NetworkShopState != Car.ShopState.OffShop || m_car.NetworkShopState != Car.ShopState.OffShop)
+					if (target == null || (Vector3.Distance(m_car.transform.position, target.transform.position) > m_definition.m_lockOnRange) || target.IsDead || target.IsDisabledForROI || target.NetworkShopState != Car.KinematicState.None || m_car.NetworkShopState != Car.KinematicState.None)
 					{
 						// Stepping i back after RemoveAt keeps the next element from being
 						// skipped.
@@ -366,7 +366,7 @@ public class WeaponInstance : MonoBehaviour
 	{
 		if (Bootstrap.Instance != null && m_car == Car.LocalPlayerCar)
 		{
-			PhotonNetwork.RaiseEvent((byte)GameEvents.PhotonEventID.WeaponEnded, m_car.NetworkViewID, true, RaiseEventOptions.Default);
+			PhotonNetwork.RaiseEvent((byte)Car.PhotonEventID.WeaponEnded, m_car.NetworkViewID, true, RaiseEventOptions.Default);
 		}
 	}
 
@@ -432,7 +432,7 @@ public class WeaponInstance : MonoBehaviour
 	//Called by the player touching a target
 	public void FireAt(Car target)
 	{
-		if (m_car.NetworkShopState != Car.ShopState.OffShop)
+		if (m_car.NetworkShopState != Car.KinematicState.None)
 		{
 			return;
 		}
@@ -452,7 +452,7 @@ public class WeaponInstance : MonoBehaviour
 				Car car = cars[i];
 				if (car == target)
 					continue;
-				if (car.IsDead || car.IsDisabledForROI || car.NetworkShopState != Car.ShopState.OffShop)
+				if (car.IsDead || car.IsDisabledForROI || car.NetworkShopState != Car.KinematicState.None)
 				{
 					continue;
 				}
@@ -540,7 +540,7 @@ public class WeaponInstance : MonoBehaviour
 				m_targetViewIDs = m_multiTargetIDs.ToArray(),
 				m_power = 1
 			};
-			PhotonNetwork.RaiseEvent((byte)GameEvents.PhotonEventID.WeaponFire, wfr, true, RaiseEventOptions.Default);
+			PhotonNetwork.RaiseEvent((byte)Car.PhotonEventID.WeaponFire, wfr, true, RaiseEventOptions.Default);
 		}
 
 		// Local resolution runs only when at least one target is not networked; networked targets
@@ -559,9 +559,8 @@ public class WeaponInstance : MonoBehaviour
 			}
 			else if (m_definition.m_weaponType == WeaponProperties.WeaponType.MultiHit)
 			{
-				// Both out arguments write to m_hits, so m_misses keeps its default here.
-				// GetHMCMultiHit sets hits to 1 and crits to 0.
-				GetHMCMultiHit(m_targets.Find(x => !x.IsNetworked), m_definition.m_attacksPerShot, out wfr.m_hits, out wfr.m_hits, out wfr.m_crits);
+				// GetHMCMultiHit sets hits to 1 and misses and crits to 0.
+				GetHMCMultiHit(m_targets.Find(x => !x.IsNetworked), m_definition.m_attacksPerShot, out wfr.m_misses, out wfr.m_hits, out wfr.m_crits);
 			}
 			else
 			{
