@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public class DeleteSceneObjects : MonoBehaviour
 {
-	private List<GameObject> m_keepList = new List<GameObject>();
+	[SerializeField] private List<GameObject> m_keepList = new List<GameObject>();
 
 	void Awake()
 	{

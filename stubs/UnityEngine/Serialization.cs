@@ -13,7 +13,7 @@ namespace UnityEngine
 	static class Fields
 	{
 		static readonly Dictionary<Type, FieldInfo[]> s_serialized = new Dictionary<Type, FieldInfo[]>();
-		static readonly Dictionary<Type, Type> s_byName = new Dictionary<Type, Type>();
+		static readonly Dictionary<string, Type> s_byName = new Dictionary<string, Type>();
 		static readonly Assembly s_stubs = typeof( Object ).Assembly;
 
 		internal static bool IsStandIn( Type t ) { return t.Assembly == s_stubs; }
@@ -64,23 +64,29 @@ namespace UnityEngine
 			return null;
 		}
 
+		/// <summary>A type of the game or its stand-ins by full or short name.</summary>
 		internal static Type TypeByName( string name )
 		{
-			foreach ( Assembly a in AppDomain.CurrentDomain.GetAssemblies() )
+			lock ( s_byName )
 			{
-				if ( a.IsDynamic ) continue;
-				Type t = a.GetType( name, false );
-				if ( t != null ) return t;
+				if ( s_byName.TryGetValue( name, out Type found ) ) return found;
+				foreach ( string dll in System.IO.Directory.GetFiles( AppContext.BaseDirectory, "*.dll" ) )
+					try { Assembly.Load( AssemblyName.GetAssemblyName( dll ) ); } catch ( Exception ) { }
+				Assembly[] ours = AppDomain.CurrentDomain.GetAssemblies()
+					.Where( a => !a.IsDynamic && ( a == s_stubs || a.GetReferencedAssemblies().Any( r => r.Name == s_stubs.GetName().Name ) ) ).ToArray();
+				found = ours.Select( a => a.GetType( name, false ) ).FirstOrDefault( t => t != null );
+				if ( found == null )
+					foreach ( Assembly a in ours )
+					{
+						Type[] types;
+						try { types = a.GetTypes(); } catch ( ReflectionTypeLoadException e ) { types = e.Types.Where( x => x != null ).ToArray(); }
+						found = types.FirstOrDefault( x => x.Name == name && typeof( Object ).IsAssignableFrom( x ) ) ?? types.FirstOrDefault( x => x.Name == name );
+						if ( found != null ) break;
+					}
+				if ( found == null ) throw new ArgumentException( "No type named " + name );
+				s_byName[name] = found;
+				return found;
 			}
-			foreach ( Assembly a in AppDomain.CurrentDomain.GetAssemblies() )
-			{
-				if ( a.IsDynamic || a.FullName.StartsWith( "System" ) || a.FullName.StartsWith( "Microsoft" ) ) continue;
-				Type[] types;
-				try { types = a.GetTypes(); } catch ( ReflectionTypeLoadException e ) { types = e.Types.Where( x => x != null ).ToArray(); }
-				Type t = types.FirstOrDefault( x => x.Name == name && typeof( Object ).IsAssignableFrom( x ) ) ?? types.FirstOrDefault( x => x.Name == name );
-				if ( t != null ) return t;
-			}
-			throw new ArgumentException( "No type named " + name );
 		}
 
 		internal static object New( Type t )

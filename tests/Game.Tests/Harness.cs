@@ -71,12 +71,19 @@ public abstract class GameTest : IDisposable
 		RunUntil( () => Bootstrap.Instance != null && Bootstrap.Instance.PlayfabManager != null && Bootstrap.Instance.PlayfabManager.GotUserReadonlyData, 10f, "account data" );
 	}
 
-	/// <summary>Stops the running game and starts it again with the same data folder.</summary>
-	protected static void RestartGame()
+	/// <summary>Stops the running game and opens the loading scene again with the same data folder.</summary>
+	protected static void Restart()
 	{
 		EngineLoop.Reset();
 		ClearGameStatics();
-		StartGame();
+		OpenLoadingScene();
+	}
+
+	/// <summary>Restarts and runs until the account data is in.</summary>
+	protected static void RestartGame()
+	{
+		Restart();
+		RunUntil( () => Bootstrap.Instance != null && Bootstrap.Instance.PlayfabManager != null && Bootstrap.Instance.PlayfabManager.GotUserReadonlyData, 10f, "account data" );
 	}
 
 	/// <summary>Starts as a player who owns a car of the given model: the main menu's player.</summary>
