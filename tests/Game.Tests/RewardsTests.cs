@@ -113,6 +113,37 @@ public class RewardsTests : GameTest
 	}
 
 	[Fact]
+	public void CarGiftAddsTheServersCarToTheGarage()
+	{
+		StartWithCar( r =>
+		{
+			r.ReadOnlyData["DailyRewardNext"] = SixCoinGifts.Replace( "Coins:100:1", "Car:Compact:5" );
+			r.ReadOnlyData["DailyRewardNextDate"] = "2020-01-01T00:00:00";
+		} );
+		int freeSlots = Bootstrap.Instance.InventoryManager.FreeSlots;
+		Transform gift = OpenGift();
+		Assert.Equal( "Gift Desire 5", TextOf( gift, "PostPurchase/Heading" ) );
+		Assert.Equal( 2, Record.Inventory.Count( i => i.ItemId == "CAR" ) );
+		Assert.Equal( freeSlots - 1, Bootstrap.Instance.InventoryManager.FreeSlots );
+		Assert.Equal( "Contains a Compact car", TextOf( gift, "SpinnerParent/Spinner/Wheel/Prize(Clone)/Text" ) );
+	}
+
+	[Fact]
+	public void FirstGiftIsDueFiveMinutesAfterLeavingTheShowroomAndKeepsItsTime()
+	{
+		StartWithCar( r => { } );
+		DailyRewardManager gifts = Bootstrap.Instance.DailyRewardManager;
+		Assert.False( gifts.NextRewardReadyNow );
+		Screen( "DailyGift" ).Find( "Menu" ).GetComponent<MenuController>().ExitShowroom();
+		DateTime due = gifts.NextRewardTime;
+		Assert.InRange( gifts.TimeTillNextReward.TotalSeconds, 290, 300 );
+
+		RestartGame();
+		Assert.Equal( due.ToString(), Bootstrap.Instance.DailyRewardManager.NextRewardTime.ToString() );
+		Assert.False( Bootstrap.Instance.DailyRewardManager.NextRewardReadyNow );
+	}
+
+	[Fact]
 	public void MissionComesFromReadOnlyDataCountsSmashesAndSwaps()
 	{
 		StartWithCar( r =>
