@@ -8,7 +8,8 @@ using UnityEngine.UI;
 public class UIGetPrice : MonoBehaviour
 {
     /// <summary>
-    /// Each name is a catalogue item ID. The car chests are named CHESTCAR + shop category + V3.
+    /// Each name is a catalogue item ID. The car chests are named CHESTCAR + shop category + V3;
+    /// the coin packs bought with gems are COINPACK1 to COINPACK3.
     /// </summary>
     public enum ItemID
     {
@@ -21,7 +22,10 @@ public class UIGetPrice : MonoBehaviour
         CHESTCARRaceV3,
         UPGRADECAR_C,
         UPGRADECAR_S,
-        UPGRADECAR_R
+        UPGRADECAR_R,
+        COINPACK1,
+        COINPACK2,
+        COINPACK3
     }
 
     public ItemID m_itemID;
