@@ -42,6 +42,7 @@ public class UIAccessoriesUnlocked : MonoBehaviour
 
     private void OnEnable()
     {
+        m_allUnlocked = m_allCount = 0;
         SetUp(InventoryManager.ItemGroup.Wheels, m_wheelsText,  m_wheelsBackingImage, "Change Wheels");
         SetUp(InventoryManager.ItemGroup.Aerials, m_aerialsText, m_aerialsBackingImage, "Change Aerials");
         SetUp(InventoryManager.ItemGroup.Decals, m_decalsText, m_decalsBackingImage, "Apply Decals");
@@ -53,8 +54,7 @@ public class UIAccessoriesUnlocked : MonoBehaviour
     }
 
     /// <summary>
-    /// Adds this group's counts onto the shared totals, so the totals grow with every call and
-    /// every enable.
+    /// Adds this group's counts onto the totals, which each enable starts again from zero.
     /// </summary>
     private void SetUp(InventoryManager.ItemGroup item, Text t, Image i, string s)
     {

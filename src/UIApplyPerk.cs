@@ -203,9 +203,10 @@ public class UIApplyPerk : MonoBehaviour
             yield return null;
         }
 
-        // After the intro, this only looks up where the badge should land. ApplySuccess needs this
-        // value.
+        // After the intro, the badge's landing spot is looked up for ApplySuccess and the perk is
+        // applied.
         m_destination = m_myPerks.GetPerkLocation(m_perkDef.m_category);
+        AttemptApply(true);
     }
 
     private IEnumerator ApplySuccess()

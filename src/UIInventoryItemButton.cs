@@ -62,6 +62,7 @@ public class UIInventoryItemButton : MonoBehaviour
             Bootstrap.Instance.InventoryManager.EquipItem(m_item, null);
             m_newSticker.SetActive(false);
         }
+        Bootstrap.Instance.InventoryManager.CurrentCar.UploadCustomToPlayfab();
         m_equipAudioLink.Play(m_item.m_group.ToString());
     }
 
