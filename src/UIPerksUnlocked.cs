@@ -42,7 +42,7 @@ public class UIPerksUnlocked : MonoBehaviour
             if (Bootstrap.Instance.PlayfabManager.HasFoundPerk(perk.name))
             {
                 GameObject newPerk = Instantiate(m_fullPerk, m_fullPerk.transform.parent, false) as GameObject;
-                newPerk.GetComponentInChildren<Text>().text = I2.Loc.ScriptLocalization.Get("Perks/" + perk.m_displayDescription);
+                newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get("Perks/" + perk.m_displayDescription);
                 newPerk.SetActive(true);
                 m_perks.Add(newPerk);
                 ++numberUnlocked;
@@ -50,7 +50,7 @@ public class UIPerksUnlocked : MonoBehaviour
             else
             {
                 GameObject newPerk = Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false) as GameObject;
-                newPerk.GetComponentInChildren<Text>().text = I2.Loc.ScriptLocalization.Get("Perks/" + perk.m_displayDescription);
+                newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get("Perks/" + perk.m_displayDescription);
                 newPerk.SetActive(true);
                 m_perks.Add(newPerk);
             }

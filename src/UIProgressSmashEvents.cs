@@ -41,7 +41,7 @@ public class UIProgressSmashEvents : MonoBehaviour
             if ( entry.Value )
             {
                 GameObject newPerk = Instantiate(m_foundEvent, m_foundEvent.transform.parent, false) as GameObject;
-                newPerk.GetComponentInChildren<Text>().text = I2.Loc.ScriptLocalization.Get(entry.Key);
+                newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get(entry.Key);
                 newPerk.SetActive(true);
                 m_perks.Add(newPerk);
                 ++numberUnlocked;
@@ -49,7 +49,7 @@ public class UIProgressSmashEvents : MonoBehaviour
             else
             {
                 GameObject newPerk = Instantiate(m_emptyEvent, m_emptyEvent.transform.parent, false) as GameObject;
-                newPerk.GetComponentInChildren<Text>().text = I2.Loc.ScriptLocalization.Get(entry.Key);
+                newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get(entry.Key);
                 newPerk.SetActive(true);
                 m_perks.Add(newPerk);
             }

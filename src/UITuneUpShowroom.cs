@@ -110,7 +110,7 @@ public class UITuneUpShowroom : MonoBehaviour
         for (int slot = 3; slot > Bootstrap.Instance.InventoryManager.CurrentCar.m_perks.Count; slot--)
         {
             GameObject emptyPerk = Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false);
-            emptyPerk.GetComponentInChildren<Text>().text = string.Format(ScriptLocalization.Get("Empty Perk"), slot.ToString(), Bootstrap.Instance.InventoryManager.m_carValues[slot].m_rarityProperties.m_name);
+            emptyPerk.GetComponentInChildren<Text>(true).text = string.Format(ScriptLocalization.Get("Empty Perk"), slot.ToString(), Bootstrap.Instance.InventoryManager.m_carValues[slot].m_rarityProperties.m_name);
             emptyPerk.SetActive(true);
             emptyPerk.transform.SetAsFirstSibling();
             m_tags.Add(emptyPerk);
@@ -128,7 +128,7 @@ public class UITuneUpShowroom : MonoBehaviour
         {
             PerkDefinition perkDefinition = Bootstrap.Instance.InventoryManager.GetPerk(Bootstrap.Instance.InventoryManager.CurrentCar.m_perks[i]);
             GameObject perk = Instantiate(m_perk, m_perk.transform.parent, false);
-            perk.GetComponentInChildren<Text>().text = ScriptLocalization.Get("Perks/" + perkDefinition.m_displayDescription);
+            perk.GetComponentInChildren<Text>(true).text = ScriptLocalization.Get("Perks/" + perkDefinition.m_displayDescription);
             perk.SetActive(true);
             perk.transform.SetAsFirstSibling();
             perk.transform.Find("FrontImage").gameObject.GetComponent<Image>().color = m_rareProps[rarity].m_color;

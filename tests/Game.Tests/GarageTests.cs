@@ -1,0 +1,190 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using PlayFab.ClientModels;
+using PlayFab.Server;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class GarageTests : GameTest
+{
+
+	/// <summary>A named player who owns the cars (with the record set up further), in the main
+	/// menu with the garage screens open.</summary>
+	static GameObject OpenGarage( Action<PlayerRecord> setUp, params string[] models )
+	{
+		StartGame();
+		Record.DisplayName = "Tester";
+		PlayerPrefs.SetInt( "News_welcome", 1 );
+		foreach ( string model in models ) StandInServer.GiveCar( PlayerId, model );
+		setUp?.Invoke( Record );
+		typeof( StandInServer ).GetMethod( "Save", BindingFlags.NonPublic | BindingFlags.Static ).Invoke( null, null );
+		RestartGame();
+		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu" );
+		GameObject garage = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/Garage" ) );
+		RunFor( 0.5f );
+		return garage;
+	}
+
+	static void Tap( GameObject garage, string path )
+	{
+		Button3D button = garage.transform.Find( path ).GetComponent<Button3D>();
+		button.OnPointerDown( null );
+		button.OnPointerUp( null );
+	}
+
+	static string TextAt( GameObject garage, string path ) { return garage.transform.Find( path ).GetComponent<Text>().text; }
+
+	static ItemInstance RecordCar( string model ) { return Record.Inventory.Single( i => i.ItemId == "CAR" && i.CustomData["Body"].StartsWith( model ) ); }
+
+	static InventoryManager Inventory { get { return Bootstrap.Instance.InventoryManager; } }
+
+	static bool? Call( Action<Action<bool>> call )
+	{
+		bool? result = null;
+		call( ok => result = ok );
+		RunUntil( () => result != null, 5f, "server answer" );
+		return result;
+	}
+
+	[Fact]
+	public void SwitchCarSelectsItOnTheServer()
+	{
+		GameObject garage = OpenGarage( null, "Compact1", "Sedan1" );
+		CarInstanceDefinition sedan = Inventory.CarList.Single( c => c.m_carMakeAndModel.name == "Sedan1" );
+
+		garage.GetComponentInChildren<UISwitchCars>().SwitchCar( sedan );
+		RunFor( 1f );
+
+		Assert.Same( sedan, Inventory.CurrentCar );
+		Assert.Same( sedan, Car.LocalPlayerCar.m_carDefinition );
+		Assert.Equal( sedan.m_playfabID, Record.ReadOnlyData["SelectedCar"] );
+		RestartGame();
+		Assert.Equal( sedan.m_playfabID, Inventory.CurrentCar.m_playfabID );
+	}
+
+	[Fact]
+	public void EquippedPartsAreStoredWithTheCar()
+	{
+		GameObject garage = OpenGarage( r => r.Inventory.AddRange( new[] { "Wheel 2", "Aerial 1", "Decal1", "Horn1" }.Select( id => new ItemInstance { ItemId = id, ItemInstanceId = id } ) ), "Compact1" );
+
+		foreach ( string item in new[] { "Wheel 2", "Aerial 1", "Decal1", "Horn1" } )
+			garage.transform.Find( "Wall/Garage/" + item ).GetComponent<Button>().Press();
+		RunFor( 0.5f );
+		Assert.Equal( new[] { "1", "1", "1", "1" }, RecordCar( "Compact1" ).CustomData["Custom"].Split( ',' ).Where( ( v, i ) => i == 1 || i == 2 || i == 3 || i == 8 ) );
+
+		garage.transform.Find( "Wall/Garage/No Aerial" ).GetComponent<Button>().Press();
+		RunFor( 0.5f );
+		Assert.Equal( "-1", RecordCar( "Compact1" ).CustomData["Custom"].Split( ',' )[2] );
+		RestartGame();
+		Assert.Equal( 1, Inventory.CurrentCar.m_wheels );
+		Assert.Equal( -1, Inventory.CurrentCar.m_aerial );
+	}
+
+	[Fact]
+	public void TuneUpRaisesRarityAndAddsAPerkUntilCoinsRunOut()
+	{
+		GameObject garage = OpenGarage( null, "Compact1" );
+		UIShowroomController showrooms = garage.GetComponentInChildren<UIShowroomController>();
+		GameObject showroom = garage.transform.Find( "Showrooms/TuneUp" ).gameObject;
+		showrooms.GoToShowroom( showroom );
+		RunFor( 0.5f );
+
+		showroom.GetComponent<UITuneUpShowroom>().TuneUp();
+		RunUntil( () => !showroom.activeSelf, 15f, "tune-up sequence" );
+
+		ItemInstance car = RecordCar( "Compact1" );
+		Assert.Equal( "S", car.CustomData["Rarity"] );
+		Assert.Equal( new[] { car.CustomData["Perks"] }, Inventory.CurrentCar.m_perks );
+		Assert.Equal( "S", Inventory.CurrentCar.m_rarity );
+		Assert.Equal( 0, Record.Currencies["CN"] );
+		Assert.Equal( 0, Bootstrap.Instance.PlayfabManager.Coins );
+
+		showrooms.GoToShowroom( showroom );
+		RunFor( 0.5f );
+		showroom.GetComponent<UITuneUpShowroom>().TuneUp();
+		Assert.Equal( "NotEnoughCoins", garage.GetComponentInChildren<UIBlockingMessageManager>().CurrMsgStyle );
+		RunFor( 1f );
+		Assert.Equal( "S", RecordCar( "Compact1" ).CustomData["Rarity"] );
+		Assert.DoesNotContain( Log, l => l.StartsWith( "Exception" ) );
+	}
+
+	[Fact]
+	public void PerkGoesIntoAFreeSlotOnce()
+	{
+		GameObject garage = OpenGarage( r => RecordCar( "Compact1" ).CustomData["Body"] = "Compact1,0,0,S,G", "Compact1" );
+		Tap( garage, "Wall/Garage/PerksButton" );
+		RunFor( 0.5f );
+		Tap( garage, "Wall/Perks/PerkArmour" );
+		RunFor( 0.5f );
+		Assert.Equal( "Apply Perk", TextAt( garage, "Wall/ApplyPerk/Status/Text" ) );
+
+		Tap( garage, "Wall/ApplyPerk/ApplyButton" );
+		RunUntil( () => WallController.instance.m_currentCanvas.name == "Perks", 10f, "back to the perks" );
+		Assert.Equal( new[] { "PerkArmour" }, Inventory.CurrentCar.m_perks );
+		Assert.Equal( "PerkArmour", Car.LocalPlayerCar.PerkSlots[0].m_perk.name );
+
+		Tap( garage, "Wall/Perks/PerkArmour" );
+		RunFor( 0.5f );
+		Assert.Equal( "This car already has this perk", TextAt( garage, "Wall/ApplyPerk/Status/Text" ) );
+		Assert.DoesNotContain( Log, l => l.StartsWith( "Exception" ) );
+	}
+
+	[Fact]
+	public void BuyingASlotSpendsGemsUntilTheyRunOut()
+	{
+		StartWithCar();
+		Assert.Equal( 2, Inventory.FreeSlots );
+		Assert.Equal( 20, Inventory.NextSlotPrice );
+
+		Assert.True( Call( Bootstrap.Instance.PlayfabManager.BuySlot ) );
+		Assert.Equal( 3, Inventory.FreeSlots );
+		Assert.Equal( 30, Inventory.NextSlotPrice );
+		Assert.Equal( 0, Record.Currencies["GM"] );
+		Assert.Equal( 0, Bootstrap.Instance.PlayfabManager.Gems );
+
+		Assert.False( Call( Bootstrap.Instance.PlayfabManager.BuySlot ) );
+		Assert.Equal( 3, Inventory.FreeSlots );
+		RestartGame();
+		Assert.Equal( 3, Inventory.FreeSlots );
+	}
+
+	[Fact]
+	public void ScrapRemovesTheCarAndBrokenCarsAreScrapped()
+	{
+		StartWithCar();
+		string id = Inventory.CurrentCar.m_playfabID;
+		Assert.True( Call( done => Bootstrap.Instance.PlayfabManager.RemoveInventoryItem( id, done ) ) );
+		Assert.DoesNotContain( Record.Inventory, i => i.ItemInstanceId == id );
+		Assert.False( Call( done => Bootstrap.Instance.PlayfabManager.RemoveInventoryItem( id, done ) ) );
+
+		Record.Inventory.Add( new ItemInstance { ItemId = "CAR", ItemInstanceId = "BROKEN", CustomData = new System.Collections.Generic.Dictionary<string, string> { { "Body", "Compact1,0,0,C" } } } );
+		Bootstrap.Instance.PlayfabManager.RequestUserData();
+		RunUntil( () => !Record.Inventory.Any( i => i.ItemInstanceId == "BROKEN" ), 5f, "broken car scrapped" );
+		Assert.Null( Inventory.Find( "BROKEN" ) );
+	}
+
+	[Fact]
+	public void ProfileShowsStatsAndCompletion()
+	{
+		GameObject garage = OpenGarage( r => { r.UserData["Stats"] = "{\"SCR\":{\"m\":1500,\"t\":4000},\"DST\":{\"m\":1000,\"t\":3000}}"; r.UserData["Perks"] = "[\"PerkArmour\"]"; }, "Compact1" );
+		Tap( garage, "Wall/Garage/ProfileButton" );
+		RunFor( 0.5f );
+		Assert.Equal( "1,500", TextAt( garage, "Wall/Profile/Stats/HighScore" ) );
+		Assert.Equal( "4,000", TextAt( garage, "Wall/Profile/Stats/TotalScore" ) );
+		Assert.Equal( "5.00 mi.", TextAt( garage, "Wall/Profile/Stats/MaxDistance" ) );
+		Assert.Equal( "Cars Unlocked: 1/7", TextAt( garage, "Wall/Profile/Cars/Heading" ) );
+		Assert.Equal( "Perks Unlocked: 1/5", TextAt( garage, "Wall/Profile/Perks/Heading" ) );
+		Assert.Equal( "19.7%", TextAt( garage, "Wall/Profile/Overall" ) );
+
+		Record.Inventory.Add( new ItemInstance { ItemId = "Wheel 2", ItemInstanceId = "W2" } );
+		Bootstrap.Instance.PlayfabManager.RequestUserData();
+		Tap( garage, "Wall/Profile/Back" );
+		RunFor( 0.5f );
+		Tap( garage, "Wall/Garage/ProfileButton" );
+		RunFor( 0.5f );
+		Assert.Equal( "24.7%", TextAt( garage, "Wall/Profile/Overall" ) );
+	}
+}
