@@ -10,7 +10,6 @@ using Xunit;
 
 public class GarageTests : GameTest
 {
-
 	/// <summary>A named player who owns the cars (with the record set up further), in the main
 	/// menu with the garage screens open.</summary>
 	static GameObject OpenGarage( Action<PlayerRecord> setUp, params string[] models )
