@@ -42,6 +42,9 @@ namespace PlayFab.Server
 		/// <summary>While set, every login is refused (the client gets ServiceUnavailable).</summary>
 		public static bool RefuseLogins;
 
+		/// <summary>Title data values that replace the file's (a test's own call).</summary>
+		public static readonly Dictionary<string, string> TitleDataChanges = new Dictionary<string, string>();
+
 		static StandInServer()
 		{
 			EngineLoop.Resetting += () =>
@@ -50,6 +53,7 @@ namespace PlayFab.Server
 				s_file = null;
 				s_sessions.Clear();
 				RefuseLogins = false;
+				TitleDataChanges.Clear();
 			};
 		}
 
@@ -146,12 +150,18 @@ namespace PlayFab.Server
 
 		static Dictionary<string, string> TitleData()
 		{
-			return ((JObject)DataFile("TitleData.json")).Properties().ToDictionary(p => p.Name, p => AsText(p.Value));
+			Dictionary<string, string> data = ((JObject)DataFile("TitleData.json")).Properties().ToDictionary(p => p.Name, p => AsText(p.Value));
+			foreach (var kv in TitleDataChanges)
+			{
+				data[kv.Key] = kv.Value;
+			}
+			return data;
 		}
 
 		static string Title(string key)
 		{
-			return AsText(DataFile("TitleData.json")[key]);
+			string changed;
+			return TitleDataChanges.TryGetValue(key, out changed) ? changed : AsText(DataFile("TitleData.json")[key]);
 		}
 
 		/// <summary>Title data that only the server reads.</summary>
