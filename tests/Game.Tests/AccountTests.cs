@@ -69,6 +69,7 @@ public class AccountTests : GameTest
 	public void TrainingCompleteRefusesAShortNameWithoutAsking()
 	{
 		StartGame();
+		RunUntil( () => SceneManager.GetActiveScene().name == "tutorial", 5f, "tutorial scene" );
 		m_menu = Object.Instantiate( Resources.Load<GameObject>( "UI/TrainingComplete" ) );
 		Find( "NameEntry/Input" ).GetComponent<InputField>().text = "ab";
 		Press( "NameEntry/Submit" );
@@ -138,8 +139,6 @@ public class AccountTests : GameTest
 	{
 		StartInMenuScene( "Driver" );
 		OpenMenu();
-		RunUntil( () => Messages.CurrMsgStyle == "NewContent", 2f, "new content message" );
-		Press( "Messages/NewContent/Button" );
 		RunUntil( () => Messages.CurrMsgStyle == "News", 2f, "news message" );
 		Assert.Equal( "Welcome", TextOf( "Messages/News/Title" ) );
 		Press( "Messages/News/Button" );
@@ -147,6 +146,10 @@ public class AccountTests : GameTest
 		Assert.Empty( Bootstrap.Instance.PlayfabManager.m_unreadNews );
 		Assert.Equal( "", Messages.CurrMsgStyle );
 		NoExceptions();
+
+		RestartGame();
+		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu scene" );
+		Assert.Empty( Bootstrap.Instance.PlayfabManager.m_unreadNews );
 	}
 
 	[Fact]
@@ -163,7 +166,7 @@ public class AccountTests : GameTest
 		Press( "Wall/Settings/Sound" );
 		Assert.True( PersistentAudioSettings.MusicMuted );
 		Assert.True( PersistentAudioSettings.MixerMuted );
-		Assert.Equal( "UI/Sprites/MusicOff", Find( "Wall/Settings/Music/Icon" ).GetComponent<Image>().sprite.name );
+		Assert.Equal( "MusicOff", Find( "Wall/Settings/Music/Icon" ).GetComponent<Image>().sprite.name );
 
 		NotificationManager notifications = Bootstrap.Instance.NotificationManager;
 		Press( "Wall/Settings/Notifications" );
@@ -182,7 +185,7 @@ public class AccountTests : GameTest
 	{
 		StartInMenuScene( "Driver" );
 		MenuController menu = OpenMenu();
-		RunUntil( () => Messages.CurrMsgStyle == "NewContent", 2f, "new content message" );
+		RunUntil( () => Messages.CurrMsgStyle == "News", 2f, "news message" );
 		Messages.DismissMessage( true );
 
 		menu.KickOffRateMe();
