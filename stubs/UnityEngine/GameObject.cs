@@ -72,6 +72,7 @@ namespace UnityEngine
 			}
 			var c = (Component)Activator.CreateInstance( type, true );
 			c.m_gameObject = this;
+			Fields.FillDefaults( c );
 			m_components.Add( c );
 			if ( !m_isAsset ) EngineLoop.ComponentAdded( c );
 			return c;

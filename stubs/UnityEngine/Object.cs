@@ -87,6 +87,7 @@ namespace UnityEngine
 		{
 			var so = (ScriptableObject)Activator.CreateInstance( type, true );
 			so.name = "";
+			Fields.FillDefaults( so );
 			EngineLoop.SendNow( so, "Awake" );
 			EngineLoop.SendNow( so, "OnEnable" );
 			return so;

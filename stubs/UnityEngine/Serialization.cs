@@ -89,6 +89,28 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>As the engine's deserializer does: a serialized field left null gets an empty
+		/// string, array, list or a new instance of its serializable class.</summary>
+		internal static void FillDefaults( object obj, int depth = 0 )
+		{
+			if ( depth > 7 ) return;
+			foreach ( FieldInfo f in Serialized( obj.GetType() ) )
+			{
+				if ( IsStandIn( f.DeclaringType ) || f.GetValue( obj ) != null ) continue;
+				Type t = f.FieldType;
+				object value = null;
+				if ( t == typeof( string ) ) value = "";
+				else if ( t.IsArray ) value = Array.CreateInstance( t.GetElementType(), 0 );
+				else if ( t.IsGenericType && t.GetGenericTypeDefinition() == typeof( List<> ) ) value = Activator.CreateInstance( t );
+				else if ( t.IsClass && !typeof( Object ).IsAssignableFrom( t ) && SerializableType( t ) )
+				{
+					value = New( t );
+					FillDefaults( value, depth + 1 );
+				}
+				if ( value != null ) f.SetValue( obj, value );
+			}
+		}
+
 		internal static object New( Type t )
 		{
 			if ( t.IsValueType ) return Activator.CreateInstance( t );
@@ -125,6 +147,7 @@ namespace UnityEngine
 				var asset = (Object)Fields.New( t );
 				asset.name = System.IO.Path.GetFileName( path );
 				if ( o != null ) Populate( asset, o, ctx );
+				Fields.FillDefaults( asset );
 				foreach ( Action a in ctx.late ) a();
 				if ( asset is ScriptableObject ) EngineLoop.SendNow( asset, "OnEnable" );
 				return asset;
@@ -144,7 +167,7 @@ namespace UnityEngine
 				Type t = Fields.TypeByName( (string)c["type"] );
 				Component comp = go.AddComponent( t );
 				if ( comp is Behaviour b && c["enabled"] != null ) b.m_enabled = (bool)c["enabled"];
-				ctx.late.Add( () => Populate( comp, c, ctx ) );
+				ctx.late.Add( () => { Populate( comp, c, ctx ); Fields.FillDefaults( comp ); } );
 			}
 			foreach ( JObject child in ( o["children"] as JArray ?? new JArray() ).OfType<JObject>() )
 			{
