@@ -13,7 +13,7 @@ namespace UnityEngine
 	static class Fields
 	{
 		static readonly Dictionary<Type, FieldInfo[]> s_serialized = new Dictionary<Type, FieldInfo[]>();
-		static readonly Dictionary<Type, Type> s_byName = new Dictionary<Type, Type>();
+		static readonly Dictionary<string, Type> s_byName = new Dictionary<string, Type>();
 		static readonly Assembly s_stubs = typeof( Object ).Assembly;
 
 		internal static bool IsStandIn( Type t ) { return t.Assembly == s_stubs; }
@@ -64,23 +64,51 @@ namespace UnityEngine
 			return null;
 		}
 
+		/// <summary>A type of the game or its stand-ins by full or short name.</summary>
 		internal static Type TypeByName( string name )
 		{
-			foreach ( Assembly a in AppDomain.CurrentDomain.GetAssemblies() )
+			lock ( s_byName )
 			{
-				if ( a.IsDynamic ) continue;
-				Type t = a.GetType( name, false );
-				if ( t != null ) return t;
+				if ( s_byName.TryGetValue( name, out Type found ) ) return found;
+				foreach ( string dll in System.IO.Directory.GetFiles( AppContext.BaseDirectory, "*.dll" ) )
+					try { Assembly.Load( AssemblyName.GetAssemblyName( dll ) ); } catch ( Exception ) { }
+				Assembly[] ours = AppDomain.CurrentDomain.GetAssemblies()
+					.Where( a => !a.IsDynamic && ( a == s_stubs || a.GetReferencedAssemblies().Any( r => r.Name == s_stubs.GetName().Name ) ) ).ToArray();
+				found = ours.Select( a => a.GetType( name, false ) ).FirstOrDefault( t => t != null );
+				if ( found == null )
+					foreach ( Assembly a in ours )
+					{
+						Type[] types;
+						try { types = a.GetTypes(); } catch ( ReflectionTypeLoadException e ) { types = e.Types.Where( x => x != null ).ToArray(); }
+						found = types.FirstOrDefault( x => x.Name == name && typeof( Object ).IsAssignableFrom( x ) ) ?? types.FirstOrDefault( x => x.Name == name );
+						if ( found != null ) break;
+					}
+				if ( found == null ) throw new ArgumentException( "No type named " + name );
+				s_byName[name] = found;
+				return found;
 			}
-			foreach ( Assembly a in AppDomain.CurrentDomain.GetAssemblies() )
+		}
+
+		/// <summary>As the engine's deserializer does: a serialized field left null gets an empty
+		/// string, array, list or a new instance of its serializable class.</summary>
+		internal static void FillDefaults( object obj, int depth = 0 )
+		{
+			if ( depth > 7 ) return;
+			foreach ( FieldInfo f in Serialized( obj.GetType() ) )
 			{
-				if ( a.IsDynamic || a.FullName.StartsWith( "System" ) || a.FullName.StartsWith( "Microsoft" ) ) continue;
-				Type[] types;
-				try { types = a.GetTypes(); } catch ( ReflectionTypeLoadException e ) { types = e.Types.Where( x => x != null ).ToArray(); }
-				Type t = types.FirstOrDefault( x => x.Name == name && typeof( Object ).IsAssignableFrom( x ) ) ?? types.FirstOrDefault( x => x.Name == name );
-				if ( t != null ) return t;
+				if ( IsStandIn( f.DeclaringType ) || f.GetValue( obj ) != null ) continue;
+				Type t = f.FieldType;
+				object value = null;
+				if ( t == typeof( string ) ) value = "";
+				else if ( t.IsArray ) value = Array.CreateInstance( t.GetElementType(), 0 );
+				else if ( t.IsGenericType && t.GetGenericTypeDefinition() == typeof( List<> ) ) value = Activator.CreateInstance( t );
+				else if ( t.IsClass && !typeof( Object ).IsAssignableFrom( t ) && SerializableType( t ) )
+				{
+					value = New( t );
+					FillDefaults( value, depth + 1 );
+				}
+				if ( value != null ) f.SetValue( obj, value );
 			}
-			throw new ArgumentException( "No type named " + name );
 		}
 
 		internal static object New( Type t )
@@ -119,6 +147,7 @@ namespace UnityEngine
 				var asset = (Object)Fields.New( t );
 				asset.name = System.IO.Path.GetFileName( path );
 				if ( o != null ) Populate( asset, o, ctx );
+				Fields.FillDefaults( asset );
 				foreach ( Action a in ctx.late ) a();
 				if ( asset is ScriptableObject ) EngineLoop.SendNow( asset, "OnEnable" );
 				return asset;
@@ -138,7 +167,7 @@ namespace UnityEngine
 				Type t = Fields.TypeByName( (string)c["type"] );
 				Component comp = go.AddComponent( t );
 				if ( comp is Behaviour b && c["enabled"] != null ) b.m_enabled = (bool)c["enabled"];
-				ctx.late.Add( () => Populate( comp, c, ctx ) );
+				ctx.late.Add( () => { Populate( comp, c, ctx ); Fields.FillDefaults( comp ); } );
 			}
 			foreach ( JObject child in ( o["children"] as JArray ?? new JArray() ).OfType<JObject>() )
 			{
