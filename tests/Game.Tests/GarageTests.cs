@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using PlayFab.ClientModels;
 using PlayFab.Server;
 using UnityEngine;
@@ -19,7 +18,7 @@ public class GarageTests : GameTest
 		PlayerPrefs.SetInt( "News_welcome", 1 );
 		foreach ( string model in models ) StandInServer.GiveCar( PlayerId, model );
 		setUp?.Invoke( Record );
-		typeof( StandInServer ).GetMethod( "Save", BindingFlags.NonPublic | BindingFlags.Static ).Invoke( null, null );
+		StandInServer.Save();
 		RestartGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu" );
 		GameObject garage = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/Garage" ) );

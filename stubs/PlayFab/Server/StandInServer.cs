@@ -103,7 +103,8 @@ namespace PlayFab.Server
 			}
 		}
 
-		static void Save()
+		/// <summary>Writes the records to the data folder (also after a test's own change to a record).</summary>
+		public static void Save()
 		{
 			string text = JsonConvert.SerializeObject(Players, Formatting.Indented);
 			File.WriteAllText(s_file, text);
