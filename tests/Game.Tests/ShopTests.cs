@@ -22,10 +22,12 @@ public class ShopTests : GameTest
 
 	static PlayfabManager Playfab { get { return Bootstrap.Instance.PlayfabManager; } }
 
-	/// <summary>Starts as a car owner in the main menu and opens the shop part of it.</summary>
-	void OpenShop()
+	/// <summary>Starts as an owner of the given number of cars in the main menu and opens the shop part of it.</summary>
+	void OpenShop( int cars = 1 )
 	{
-		StartWithCar();
+		StartGame();
+		for ( int i = 0; i < cars; i++ ) StandInServer.GiveCar( PlayerId, "Compact1" );
+		RestartGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 10f, "main menu" );
 		m_shop = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/Shop" ) );
 		RunFor( 0.5f );
@@ -95,6 +97,20 @@ public class ShopTests : GameTest
 		Assert.Equal( 1f, Find<Image>( "Wall/Shop/Sedan/Locked/ProgressBar" ).fillAmount );
 		Assert.False( PlayerPrefs.HasKey( "UnlockCat_CHESTCARSedanV3" ) );
 		Assert.False( Shown( "Wall/Shop/Spotlight" ) );
+	}
+
+	[Fact]
+	public void CrateRefusedWithTheGarageFull()
+	{
+		OpenShop( 3 );
+		UICarSequence crate = Find<UICarSequence>( "Showroom/CarSequence" );
+		Find<UIShowroomController>( "Showroom" ).GoToShowroom( crate.gameObject );
+		crate.SetUpScreen( Resources.Load<CarCategoryProperties>( "Shop/Categories/Compact" ) );
+		Press( "Showroom/CarSequence/Menu/Buy" );
+		Assert.True( Shown( "Messages/NoSlots" ) );
+		RunFor( 0.5f );
+		Assert.Equal( 500, Record.Currencies["CN"] );
+		Assert.Equal( 3, Record.Inventory.Count( i => i.ItemId == "CAR" ) );
 	}
 
 	[Fact]
