@@ -103,6 +103,15 @@ namespace UnityEngine
 		{
 			MethodInfo m = FindMethod( target.GetType(), name );
 			if ( m == null ) return null;
+			if ( arg != null && m.GetParameters().Length == 0 )
+			{
+				for ( Type t = target.GetType(); t != null && t != typeof( object ); t = t.BaseType )
+				{
+					MethodInfo withArg = t.GetMethods( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly )
+						.FirstOrDefault( x => x.Name == name && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType( arg ) );
+					if ( withArg != null ) { m = withArg; break; }
+				}
+			}
 			try
 			{
 				return m.Invoke( target, m.GetParameters().Length == 1 ? new[] { arg } : null );

@@ -9,12 +9,33 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>( T0 arg0 );
 	public delegate void UnityAction<T0, T1>( T0 arg0, T1 arg1 );
 
+	public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
+
+	/// <summary>A call the editor wires: a target, a method and the argument of its mode.</summary>
 	[Serializable]
 	public class PersistentCall
 	{
 		public Object m_target;
 		public string m_methodName;
+		public PersistentListenerMode m_mode;
+		public Object m_objectArgument;
+		public int m_intArgument;
+		public float m_floatArgument;
 		public string m_stringArgument;
+		public bool m_boolArgument;
+
+		internal object Argument( object eventArgument )
+		{
+			switch ( m_mode )
+			{
+				case PersistentListenerMode.Object: return m_objectArgument;
+				case PersistentListenerMode.Int: return m_intArgument;
+				case PersistentListenerMode.Float: return m_floatArgument;
+				case PersistentListenerMode.String: return m_stringArgument;
+				case PersistentListenerMode.Bool: return m_boolArgument;
+				default: return eventArgument;
+			}
+		}
 	}
 
 	[Serializable]
@@ -31,8 +52,8 @@ namespace UnityEngine.Events
 			foreach ( PersistentCall call in m_persistentCalls.ToArray() )
 			{
 				if ( call.m_target == null ) continue;
-				if ( call.m_target is GameObject go ) go.SendMessage( call.m_methodName, call.m_stringArgument ?? arg );
-				else EngineLoop.SendNow( call.m_target, call.m_methodName, call.m_stringArgument ?? arg );
+				if ( call.m_target is GameObject go ) go.SendMessage( call.m_methodName, call.Argument( arg ) );
+				else EngineLoop.SendNow( call.m_target, call.m_methodName, call.Argument( arg ) );
 			}
 		}
 	}

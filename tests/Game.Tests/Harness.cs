@@ -39,6 +39,8 @@ public abstract class GameTest : IDisposable
 	{
 		var events = (System.Collections.IDictionary)typeof( GlobalEvents ).GetField( "m_events", BindingFlags.NonPublic | BindingFlags.Static ).GetValue( null );
 		events.Clear();
+		// The billing service lives in Purchaser's statics for the whole process.
+		foreach ( FieldInfo f in typeof( Purchaser ).GetFields( BindingFlags.NonPublic | BindingFlags.Static ) ) f.SetValue( null, null );
 	}
 
 	/// <summary>Runs frames until the condition holds; fails after the given game seconds.</summary>

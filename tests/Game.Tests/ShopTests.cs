@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using PlayFab.Server;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -10,15 +9,6 @@ using Xunit;
 public class ShopTests : GameTest
 {
 	GameObject m_shop;
-
-	/// <summary>The billing service is kept across scenes in Purchaser's statics: a restarted game starts without it.</summary>
-	static ShopTests()
-	{
-		EngineLoop.Resetting += () =>
-		{
-			foreach ( FieldInfo f in typeof( Purchaser ).GetFields( BindingFlags.NonPublic | BindingFlags.Static ) ) f.SetValue( null, null );
-		};
-	}
 
 	static PlayfabManager Playfab { get { return Bootstrap.Instance.PlayfabManager; } }
 
