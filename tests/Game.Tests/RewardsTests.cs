@@ -275,6 +275,32 @@ public class RewardsTests : GameTest
 		Assert.Equal( "300", rows.GetChild( 1 ).Find( "Score" ).GetComponent<Text>().text );
 	}
 
+	static string GemRush( double startDays, double endDays )
+	{
+		Func<double, string> date = days => DateTime.UtcNow.AddDays( days ).ToString( "yyyy-MM-ddTHH:mm:ss" );
+		return "[{\"startDate\":\"" + date( startDays ) + "\",\"endDate\":\"" + date( endDays ) + "\",\"title\":{\"English\":\"Gem Rush\"},"
+			+ "\"desc\":{\"English\":\"More gems\"},\"image\":\"\",\"color\":\"00FF88\",\"gameChanges\":{\"DailyGems\":8}}]";
+	}
+
+	[Fact]
+	public void GemRushRaisesTheDailyGemCapOnlyWhileRunning()
+	{
+		StandInServer.TitleDataChanges["TimedEvents"] = GemRush( 1.5, 3 );
+		StartGame();
+		PlayfabManager playfab = Bootstrap.Instance.PlayfabManager;
+		TimedEventsManager events = Bootstrap.Instance.TimedEventsManager;
+		Assert.False( events.CurrentEvent.IsActive );
+		Assert.Matches( @"^Starts in 1 day 11h 59m \d\ds$", events.CurrentEvent.TimeString() );
+		Assert.Equal( 5, playfab.MaxDailyGems );
+
+		StandInServer.TitleDataChanges["TimedEvents"] = GemRush( -1, 0.5 );
+		playfab.RequestTitleData();
+		RunUntil( () => events.CurrentEvent.IsActive, 2f, "running gem rush" );
+		Assert.Equal( 8, playfab.MaxDailyGems );
+		Assert.Matches( @"^Ends in 11:59:\d\d$", events.CurrentEvent.TimeString() );
+		Assert.False( events.CurrentEvent.IsTournament );
+	}
+
 	[Fact]
 	public void SmashEventsListTheCombosFoundBefore()
 	{
