@@ -88,11 +88,12 @@ public static class TouchInput
 	}
 
 	/// <summary>
-	/// Screen pixels from where the touch went down to where it is.
+	/// Inches on the screen from where the touch went down to where it is, so the tap and swipe
+	/// limits of the car's input settings hold on any screen.
 	/// </summary>
 	public static Vector2 DistanceMoved
 	{
-		get { Refresh(); return s_position - s_startPosition; }
+		get { Refresh(); return (s_position - s_startPosition) / Screen.dpi; }
 	}
 
 	public static int NumOfTouches

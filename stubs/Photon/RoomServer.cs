@@ -47,6 +47,13 @@ namespace PhotonStandIn
 
 		public static int ViewIDOf( int actor ) { return actor * ViewIDsPerActor + 1; }
 
+		/// <summary>For a test playing the game server's part: sends the client in a room an event
+		/// from the given actor (0: the server).</summary>
+		public static void Send( byte code, object content, int sender = 0 )
+		{
+			if ( PhotonNetwork.inRoom ) PhotonNetwork.Send( code, content, sender );
+		}
+
 		/// <summary>Null when the values are accepted, otherwise the reason for refusing.</summary>
 		internal static string Authenticate( AuthenticationValues auth )
 		{
