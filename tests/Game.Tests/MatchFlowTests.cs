@@ -28,4 +28,27 @@ public class MatchFlowTests : GameTest
 		Assert.Equal( "67% Legendary", legendary.text );
 		Assert.Equal( "650", price.text );
 	}
+
+	[Fact]
+	public void DebugServerSelectPointsTheRoomManagerAtTheCheckedServerAndRoom()
+	{
+		StartWithCar();
+		RunFor( 1f );
+		Transform select = Load<UIDebugServerSelect>( "UI/DebugServerSelect" ).transform;
+		RunFor( 0.1f );
+		select.Find( "Master/Custom/Address" ).GetComponent<InputField>().text = "devhost";
+		select.Find( "Master/Custom" ).GetComponent<Button>().Press();
+		select.Find( "RoomName" ).GetComponent<InputField>().text = "room-1";
+		select.Find( "Rooms/Private" ).GetComponent<Button>().Press();
+		Assert.False( select.Find( "Rooms/Best/Checked" ).gameObject.activeSelf );
+		select.Find( "Apply" ).GetComponent<Button>().Press();
+
+		PhotonManager photon = Bootstrap.Instance.PhotonManager;
+		Assert.Equal( PhotonManager.DebugRoomMode.CreatePrivate, photon.JoinMode );
+		Assert.Equal( "room-1", photon.RoomName );
+		RunFor( 0.5f );
+		photon.JoinGame();
+		RunUntil( () => PhotonNetwork.inRoom, 2f, "private room" );
+		Assert.StartsWith( "devhost:", PhotonNetwork.ServerAddress );
+	}
 }
