@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -7,6 +9,79 @@ public class MatchFlowTests : GameTest
 	static T Load<T>( string path ) where T : Component
 	{
 		return Object.Instantiate( Resources.Load<GameObject>( path ) ).GetComponent<T>();
+	}
+
+	/// <summary>A new player's start, then the tutorial scene's objects built from their prefab.</summary>
+	static GameObject StartTutorial()
+	{
+		StartGame();
+		RunUntil( () => SceneManager.GetActiveScene().name == "tutorial", 5f, "tutorial scene" );
+		GameObject tutorial = Object.Instantiate( Resources.Load<GameObject>( "Game/Tutorial" ) );
+		RunFor( 0.2f );
+		return tutorial;
+	}
+
+	static bool Active( GameObject root, string path ) { return root.transform.Find( path ).gameObject.activeInHierarchy; }
+
+	/// <summary>Picks a club in the tutorial's pop-up: the club button's call, then the join button.</summary>
+	static void JoinClub( GameObject tutorial, int club )
+	{
+		tutorial.GetComponentInChildren<UISelectClubBonus>().SelectClub( club );
+		tutorial.transform.Find( "Popups/ClubSelect/Window/Join/Button" ).GetComponent<Button3D>().FireEvents();
+	}
+
+	[Fact]
+	public void TutorialRunsItsMessagesToTheEndAndLeavesForTheMenu()
+	{
+		GameObject tutorial = StartTutorial();
+		UITutorialMessagesManager messages = Game.Instance.m_tutorialMessagesManager;
+		JoinClub( tutorial, 1 );
+		RunUntil( () => Active( tutorial, "TutorialMessages/Welcome" ), 2f, "welcome" );
+		RunUntil( () => Active( tutorial, "TutorialMessages/Boost" ), 6f, "boost message" );
+		tutorial.transform.Find( "HUD/Boost/Holder/Button" ).GetComponent<Button3D>().FireEvents();
+		RunUntil( () => Active( tutorial, "TutorialMessages/Smash" ), 3f, "smash message" );
+		Car.LocalPlayerCar.AddScore( 20, Car.ScoreSource.Smashable );
+		RunFor( 1f );
+		Assert.True( Active( tutorial, "TutorialMessages/Smash" ) );
+		Car.LocalPlayerCar.AddScore( 20, Car.ScoreSource.Smashable );
+		RunUntil( () => Car.LocalPlayerCar.NextTokenReady, 9f, "tutorial token" );
+		messages.RespondToToken();
+		RunUntil( () => Active( tutorial, "TutorialMessages/Shop" ), 5f, "shop message" );
+		messages.RespondToShopEnter();
+		RunFor( 1f );
+		messages.RespondToShopExit();
+		RunUntil( () => Active( tutorial, "TutorialMessages/Shoot" ), 5f, "shoot message" );
+		for ( int shot = 0; shot < 3; shot++ ) messages.RespondToShoot();
+		Car.LocalPlayerCar.AddScore( 100, Car.ScoreSource.Smashable );
+		RunUntil( () => Active( tutorial, "Popups/TrainingComplete" ), 8f, "training complete" );
+		Assert.False( Car.LocalPlayerCar.InputEnabled );
+
+		tutorial.transform.Find( "Popups/TrainingComplete/AllDone/Next" ).GetComponent<Button>().Press();
+		tutorial.transform.Find( "Popups/TrainingComplete/NameEntry/Field" ).GetComponent<InputField>().text = "Rookie";
+		tutorial.transform.Find( "Popups/TrainingComplete/NameEntry/Submit" ).GetComponent<Button>().Press();
+		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu" );
+		Assert.Equal( "Rookie", Record.DisplayName );
+		Assert.Equal( 1, Bootstrap.Instance.m_tutorialJoinTeam );
+	}
+
+	[Fact]
+	public void TutorialAIRankWithThePlayerOnTheLeaderboard()
+	{
+		GameObject tutorial = StartTutorial();
+		JoinClub( tutorial, 2 );
+		RunFor( 0.1f );
+		Assert.Equal( 2, Car.LocalPlayerCar.m_carDefinition.m_team );
+		Car[] ai = Car.m_allCarsList.Where( c => c.IsAI ).OrderBy( c => c.NetworkViewID ).ToArray();
+		Assert.Equal( new[] { "Driver 1", "Driver 2" }, ai.Select( c => c.Nickname ) );
+		RunFor( 1.6f );
+		Assert.Equal( new[] { 1, 2 }, ai.Select( c => c.LeaderboardPosition ) );
+		Assert.Equal( 3, Car.LocalPlayerCar.LeaderboardPosition );
+
+		Car.LocalPlayerCar.AddScore( 45, Car.ScoreSource.Smashable );
+		RunFor( 1.6f );
+		Assert.Equal( 2, Car.LocalPlayerCar.LeaderboardPosition );
+		Assert.Equal( "2", tutorial.transform.Find( "HUD/Leaderboard/Position" ).GetComponent<Text>().text );
+		Assert.Equal( "Driver 1", tutorial.transform.Find( "HUD/Leaderboard/Row1/Name" ).GetComponent<Text>().text );
 	}
 
 	[Fact]
