@@ -61,7 +61,17 @@ public class MatchFlowTests : GameTest
 		tutorial.transform.Find( "Popups/TrainingComplete/NameEntry/Submit" ).GetComponent<Button>().Press();
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu" );
 		Assert.Equal( "Rookie", Record.DisplayName );
-		Assert.Equal( 1, Bootstrap.Instance.m_tutorialJoinTeam );
+
+		GameObject menu = Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) );
+		RunFor( 0.1f );
+		Assert.True( Active( menu, "Showroom/EndOfTutorial" ) );
+		menu.GetComponentInChildren<UISelectACar>().SelectCar( 1 );
+		RunUntil( () => Bootstrap.Instance.PlayfabManager.DoneTutorial, 3f, "tutorial finished" );
+		Assert.Equal( "Compact2", Bootstrap.Instance.InventoryManager.CurrentCar.m_carMakeAndModel.name );
+		Assert.Equal( Record.ReadOnlyData["SelectedCar"], Bootstrap.Instance.InventoryManager.CurrentCar.m_playfabID );
+		RunFor( 0.5f );
+		Assert.False( Active( menu, "Showroom/EndOfTutorial" ) );
+		Assert.DoesNotContain( Log, l => l.StartsWith( "Exception" ) );
 	}
 
 	[Fact]
