@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using PhotonStandIn;
+using PlayFab.Server;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -8,7 +11,7 @@ public class MatchFlowTests : GameTest
 {
 	static T Load<T>( string path ) where T : Component
 	{
-		return Object.Instantiate( Resources.Load<GameObject>( path ) ).GetComponent<T>();
+		return UnityEngine.Object.Instantiate( Resources.Load<GameObject>( path ) ).GetComponent<T>();
 	}
 
 	/// <summary>A new player's start, then the tutorial scene's objects built from their prefab.</summary>
@@ -16,29 +19,57 @@ public class MatchFlowTests : GameTest
 	{
 		StartGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "tutorial", 5f, "tutorial scene" );
-		GameObject tutorial = Object.Instantiate( Resources.Load<GameObject>( "Game/Tutorial" ) );
+		GameObject tutorial = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "Game/Tutorial" ) );
 		RunFor( 0.2f );
 		return tutorial;
 	}
 
 	static bool Active( GameObject root, string path ) { return root.transform.Find( path ).gameObject.activeInHierarchy; }
 
-	/// <summary>Picks a club in the tutorial's pop-up: the club button's call, then the join button.</summary>
-	static void JoinClub( GameObject tutorial, int club )
+	static void Tap( GameObject root, string button ) { root.transform.Find( button ).GetComponent<Button3D>().FireEvents(); }
+
+	/// <summary>Taps a club, then the join button, in the club pop-up.</summary>
+	static void JoinClub( GameObject root, string club )
 	{
-		tutorial.GetComponentInChildren<UISelectClubBonus>().SelectClub( club );
-		tutorial.transform.Find( "Popups/ClubSelect/Window/Join/Button" ).GetComponent<Button3D>().FireEvents();
+		Tap( root, "Popups/ClubSelect/Window/Clubs/" + club + "/Button" );
+		Tap( root, "Popups/ClubSelect/Window/Join/Button" );
 	}
+
+	/// <summary>A named player with a car presses play; the game scene's objects are built from their
+	/// prefab. The action runs once the game object has started, before the room's queued events.</summary>
+	static GameObject JoinMatch( bool admin = false, Action beforeSpawn = null )
+	{
+		StartGame();
+		Record.DisplayName = "Racer";
+		if ( admin ) Record.ReadOnlyData["Admin"] = "true";
+		StandInServer.GiveCar( PlayerId, "Compact1" );
+		RestartGame();
+		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu scene" );
+		Bootstrap.Instance.PhotonManager.JoinGame();
+		RunUntil( () => SceneManager.GetActiveScene().name == "game", 5f, "game scene" );
+		GameObject game = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "Game/Game" ) );
+		EngineLoop.Step();
+		if ( beforeSpawn != null ) beforeSpawn();
+		RunUntil( () => Car.LocalPlayerCar != null && Car.LocalPlayerCar.gameObject.activeSelf && Car.LocalPlayerCar.IsReady, 5f, "local car" );
+		return game;
+	}
+
+	/// <summary>An event from the room server, as the room library hands it to the game.</summary>
+	static void ServerSends( byte code, object content, int sender = 0 ) { PhotonNetwork.OnEventCall( code, content, sender ); }
+
+	static object[] Raised( byte code ) { return RoomServer.Received.Where( e => e.Code == code ).Select( e => e.Content ).ToArray(); }
+
+	static string TextOf( GameObject root, string path ) { return root.transform.Find( path ).GetComponent<Text>().text; }
 
 	[Fact]
 	public void TutorialRunsItsMessagesToTheEndAndLeavesForTheMenu()
 	{
 		GameObject tutorial = StartTutorial();
 		UITutorialMessagesManager messages = Game.Instance.m_tutorialMessagesManager;
-		JoinClub( tutorial, 1 );
+		JoinClub( tutorial, "Blues" );
 		RunUntil( () => Active( tutorial, "TutorialMessages/Welcome" ), 2f, "welcome" );
 		RunUntil( () => Active( tutorial, "TutorialMessages/Boost" ), 6f, "boost message" );
-		tutorial.transform.Find( "HUD/Boost/Holder/Button" ).GetComponent<Button3D>().FireEvents();
+		Tap( tutorial, "HUD/Boost/Holder/Button" );
 		RunUntil( () => Active( tutorial, "TutorialMessages/Smash" ), 3f, "smash message" );
 		Car.LocalPlayerCar.AddScore( 20, Car.ScoreSource.Smashable );
 		RunFor( 1f );
@@ -62,10 +93,10 @@ public class MatchFlowTests : GameTest
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu" );
 		Assert.Equal( "Rookie", Record.DisplayName );
 
-		GameObject menu = Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) );
+		GameObject menu = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) );
 		RunFor( 0.1f );
 		Assert.True( Active( menu, "Showroom/EndOfTutorial" ) );
-		menu.GetComponentInChildren<UISelectACar>().SelectCar( 1 );
+		menu.transform.Find( "Showroom/EndOfTutorial/Choose1" ).GetComponent<Button>().Press();
 		RunUntil( () => Bootstrap.Instance.PlayfabManager.DoneTutorial, 3f, "tutorial finished" );
 		Assert.Equal( "Compact2", Bootstrap.Instance.InventoryManager.CurrentCar.m_carMakeAndModel.name );
 		Assert.Equal( Record.ReadOnlyData["SelectedCar"], Bootstrap.Instance.InventoryManager.CurrentCar.m_playfabID );
@@ -78,7 +109,7 @@ public class MatchFlowTests : GameTest
 	public void TutorialAIRankWithThePlayerOnTheLeaderboard()
 	{
 		GameObject tutorial = StartTutorial();
-		JoinClub( tutorial, 2 );
+		JoinClub( tutorial, "Greens" );
 		RunFor( 0.1f );
 		Assert.Equal( 2, Car.LocalPlayerCar.m_carDefinition.m_team );
 		Car[] ai = Car.m_allCarsList.Where( c => c.IsAI ).OrderBy( c => c.NetworkViewID ).ToArray();
@@ -92,6 +123,133 @@ public class MatchFlowTests : GameTest
 		Assert.Equal( 2, Car.LocalPlayerCar.LeaderboardPosition );
 		Assert.Equal( "2", tutorial.transform.Find( "HUD/Leaderboard/Position" ).GetComponent<Text>().text );
 		Assert.Equal( "Driver 1", tutorial.transform.Find( "HUD/Leaderboard/Row1/Name" ).GetComponent<Text>().text );
+	}
+
+	[Fact]
+	public void RaceLapsKeepTheBestTimeAndAWrongCheckpointOrATimeoutEndsTheRace()
+	{
+		GameObject game = JoinMatch();
+		RacingCheckpoint[] track = Load<Transform>( "Game/RaceTrack" ).GetComponentsInChildren<RacingCheckpoint>();
+		Collider car = Car.LocalPlayerCar.GetComponent<Collider>();
+		RaceManager race = Game.Instance.RaceManager;
+		foreach ( float legTime in new[] { 1.5f, 1f, 2f } )
+		{
+			foreach ( int checkpoint in new[] { 0, 3, 2, 1 } )
+			{
+				track[checkpoint].OnTriggerEnter( car );
+				RunFor( legTime );
+			}
+		}
+		track[0].OnTriggerEnter( car );
+		RunFor( 0.1f );
+		float[] laps = Raised( 73 ).Cast<float>().ToArray();
+		Assert.Equal( 3, laps.Length );
+		Assert.InRange( laps[1], 4f, 4.2f );
+		Assert.Equal( Mathf.Floor( laps[1] * 100f ) / 100f, Bootstrap.Instance.PlayfabManager.GetBestRaceTime(), 3 );
+		Assert.Equal( "Best: " + RaceManager.FormatTime( Bootstrap.Instance.PlayfabManager.GetBestRaceTime() ), TextOf( game, "HUD/Race/Panel/Best" ) );
+		Assert.Equal( new object[] { 0, 3, 2, 1, 3, 2, 1, 3, 2, 1 }, Raised( 74 ) );
+
+		track[2].OnTriggerEnter( car );
+		RunFor( 0.1f );
+		Assert.Null( race.CurrentCheckpoint );
+		Assert.Single( Raised( 72 ) );
+		track[0].OnTriggerEnter( car );
+		RunFor( 10.5f );
+		Assert.Null( race.CurrentCheckpoint );
+		Assert.Equal( 2, Raised( 72 ).Length );
+		Assert.False( Active( game, "HUD/Race/Panel" ) );
+	}
+
+	[Fact]
+	public void AIRequestedFromTheRoomServerDriveLocallyWhenItSpawnsThem()
+	{
+		JoinMatch();
+		Game.Instance.AIManager.CreateAIPlayers( 2, Car.AIBehaviour.DriveAndShoot );
+		RunFor( 1.1f );
+		string[] requests = Raised( 98 ).Cast<string>().ToArray();
+		Assert.Equal( 2, requests.Length );
+		for ( int i = 0; i < requests.Length; i++ )
+			ServerSends( 98, requests[i].TrimEnd( '}' ) + ",\"AI_ID\":" + ( 1002 + i ) + ",\"AI_X\":10,\"AI_Y\":0,\"AI_Z\":5}", PhotonNetwork.player.ID );
+		Car ai = Car.GetByViewID( 1003 );
+		Assert.True( ai.IsAI && ai.IsLocal );
+		Assert.Equal( new Vector3( 10, 0, 5 ), ai.transform.position );
+		RunFor( 1f );
+		Assert.NotEqual( new Vector3( 10, 0, 5 ), ai.transform.position );
+	}
+
+	[Fact]
+	public void ClubPickShowsTheBonusAndTheFullClubAndJoinsTheChosenOne()
+	{
+		GameObject game = JoinMatch( beforeSpawn: () => ServerSends( 26, new[] { 1, 5, 0, 0, 2, 0, 0, 10, 20, 30 } ) );
+		Assert.True( Active( game, "Popups/ClubSelect/Window" ) );
+		Assert.Equal( "Greens Start Bonus", TextOf( game, "Popups/ClubSelect/Window/Heading" ) );
+		Assert.True( Active( game, "Popups/ClubSelect/Window/Clubs/Blues/FullTag" ) );
+		Assert.Equal( new[] { "5 Tokens" }, game.GetComponentsInChildren<UIBonusTab>().Select( t => t.m_text.text ) );
+
+		Tap( game, "Popups/ClubSelect/Window/Clubs/Greens/Button" );
+		Assert.Equal( "Join Greens", TextOf( game, "Popups/ClubSelect/Window/Join/Button/Visual/Text" ) );
+		Assert.True( Active( game, "Popups/ClubSelect/Window/StartBonus" ) );
+		Tap( game, "Popups/ClubSelect/Window/Join/Button" );
+		RunFor( 0.5f );
+		Assert.False( Active( game, "Popups/ClubSelect/Window" ) );
+		Assert.Equal( new object[] { 2 }, Raised( 59 ) );
+		Assert.Equal( "2", Record.Inventory.Single( i => i.ItemId == "CAR" ).CustomData["Custom"].Split( ',' )[7] );
+	}
+
+	[Fact]
+	public void ResultsScreenCountsTheMatchAndPaysTheMissionCoinsAndXP()
+	{
+		JoinMatch();
+		int me = Car.LocalPlayerCar.NetworkViewID;
+		ServerSends( 31, new object[] { 1, 0 } );
+		ServerSends( 7, new[] { me, 850, 1, 0, 1, 0, 1, 1, 0, 1, 3, 8 } );
+		Assert.Equal( new[] { "Points", "XP", "MostKills", "MostTokens", "Revenge" }, Bootstrap.Instance.RewardManager.m_rewardsToGive.Select( r => r.m_reward.name ) );
+		ServerSends( 2, new object[] { me, 0, new int[0], 850, 0f, 0f, 0f, 1, true, 120, 0, 90, 10 } );
+		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 15f, "main menu after the match" );
+
+		GameObject menu = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) );
+		RunFor( 0.1f );
+		UIResultsScreen2 results = menu.GetComponentInChildren<UIResultsScreen2>();
+		int coins = Bootstrap.Instance.PlayfabManager.GetCurrency( "CN" );
+		results.StartAnimating();
+		RunUntil( () => Active( menu, "Showroom/Results/MissionNext" ), 2f, "mission reward button" );
+		int missionReward = Bootstrap.Instance.MissionManager.CompletedMission.RewardAmount;
+		results.PressNext();
+		RunUntil( () => Active( menu, "Showroom/Results/Next" ), 10f, "next button" );
+		Assert.Equal( coins + missionReward, Bootstrap.Instance.PlayfabManager.GetCurrency( "CN" ) );
+		Assert.Equal( "850", TextOf( menu, "Showroom/Results/Main/Points" ) );
+		Assert.Equal( "+120", TextOf( menu, "Showroom/Results/Main/Currency/Coins" ) );
+		Assert.Equal( "+90", TextOf( menu, "Showroom/Results/Main/Currency/XP" ) );
+		Assert.Equal( "You Wrecked Yourself!", TextOf( menu, "Showroom/Results/Main/Wrecked" ) );
+		results.PressNext();
+		RunFor( 1f );
+		Assert.Equal( coins + missionReward + 120, Bootstrap.Instance.PlayfabManager.GetCurrency( "CN" ) );
+		Assert.Equal( 1, Bootstrap.Instance.PlayfabManager.XPLevel );
+		Assert.Empty( Bootstrap.Instance.RewardManager.m_rewardsToGive );
+		Assert.False( Active( menu, "Showroom/Results" ) );
+	}
+
+	[Fact]
+	public void DebugPanelsRestyleTheCarUploadItAndSendTheSmashableCheckForAdmins()
+	{
+		GameObject game = JoinMatch( admin: true );
+		Transform panel = Load<Transform>( "UI/DebugPersonalize" );
+		foreach ( string button in new[] { "Wheel", "Decal", "Suspension", "Upload" } )
+			panel.Find( button ).GetComponent<Button>().Press();
+		RunFor( 0.5f );
+		CarInstanceDefinition car = Bootstrap.Instance.InventoryManager.CurrentCar;
+		Assert.Equal( new[] { 1, 0, 1 }, new[] { car.m_wheels, car.m_decal, car.m_suspension } );
+		Assert.Equal( 2, Record.Inventory.Count( i => i.ItemId == "CAR" ) );
+
+		Button smash = Load<Button>( "UI/DebugSmashables" );
+		for ( int tap = 0; tap < 4; tap++ ) smash.Press();
+		RunFor( 0.6f );
+		smash.Press();
+		RunFor( 0.1f );
+		Assert.Empty( Raised( 106 ) );
+		for ( int tap = 0; tap < 4; tap++ ) smash.Press();
+		RunFor( 0.1f );
+		Assert.Single( Raised( 106 ) );
 	}
 
 	[Fact]
