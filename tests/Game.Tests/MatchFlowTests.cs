@@ -121,8 +121,8 @@ public class MatchFlowTests : GameTest
 		Car.LocalPlayerCar.AddScore( 45, Car.ScoreSource.Smashable );
 		RunFor( 1.6f );
 		Assert.Equal( 2, Car.LocalPlayerCar.LeaderboardPosition );
-		Assert.Equal( "2", tutorial.transform.Find( "HUD/Leaderboard/Position" ).GetComponent<Text>().text );
-		Assert.Equal( "Driver 1", tutorial.transform.Find( "HUD/Leaderboard/Row1/Name" ).GetComponent<Text>().text );
+		Assert.Equal( "2", TextOf( tutorial, "HUD/Leaderboard/Position" ) );
+		Assert.Equal( "Driver 1", TextOf( tutorial, "HUD/Leaderboard/Row1/Name" ) );
 	}
 
 	[Fact]
@@ -232,7 +232,7 @@ public class MatchFlowTests : GameTest
 	[Fact]
 	public void DebugPanelsRestyleTheCarUploadItAndSendTheSmashableCheckForAdmins()
 	{
-		GameObject game = JoinMatch( admin: true );
+		JoinMatch( admin: true );
 		Transform panel = Load<Transform>( "UI/DebugPersonalize" );
 		foreach ( string button in new[] { "Wheel", "Decal", "Suspension", "Upload" } )
 			panel.Find( button ).GetComponent<Button>().Press();
