@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using PlayFab.Server;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -299,6 +300,30 @@ public class RewardsTests : GameTest
 		Assert.Equal( 8, playfab.MaxDailyGems );
 		Assert.Matches( @"^Ends in 11:59:\d\d$", events.CurrentEvent.TimeString() );
 		Assert.False( events.CurrentEvent.IsTournament );
+	}
+
+	[Fact]
+	public void ComboStreakIsSavedAndSent()
+	{
+		StartWithCar( r => { } );
+		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu scene" );
+		Bootstrap.Instance.PhotonManager.JoinGame();
+		RunUntil( () => SceneManager.GetActiveScene().name == "game", 5f, "game scene" );
+		UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "Game/Game" ) );
+		RunUntil( () => Game.Instance != null, 5f, "game" );
+
+		ComboManager combos = Bootstrap.Instance.ComboManager;
+		for ( int id = 1; id <= 4; id++ )
+		{
+			combos.AddCombo( "smashable", id );
+		}
+		combos.AddCombo( "smashable", 4 );
+		RunFor( 0.1f );
+		Assert.Equal( "", PlayerPrefs.GetString( ComboManager.COMBO_SAVE_KEY ) );
+		combos.AddCombo( "smashable", 5 );
+		Assert.Equal( "S5", PlayerPrefs.GetString( ComboManager.COMBO_SAVE_KEY ) );
+		RunFor( 0.1f );
+		Assert.Equal( "S5", Record.UserData["Combo"] );
 	}
 
 	[Fact]
