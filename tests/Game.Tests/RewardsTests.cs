@@ -132,7 +132,7 @@ public class RewardsTests : GameTest
 	[Fact]
 	public void FirstGiftIsDueFiveMinutesAfterLeavingTheShowroomAndKeepsItsTime()
 	{
-		StartWithCar( r => { } );
+		StartWithCar();
 		DailyRewardManager gifts = Bootstrap.Instance.DailyRewardManager;
 		Assert.False( gifts.NextRewardReadyNow );
 		Screen( "DailyGift" ).Find( "Menu" ).GetComponent<MenuController>().ExitShowroom();
@@ -305,7 +305,7 @@ public class RewardsTests : GameTest
 	[Fact]
 	public void ComboStreakIsSavedAndSent()
 	{
-		StartWithCar( r => { } );
+		StartWithCar();
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu scene" );
 		Bootstrap.Instance.PhotonManager.JoinGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "game", 5f, "game scene" );
