@@ -10,7 +10,7 @@ using Xunit;
 public class GarageTests : GameTest
 {
 	/// <summary>A named player who owns the cars (with the record set up further), in the main
-	/// menu with the garage screens open.</summary>
+	/// menu turned to the garage.</summary>
 	static GameObject OpenGarage( Action<PlayerRecord> setUp, params string[] models )
 	{
 		StartGame();
@@ -21,7 +21,9 @@ public class GarageTests : GameTest
 		StandInServer.Save();
 		RestartGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu" );
-		GameObject garage = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/Garage" ) );
+		GameObject garage = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) );
+		RunFor( 0.5f );
+		Tap( garage, "Wall/Home/Garage" );
 		RunFor( 0.5f );
 		return garage;
 	}
@@ -86,7 +88,7 @@ public class GarageTests : GameTest
 	{
 		GameObject garage = OpenGarage( null, "Compact1" );
 		UIShowroomController showrooms = garage.GetComponentInChildren<UIShowroomController>();
-		GameObject showroom = garage.transform.Find( "Showrooms/TuneUp" ).gameObject;
+		GameObject showroom = garage.transform.Find( "Showroom/TuneUp" ).gameObject;
 		showrooms.GoToShowroom( showroom );
 		RunFor( 0.5f );
 
