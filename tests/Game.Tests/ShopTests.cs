@@ -12,15 +12,17 @@ public class ShopTests : GameTest
 
 	static PlayfabManager Playfab { get { return Bootstrap.Instance.PlayfabManager; } }
 
-	/// <summary>Starts as an owner of the given number of cars in the main menu and opens the shop part of it.</summary>
+	/// <summary>Starts as an owner of the given number of cars in the main menu and turns it to the shop.</summary>
 	void OpenShop( int cars = 1 )
 	{
 		StartGame();
 		for ( int i = 0; i < cars; i++ ) StandInServer.GiveCar( PlayerId, "Compact1" );
 		RestartGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 10f, "main menu" );
-		m_shop = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/Shop" ) );
+		m_shop = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) );
 		RunFor( 0.5f );
+		Press( "Wall/Home/Shop" );
+		RunFor( 1f );
 	}
 
 	GameObject Find( string path ) { return m_shop.transform.Find( path ).gameObject; }
@@ -31,6 +33,7 @@ public class ShopTests : GameTest
 	void Press( string path )
 	{
 		Button3D button = Find<Button3D>( path );
+		if ( button == null ) { Find<Button>( path ).Press(); return; }
 		button.OnPointerDown( null );
 		button.OnPointerUp( null );
 	}
