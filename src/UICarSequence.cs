@@ -173,12 +173,13 @@ public class UICarSequence : MonoBehaviour
     }
 
     /// <summary>
-    /// Makes the car on show the current car, then leaves the showroom.
+    /// Leaves the showroom, which brings the car stand back, then makes the car on show the
+    /// current car there.
     /// </summary>
     public void Drive()
     {
-        m_switchCars.SwitchCar(m_car);
         Continue();
+        m_switchCars.SwitchCar(m_car);
     }
 
     public void Continue()

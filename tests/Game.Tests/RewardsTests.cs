@@ -39,6 +39,16 @@ public class RewardsTests : GameTest
 		return screen.transform;
 	}
 
+	/// <summary>The main menu with its daily gift showroom brought up.</summary>
+	protected static Transform GiftScreen()
+	{
+		Transform menu = Screen( "MainMenu" );
+		Transform gift = menu.Find( "Showroom/DailyGift" );
+		menu.GetComponent<MenuController>().m_showroomController.GoToShowroom( gift.gameObject );
+		RunFor( 0.1f );
+		return gift;
+	}
+
 	protected static void Press( Transform screen, string button )
 	{
 		screen.Find( button ).GetComponent<Button>().Press();
@@ -57,7 +67,7 @@ public class RewardsTests : GameTest
 	/// <summary>Opens the daily gift and runs until the spinner has landed on the claimed gift.</summary>
 	protected static Transform OpenGift()
 	{
-		Transform gift = Screen( "DailyGift" );
+		Transform gift = GiftScreen();
 		Press( gift, "PrePurchase/OpenButton" );
 		RunUntil( () => Shown( gift, "PostPurchase" ) && gift.GetComponent<CanvasGroup>().blocksRaycasts, 15f, "gift opened" );
 		return gift;
@@ -88,7 +98,7 @@ public class RewardsTests : GameTest
 	public void DailyGiftIsSoldForGems()
 	{
 		StartWithGiftReady();
-		Transform gift = Screen( "DailyGift" );
+		Transform gift = GiftScreen();
 		Press( gift, "PrePurchase/SellButton" );
 		RunUntil( () => Shown( gift, "PostSell" ), 10f, "gift sold" );
 		Assert.Equal( 22, Record.Currencies["GM"] );
@@ -103,10 +113,10 @@ public class RewardsTests : GameTest
 	{
 		StartWithGiftReady();
 		Record.ReadOnlyData["DailyRewardNextDate"] = DateTime.UtcNow.AddHours( 1 ).ToString( "yyyy-MM-ddTHH:mm:ss" );
-		Transform gift = Screen( "DailyGift" );
+		Transform gift = GiftScreen();
 		Press( gift, "PrePurchase/OpenButton" );
 		RunFor( 3f );
-		Assert.True( Shown( gift, "Messages/Error" ) );
+		Assert.True( Shown( gift.root, "Messages/GenericError" ) );
 		Assert.False( Shown( gift, "PostPurchase" ) );
 		Assert.Equal( 500, Record.Currencies["CN"] );
 		Assert.Contains( Log, l => l.Contains( "Could not find a reward" ) );
@@ -127,6 +137,23 @@ public class RewardsTests : GameTest
 		Assert.Equal( 2, Record.Inventory.Count( i => i.ItemId == "CAR" ) );
 		Assert.Equal( freeSlots - 1, Bootstrap.Instance.InventoryManager.FreeSlots );
 		Assert.Equal( "Contains a Compact car", TextOf( gift, "SpinnerParent/Spinner/Wheel/Prize(Clone)/Text" ) );
+
+		string won = Record.Inventory.Single( i => i.ItemId == "CAR" && i.ItemInstanceId != Bootstrap.Instance.InventoryManager.CurrentCar.m_playfabID ).ItemInstanceId;
+		Transform menu = gift.root;
+		Press( gift, "PostPurchase/CollectButton" );
+		RunUntil( () => Shown( menu, "Showroom/CarSequence/After" ), 5f, "the car out of the crate" );
+		Assert.False( Shown( menu, "Showroom/DailyGift" ) );
+		Assert.Equal( won, menu.Find( "Showroom/CarSequence/CarHolder" ).GetComponentInChildren<Car>().m_carDefinition.m_playfabID );
+
+		Button3D drive = menu.Find( "Showroom/CarSequence/After/Drive" ).GetComponent<Button3D>();
+		drive.OnPointerDown( null );
+		drive.OnPointerUp( null );
+		RunFor( 1f );
+		Assert.Equal( won, Bootstrap.Instance.InventoryManager.CurrentCar.m_playfabID );
+		Assert.Equal( won, Record.ReadOnlyData["SelectedCar"] );
+		Assert.Equal( won, Car.LocalPlayerCar.m_carDefinition.m_playfabID );
+		Assert.False( Shown( menu, "Showroom/CarSequence" ) );
+		Assert.DoesNotContain( Log, l => l.StartsWith( "Exception" ) );
 	}
 
 	[Fact]
@@ -135,7 +162,7 @@ public class RewardsTests : GameTest
 		StartWithCar();
 		DailyRewardManager gifts = Bootstrap.Instance.DailyRewardManager;
 		Assert.False( gifts.NextRewardReadyNow );
-		Screen( "DailyGift" ).Find( "Menu" ).GetComponent<MenuController>().ExitShowroom();
+		Screen( "MainMenu" ).GetComponent<MenuController>().ExitShowroom();
 		DateTime due = gifts.NextRewardTime;
 		Assert.InRange( gifts.TimeTillNextReward.TotalSeconds, 290, 300 );
 
@@ -366,10 +393,10 @@ public class RewardsTests : GameTest
 		NotificationManager notifications = Bootstrap.Instance.NotificationManager;
 		Transform gift = OpenGift();
 		Press( gift, "PostPurchase/CollectButton" );
-		Assert.True( Shown( gift, "Messages/NotificationAsk" ) );
-		Press( gift, "Messages/NotificationAsk/Yes" );
+		Assert.True( Shown( gift.root, "Messages/NotificationAsk" ) );
+		Press( gift.root, "Messages/NotificationAsk/Button" );
 		Assert.Equal( NotificationManager.NotificationAskedState.AskedWant, notifications.AskedState );
-		Assert.False( Shown( gift, "Messages/NotificationAsk" ) );
+		Assert.False( Shown( gift.root, "Messages/NotificationAsk" ) );
 
 		Press( gift, "PostPurchase/NotifyButton" );
 		var giftNote = AndroidLocalNotification.Sent.Single( n => n.id == 1 );
