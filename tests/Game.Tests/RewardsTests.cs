@@ -244,7 +244,7 @@ public class RewardsTests : GameTest
 		RunUntil( () => events.PendingReward != null, 2f, "prize check" );
 		Assert.Equal( "Ended", events.PendingReward.TimeString() );
 
-		Transform screen = Screen( "Events" );
+		Transform screen = Screen( "MainMenu" );
 		RunFor( 0.1f );
 		Assert.True( Shown( screen, "Messages/RewardPopup" ) );
 		Assert.Equal( "#1", TextOf( screen, "Messages/RewardPopup/Rank" ) );
@@ -275,10 +275,10 @@ public class RewardsTests : GameTest
 		RunUntil( () => events.PendingReward != null, 2f, "prize check" );
 		Record.ReadOnlyData[FinishedTournament] = "Rewarded";
 
-		Transform screen = Screen( "Events" );
+		Transform screen = Screen( "MainMenu" );
 		screen.Find( "Messages/RewardPopup" ).GetComponent<UICollectEventPrize>().CollectReward();
 		RunFor( 1f );
-		Assert.True( Shown( screen, "Messages/Error" ) );
+		Assert.True( Shown( screen, "Messages/GenericError" ) );
 		Assert.Equal( 500, Record.Currencies["CN"] );
 		Assert.NotNull( events.PendingReward );
 	}
@@ -287,19 +287,19 @@ public class RewardsTests : GameTest
 	public void RunningTournamentShowsLeaderboardTimeAndPrizes()
 	{
 		StartWithCar( r => r.Statistics[RunningTournament] = 300 );
-		Transform screen = Screen( "Events" );
-		screen.Find( "Leaderboard" ).gameObject.SetActive( true );
+		Transform screen = Screen( "MainMenu" );
+		screen.Find( "Wall/Leaderboard" ).gameObject.SetActive( true );
 		RunFor( 0.5f );
 		TimedEventsManager.EventFromServer current = Bootstrap.Instance.TimedEventsManager.CurrentEvent;
 		Assert.True( current.IsLeaderboardLoaded );
 		Assert.Equal( 1, current.MyLeaderboardPosition );
-		Assert.Equal( "#1", TextOf( screen, "Leaderboard/MyRank" ) );
-		Assert.Equal( "300", TextOf( screen, "Leaderboard/MyScore" ) );
-		Assert.Equal( "Score Tournament", TextOf( screen, "Leaderboard/Title" ) );
-		Assert.StartsWith( "Ends in ", TextOf( screen, "Leaderboard/Time" ) );
+		Assert.Equal( "#1", TextOf( screen, "Wall/Leaderboard/MyRank" ) );
+		Assert.Equal( "300", TextOf( screen, "Wall/Leaderboard/MyScore" ) );
+		Assert.Equal( "Score Tournament", TextOf( screen, "Wall/Leaderboard/Title" ) );
+		Assert.StartsWith( "Ends in ", TextOf( screen, "Wall/Leaderboard/Time" ) );
 		Assert.Matches( @"^Ends in \d+d \d+h \d\dm \d\ds$", current.TimeString() );
 		Assert.Equal( 1000, current.RewardIfEndedNow.m_coinReward );
-		Transform rows = screen.Find( "Leaderboard/Board/Top" );
+		Transform rows = screen.Find( "Wall/Leaderboard/Board/Top" );
 		Assert.Equal( "300", rows.GetChild( 1 ).Find( "Score" ).GetComponent<Text>().text );
 	}
 
@@ -393,6 +393,7 @@ public class RewardsTests : GameTest
 		NotificationManager notifications = Bootstrap.Instance.NotificationManager;
 		Transform gift = OpenGift();
 		Press( gift, "PostPurchase/CollectButton" );
+		Press( gift.root, "Messages/EventPopup/Close" );
 		Assert.True( Shown( gift.root, "Messages/NotificationAsk" ) );
 		Press( gift.root, "Messages/NotificationAsk/Button" );
 		Assert.Equal( NotificationManager.NotificationAskedState.AskedWant, notifications.AskedState );
@@ -403,13 +404,13 @@ public class RewardsTests : GameTest
 		Assert.Equal( "Your daily gift is ready!", giftNote.message );
 		Assert.InRange( giftNote.delaySeconds, 235 * 60, 240 * 60 );
 
-		Transform events = Screen( "Events" );
-		events.Find( "Leaderboard" ).gameObject.SetActive( true );
-		Press( events, "Leaderboard/BackButton" );
+		Transform events = gift.root;
+		events.Find( "Wall/Leaderboard" ).gameObject.SetActive( true );
+		Press( events, "Wall/Leaderboard/BackButton" );
 		Assert.Contains( AndroidLocalNotification.Sent, n => n.id == 0 && n.message == "The tournament is over. Come and see how you did!" );
 
 		AndroidLocalNotification.Sent.Clear();
-		events.Find( "Messages/PushAsk" ).GetComponent<UIEventNotification>().AskDontWant();
+		events.Find( "Messages/NotificationAsk" ).GetComponent<UIEventNotification>().AskDontWant();
 		RunFor( 0.1f );
 		Assert.Equal( NotificationManager.NotificationAskedState.AskedDoesntWant, notifications.AskedState );
 		Assert.Equal( "0000000000000", Record.PushToken );
