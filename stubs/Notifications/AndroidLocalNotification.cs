@@ -5,7 +5,7 @@ using UnityEngine;
 
 public static class AndroidLocalNotification
 {
-	public enum NotificationExecuteMode { Inexact, Exact, ExactAndAllowWhileIdle }
+	public enum NotificationExecuteMode { Inexact }
 
 	/// <summary>A notification that would have been scheduled.</summary>
 	public class Notification

@@ -19,8 +19,7 @@ namespace PlayFab.AdminModels
 
 	public enum ResultTableNodeType
 	{
-		ItemId,
-		TableId
+		ItemId
 	}
 
 	public class ResultTableNode
@@ -32,7 +31,6 @@ namespace PlayFab.AdminModels
 
 	public class RandomResultTable
 	{
-		public string TableId;
 		public List<ResultTableNode> Nodes = new List<ResultTableNode>();
 	}
 }

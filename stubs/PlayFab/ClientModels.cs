@@ -22,9 +22,7 @@ namespace PlayFab.ClientModels
 
 	public class LoginWithFacebookRequest
 	{
-		public string TitleId;
 		public string AccessToken;
-		public bool? CreateAccount;
 	}
 
 	public class LoginResult : PlayFabResultCommon
@@ -61,7 +59,6 @@ namespace PlayFab.ClientModels
 
 	public class FacebookPlayFabIdPair
 	{
-		public string FacebookId;
 		public string PlayFabId;
 	}
 
@@ -97,7 +94,6 @@ namespace PlayFab.ClientModels
 
 	public class UserFacebookInfo
 	{
-		public string FacebookId;
 	}
 
 	public class UserAccountInfo

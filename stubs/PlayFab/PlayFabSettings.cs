@@ -23,8 +23,7 @@ namespace PlayFab
 		ItemNotFound,
 		WrongVirtualCurrency,
 		WrongPrice,
-		InsufficientFunds,
-		InternalServerError
+		InsufficientFunds
 	}
 
 	public class PlayFabError

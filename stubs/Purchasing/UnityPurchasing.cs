@@ -103,7 +103,7 @@ namespace UnityEngine.Purchasing
 		}
 	}
 
-	public enum FakeStoreUIMode { Default, StandardUser, DeveloperUser }
+	public enum FakeStoreUIMode { StandardUser }
 
 	public interface IPurchasingModule { }
 
@@ -144,7 +144,7 @@ namespace UnityEngine.Purchasing
 		}
 	}
 
-	public enum ProductType { Consumable, NonConsumable, Subscription }
+	public enum ProductType { Consumable, Subscription }
 
 	public class ProductDefinition
 	{
@@ -206,13 +206,12 @@ namespace UnityEngine.Purchasing
 		public Product purchasedProduct { get; private set; }
 	}
 
-	public enum PurchaseProcessingResult { Complete, Pending }
+	public enum PurchaseProcessingResult { Complete }
 
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+	public enum InitializationFailureReason { NoProductsAvailable }
 
 	public enum PurchaseFailureReason
 	{
-		PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid,
-		UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown
+		PaymentDeclined
 	}
 }
