@@ -82,8 +82,6 @@ namespace UnityEngine
 		public PhysicMaterial material { get; set; }
 		public PhysicMaterial sharedMaterial { get; set; }
 		public virtual Bounds bounds { get { return new Bounds( transform.position, Vector3.one ); } }
-		public Vector3 ClosestPoint( Vector3 position ) { return bounds.ClosestPoint( position ); }
-		public Vector3 ClosestPointOnBounds( Vector3 position ) { return bounds.ClosestPoint( position ); }
 		public bool Raycast( Ray ray, out RaycastHit hitInfo, float maxDistance ) { hitInfo = new RaycastHit(); return false; }
 	}
 

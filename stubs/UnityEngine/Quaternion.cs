@@ -31,14 +31,6 @@ namespace UnityEngine
 			return new Quaternion( n.x * s, n.y * s, n.z * s, (float)Math.Cos( h ) );
 		}
 
-		public void ToAngleAxis( out float angle, out Vector3 axis )
-		{
-			Quaternion q = normalized;
-			angle = 2f * (float)Math.Acos( Mathf.Clamp( q.w, -1f, 1f ) ) * Mathf.Rad2Deg;
-			float s = (float)Math.Sqrt( Math.Max( 0f, 1f - q.w * q.w ) );
-			axis = s < 1e-6f ? Vector3.right : new Vector3( q.x / s, q.y / s, q.z / s );
-		}
-
 		public static Quaternion Euler( float x, float y, float z )
 		{
 			return AngleAxis( y, Vector3.up ) * AngleAxis( x, Vector3.right ) * AngleAxis( z, Vector3.forward );
@@ -138,9 +130,6 @@ namespace UnityEngine
 			return AngleAxis( Vector3.Angle( a, b ), Vector3.Cross( a, b ) );
 		}
 
-		public void SetFromToRotation( Vector3 from, Vector3 to ) { this = FromToRotation( from, to ); }
-		public void SetLookRotation( Vector3 view ) { this = LookRotation( view ); }
-
 		public static Quaternion Slerp( Quaternion a, Quaternion b, float t ) { return SlerpUnclamped( a, b, Mathf.Clamp01( t ) ); }
 
 		public static Quaternion SlerpUnclamped( Quaternion a, Quaternion b, float t )
@@ -152,8 +141,6 @@ namespace UnityEngine
 			float wa = (float)Math.Sin( ( 1f - t ) * theta ) / s, wb = (float)Math.Sin( t * theta ) / s;
 			return new Quaternion( a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb ).normalized;
 		}
-
-		public static Quaternion Lerp( Quaternion a, Quaternion b, float t ) { return LerpUnclamped( a, b, Mathf.Clamp01( t ) ); }
 
 		public static Quaternion LerpUnclamped( Quaternion a, Quaternion b, float t )
 		{
@@ -188,81 +175,9 @@ namespace UnityEngine
 				( xz - wy ) * v.x + ( yz + wx ) * v.y + ( 1f - ( xx + yy ) ) * v.z );
 		}
 
-		public static bool operator ==( Quaternion a, Quaternion b ) { return Dot( a, b ) > 0.999999f; }
-		public static bool operator !=( Quaternion a, Quaternion b ) { return !( a == b ); }
-
 		public bool Equals( Quaternion o ) { return x == o.x && y == o.y && z == o.z && w == o.w; }
 		public override bool Equals( object o ) { return o is Quaternion q && Equals( q ); }
 		public override int GetHashCode() { return HashCode.Combine( x, y, z, w ); }
 		public override string ToString() { return string.Format( "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w ); }
-	}
-
-	[Serializable]
-	public partial struct Matrix4x4
-	{
-		readonly float[] m;
-
-		Matrix4x4( float[] values ) { m = values; }
-
-		float[] M { get { return m ?? new float[16]; } }
-		public float this[int row, int column] { get { return M[row * 4 + column]; } }
-
-		public static Matrix4x4 identity { get { var a = new float[16]; a[0] = a[5] = a[10] = a[15] = 1f; return new Matrix4x4( a ); } }
-
-		public static Matrix4x4 TRS( Vector3 pos, Quaternion q, Vector3 s )
-		{
-			Vector3 r = q * new Vector3( s.x, 0f, 0f ), u = q * new Vector3( 0f, s.y, 0f ), f = q * new Vector3( 0f, 0f, s.z );
-			return new Matrix4x4( new[] { r.x, u.x, f.x, pos.x, r.y, u.y, f.y, pos.y, r.z, u.z, f.z, pos.z, 0f, 0f, 0f, 1f } );
-		}
-
-		public Vector3 MultiplyPoint( Vector3 p ) { return MultiplyPoint3x4( p ); }
-		public Vector3 MultiplyPoint3x4( Vector3 p )
-		{
-			float[] a = M;
-			return new Vector3( a[0] * p.x + a[1] * p.y + a[2] * p.z + a[3], a[4] * p.x + a[5] * p.y + a[6] * p.z + a[7], a[8] * p.x + a[9] * p.y + a[10] * p.z + a[11] );
-		}
-		public Vector3 MultiplyVector( Vector3 p )
-		{
-			float[] a = M;
-			return new Vector3( a[0] * p.x + a[1] * p.y + a[2] * p.z, a[4] * p.x + a[5] * p.y + a[6] * p.z, a[8] * p.x + a[9] * p.y + a[10] * p.z );
-		}
-
-		public Matrix4x4 inverse
-		{
-			get
-			{
-				var a = (float[])M.Clone();
-				var inv = identity.M;
-				for ( int c = 0; c < 4; c++ )
-				{
-					int p = c;
-					for ( int r = c + 1; r < 4; r++ ) if ( Math.Abs( a[r * 4 + c] ) > Math.Abs( a[p * 4 + c] ) ) p = r;
-					if ( Math.Abs( a[p * 4 + c] ) < 1e-12f ) return new Matrix4x4( new float[16] );
-					for ( int k = 0; k < 4; k++ )
-					{
-						float t = a[c * 4 + k]; a[c * 4 + k] = a[p * 4 + k]; a[p * 4 + k] = t;
-						t = inv[c * 4 + k]; inv[c * 4 + k] = inv[p * 4 + k]; inv[p * 4 + k] = t;
-					}
-					float d = a[c * 4 + c];
-					for ( int k = 0; k < 4; k++ ) { a[c * 4 + k] /= d; inv[c * 4 + k] /= d; }
-					for ( int r = 0; r < 4; r++ )
-					{
-						if ( r == c ) continue;
-						float f = a[r * 4 + c];
-						for ( int k = 0; k < 4; k++ ) { a[r * 4 + k] -= f * a[c * 4 + k]; inv[r * 4 + k] -= f * inv[c * 4 + k]; }
-					}
-				}
-				return new Matrix4x4( inv );
-			}
-		}
-
-		public static Matrix4x4 operator *( Matrix4x4 x, Matrix4x4 y )
-		{
-			float[] a = x.M, b = y.M, r = new float[16];
-			for ( int i = 0; i < 4; i++ )
-				for ( int j = 0; j < 4; j++ )
-					for ( int k = 0; k < 4; k++ ) r[i * 4 + j] += a[i * 4 + k] * b[k * 4 + j];
-			return new Matrix4x4( r );
-		}
 	}
 }

@@ -88,7 +88,6 @@ namespace UnityEngine
 		public static void SetGlobalFloat( string name, float value ) { }
 		public static void SetGlobalColor( string name, Color value ) { }
 		public static void SetGlobalTexture( string name, Texture value ) { }
-		public static void SetGlobalVector( string name, Vector4 value ) { }
 	}
 
 	public partial class Material : Object
@@ -128,9 +127,6 @@ namespace UnityEngine
 		public float GetFloat( int id ) { return Get( Id( id ), 0f ); }
 		public void SetInt( string name, int value ) { m_values[name] = value; }
 		public int GetInt( string name ) { return Get( name, 0 ); }
-		public void SetVector( string name, Vector4 value ) { m_values[name] = value; }
-		public void SetVector( int id, Vector4 value ) { m_values[Id( id )] = value; }
-		public Vector4 GetVector( string name ) { return Get( name, Vector4.zero ); }
 		public void SetTexture( string name, Texture value ) { m_values[name] = value; }
 		public void SetTexture( int id, Texture value ) { m_values[Id( id )] = value; }
 		public Texture GetTexture( string name ) { return Get<Texture>( name, null ); }
@@ -203,7 +199,6 @@ namespace UnityEngine
 		public void SetFloat( string name, float value ) { }
 		public void SetFloat( int id, float value ) { }
 		public void SetTexture( string name, Texture value ) { }
-		public void SetVector( string name, Vector4 value ) { }
 		public void Clear() { }
 	}
 
@@ -261,8 +256,6 @@ namespace UnityEngine
 		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 		public bool allowHDR { get; set; }
 		public bool allowMSAA { get; set; }
-		public Matrix4x4 worldToCameraMatrix { get { return transform.worldToLocalMatrix; } }
-		public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
 
 		public void Render() { }
 		public void ResetAspect() { }
@@ -363,7 +356,6 @@ namespace UnityEngine
 	public static partial class GeometryUtility
 	{
 		public static Plane[] CalculateFrustumPlanes( Camera camera ) { return new Plane[6]; }
-		public static void CalculateFrustumPlanes( Camera camera, Plane[] planes ) { }
 		/// <summary>Inert drawing: every box counts as seen.</summary>
 		public static bool TestPlanesAABB( Plane[] planes, Bounds bounds ) { return true; }
 	}
@@ -397,7 +389,6 @@ namespace UnityEngine
 	{
 		public float length { get; set; }
 		public bool legacy { get; set; }
-		public WrapMode wrapMode { get; set; }
 	}
 
 	public partial class RuntimeAnimatorController : Object { }
@@ -455,7 +446,6 @@ namespace UnityEngine
 		public float speed { get; set; } = 1f;
 		public float normalizedTime { get; set; }
 		public float length { get; set; }
-		public WrapMode wrapMode { get; set; }
 	}
 
 	public partial class Animation : Behaviour, System.Collections.IEnumerable
@@ -463,7 +453,6 @@ namespace UnityEngine
 		public AnimationClip clip { get; set; }
 		public bool isPlaying { get; private set; }
 		public bool playAutomatically { get; set; } = true;
-		public WrapMode wrapMode { get; set; }
 		public AnimationState this[string name] { get { return new AnimationState(); } }
 		public bool Play() { return isPlaying = clip != null; }
 		public bool Play( string animation ) { isPlaying = true; return true; }

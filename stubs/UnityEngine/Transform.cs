@@ -53,9 +53,6 @@ namespace UnityEngine
 		public Transform root { get { Transform t = this; while ( t.m_parent != null ) t = t.m_parent; return t; } }
 		public int childCount { get { return m_children.Count; } }
 
-		public Matrix4x4 localToWorldMatrix { get { return Matrix4x4.TRS( position, rotation, lossyScale ); } }
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
 		public void SetParent( Transform p ) { SetParent( p, true ); }
 
 		public void SetParent( Transform p, bool worldPositionStays )

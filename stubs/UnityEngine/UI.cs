@@ -83,7 +83,6 @@ namespace UnityEngine
 	{
 		public Vector3 position;
 		public Vector3 normal;
-		public Vector4 tangent;
 		public Color32 color;
 		public Vector2 uv0, uv1, uv2, uv3;
 		public static UIVertex simpleVert { get { return new UIVertex { color = Color.white, normal = Vector3.back }; } }

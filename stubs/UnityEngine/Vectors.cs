@@ -26,32 +26,22 @@ namespace UnityEngine
 		public static Vector3 right { get { return new Vector3( 1f, 0f, 0f ); } }
 		public static Vector3 forward { get { return new Vector3( 0f, 0f, 1f ); } }
 		public static Vector3 back { get { return new Vector3( 0f, 0f, -1f ); } }
-		public static Vector3 positiveInfinity { get { return new Vector3( float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity ); } }
-		public static Vector3 negativeInfinity { get { return new Vector3( float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity ); } }
 
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public float magnitude { get { return (float)Math.Sqrt( sqrMagnitude ); } }
 		public Vector3 normalized { get { return Normalize( this ); } }
 
-		public void Set( float nx, float ny, float nz ) { x = nx; y = ny; z = nz; }
-		public void Normalize() { this = Normalize( this ); }
-		public void Scale( Vector3 s ) { x *= s.x; y *= s.y; z *= s.z; }
-
 		public static Vector3 Normalize( Vector3 v ) { float m = v.magnitude; return m > kEpsilon ? v / m : zero; }
 		public static float Dot( Vector3 a, Vector3 b ) { return a.x * b.x + a.y * b.y + a.z * b.z; }
 		public static Vector3 Cross( Vector3 a, Vector3 b ) { return new Vector3( a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x ); }
 		public static float Distance( Vector3 a, Vector3 b ) { return ( a - b ).magnitude; }
-		public static float Magnitude( Vector3 v ) { return v.magnitude; }
-		public static float SqrMagnitude( Vector3 v ) { return v.sqrMagnitude; }
 		public static Vector3 Scale( Vector3 a, Vector3 b ) { return new Vector3( a.x * b.x, a.y * b.y, a.z * b.z ); }
 		public static Vector3 Min( Vector3 a, Vector3 b ) { return new Vector3( Math.Min( a.x, b.x ), Math.Min( a.y, b.y ), Math.Min( a.z, b.z ) ); }
 		public static Vector3 Max( Vector3 a, Vector3 b ) { return new Vector3( Math.Max( a.x, b.x ), Math.Max( a.y, b.y ), Math.Max( a.z, b.z ) ); }
 		public static Vector3 Lerp( Vector3 a, Vector3 b, float t ) { return LerpUnclamped( a, b, Mathf.Clamp01( t ) ); }
 		public static Vector3 LerpUnclamped( Vector3 a, Vector3 b, float t ) { return new Vector3( a.x + ( b.x - a.x ) * t, a.y + ( b.y - a.y ) * t, a.z + ( b.z - a.z ) * t ); }
-		public static Vector3 ClampMagnitude( Vector3 v, float max ) { return v.sqrMagnitude > max * max ? v.normalized * max : v; }
 		public static Vector3 Project( Vector3 v, Vector3 n ) { float d = Dot( n, n ); return d < Mathf.Epsilon ? zero : n * ( Dot( v, n ) / d ); }
 		public static Vector3 ProjectOnPlane( Vector3 v, Vector3 n ) { return v - Project( v, n ); }
-		public static Vector3 Reflect( Vector3 d, Vector3 n ) { return d - 2f * Dot( n, d ) * n; }
 
 		public static float Angle( Vector3 from, Vector3 to )
 		{
@@ -96,28 +86,8 @@ namespace UnityEngine
 			return dir * Mathf.MoveTowards( mc, mt, maxMagnitudeDelta );
 		}
 
-		public static Vector3 SmoothDamp( Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime )
-		{
-			return SmoothDamp( current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime );
-		}
-		public static Vector3 SmoothDamp( Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed )
-		{
-			return SmoothDamp( current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime );
-		}
-		public static Vector3 SmoothDamp( Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime )
-		{
-			float vx = currentVelocity.x, vy = currentVelocity.y, vz = currentVelocity.z;
-			var r = new Vector3(
-				Mathf.SmoothDamp( current.x, target.x, ref vx, smoothTime, maxSpeed, deltaTime ),
-				Mathf.SmoothDamp( current.y, target.y, ref vy, smoothTime, maxSpeed, deltaTime ),
-				Mathf.SmoothDamp( current.z, target.z, ref vz, smoothTime, maxSpeed, deltaTime ) );
-			currentVelocity = new Vector3( vx, vy, vz );
-			return r;
-		}
-
 		public static Vector3 operator +( Vector3 a, Vector3 b ) { return new Vector3( a.x + b.x, a.y + b.y, a.z + b.z ); }
 		public static Vector3 operator -( Vector3 a, Vector3 b ) { return new Vector3( a.x - b.x, a.y - b.y, a.z - b.z ); }
-		public static Vector3 operator -( Vector3 a ) { return new Vector3( -a.x, -a.y, -a.z ); }
 		public static Vector3 operator *( Vector3 a, float d ) { return new Vector3( a.x * d, a.y * d, a.z * d ); }
 		public static Vector3 operator *( float d, Vector3 a ) { return new Vector3( a.x * d, a.y * d, a.z * d ); }
 		public static Vector3 operator /( Vector3 a, float d ) { return new Vector3( a.x / d, a.y / d, a.z / d ); }
@@ -130,7 +100,6 @@ namespace UnityEngine
 		public override bool Equals( object o ) { return o is Vector3 v && Equals( v ); }
 		public override int GetHashCode() { return HashCode.Combine( x, y, z ); }
 		public override string ToString() { return string.Format( "({0:F1}, {1:F1}, {2:F1})", x, y, z ); }
-		public string ToString( string format ) { return "(" + x.ToString( format ) + ", " + y.ToString( format ) + ", " + z.ToString( format ) + ")"; }
 	}
 
 	[Serializable]
@@ -140,57 +109,26 @@ namespace UnityEngine
 
 		public Vector2( float x, float y ) { this.x = x; this.y = y; }
 
-		public float this[int i]
-		{
-			get { return i == 0 ? x : i == 1 ? y : throw new IndexOutOfRangeException(); }
-			set { if ( i == 0 ) x = value; else if ( i == 1 ) y = value; else throw new IndexOutOfRangeException(); }
-		}
-
 		public static Vector2 zero { get { return new Vector2( 0f, 0f ); } }
 		public static Vector2 one { get { return new Vector2( 1f, 1f ); } }
 		public static Vector2 up { get { return new Vector2( 0f, 1f ); } }
 		public static Vector2 down { get { return new Vector2( 0f, -1f ); } }
-		public static Vector2 left { get { return new Vector2( -1f, 0f ); } }
-		public static Vector2 right { get { return new Vector2( 1f, 0f ); } }
 
 		public float sqrMagnitude { get { return x * x + y * y; } }
 		public float magnitude { get { return (float)Math.Sqrt( sqrMagnitude ); } }
 		public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-
-		public void Set( float nx, float ny ) { x = nx; y = ny; }
-		public void Normalize() { this = normalized; }
 
 		public static float Dot( Vector2 a, Vector2 b ) { return a.x * b.x + a.y * b.y; }
 		public static float Distance( Vector2 a, Vector2 b ) { return ( a - b ).magnitude; }
 		public static Vector2 Lerp( Vector2 a, Vector2 b, float t ) { return LerpUnclamped( a, b, Mathf.Clamp01( t ) ); }
 		public static Vector2 LerpUnclamped( Vector2 a, Vector2 b, float t ) { return new Vector2( a.x + ( b.x - a.x ) * t, a.y + ( b.y - a.y ) * t ); }
 		public static Vector2 Scale( Vector2 a, Vector2 b ) { return new Vector2( a.x * b.x, a.y * b.y ); }
-		public static Vector2 Min( Vector2 a, Vector2 b ) { return new Vector2( Math.Min( a.x, b.x ), Math.Min( a.y, b.y ) ); }
-		public static Vector2 Max( Vector2 a, Vector2 b ) { return new Vector2( Math.Max( a.x, b.x ), Math.Max( a.y, b.y ) ); }
-		public static Vector2 ClampMagnitude( Vector2 v, float max ) { return v.sqrMagnitude > max * max ? v.normalized * max : v; }
-		public static Vector2 MoveTowards( Vector2 current, Vector2 target, float maxDistanceDelta )
-		{
-			Vector2 d = target - current;
-			float m = d.magnitude;
-			if ( m <= maxDistanceDelta || m == 0f ) return target;
-			return current + d / m * maxDistanceDelta;
-		}
-		public static float Angle( Vector2 from, Vector2 to )
-		{
-			float d = (float)Math.Sqrt( from.sqrMagnitude * to.sqrMagnitude );
-			if ( d < 1e-15f ) return 0f;
-			return (float)Math.Acos( Mathf.Clamp( Dot( from, to ) / d, -1f, 1f ) ) * Mathf.Rad2Deg;
-		}
-		public static float SignedAngle( Vector2 from, Vector2 to ) { float a = Angle( from, to ); return from.x * to.y - from.y * to.x < 0f ? -a : a; }
 
 		public static Vector2 operator +( Vector2 a, Vector2 b ) { return new Vector2( a.x + b.x, a.y + b.y ); }
 		public static Vector2 operator -( Vector2 a, Vector2 b ) { return new Vector2( a.x - b.x, a.y - b.y ); }
 		public static Vector2 operator -( Vector2 a ) { return new Vector2( -a.x, -a.y ); }
 		public static Vector2 operator *( Vector2 a, float d ) { return new Vector2( a.x * d, a.y * d ); }
-		public static Vector2 operator *( float d, Vector2 a ) { return new Vector2( a.x * d, a.y * d ); }
-		public static Vector2 operator *( Vector2 a, Vector2 b ) { return new Vector2( a.x * b.x, a.y * b.y ); }
 		public static Vector2 operator /( Vector2 a, float d ) { return new Vector2( a.x / d, a.y / d ); }
-		public static Vector2 operator /( Vector2 a, Vector2 b ) { return new Vector2( a.x / b.x, a.y / b.y ); }
 		public static bool operator ==( Vector2 a, Vector2 b ) { return ( a - b ).sqrMagnitude < 9.99999944E-11f; }
 		public static bool operator !=( Vector2 a, Vector2 b ) { return !( a == b ); }
 
@@ -204,27 +142,7 @@ namespace UnityEngine
 	public partial struct Vector4
 	{
 		public float x, y, z, w;
-		public Vector4( float x, float y, float z, float w ) { this.x = x; this.y = y; this.z = z; this.w = w; }
-		public static Vector4 zero { get { return new Vector4(); } }
-		public static Vector4 one { get { return new Vector4( 1f, 1f, 1f, 1f ); } }
-		public static implicit operator Vector4( Vector3 v ) { return new Vector4( v.x, v.y, v.z, 0f ); }
-		public static implicit operator Vector3( Vector4 v ) { return new Vector3( v.x, v.y, v.z ); }
-		public static Vector4 operator *( Vector4 a, float d ) { return new Vector4( a.x * d, a.y * d, a.z * d, a.w * d ); }
-		public static Vector4 operator +( Vector4 a, Vector4 b ) { return new Vector4( a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w ); }
 		public override string ToString() { return string.Format( "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w ); }
 	}
 
-	[Serializable]
-	public partial struct Vector2Int
-	{
-		public int x, y;
-		public Vector2Int( int x, int y ) { this.x = x; this.y = y; }
-	}
-
-	[Serializable]
-	public partial struct Vector3Int
-	{
-		public int x, y, z;
-		public Vector3Int( int x, int y, int z ) { this.x = x; this.y = y; this.z = z; }
-	}
 }
