@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+	public enum SendMessageOptions { RequireReceiver }
 
 	public sealed partial class GameObject : Object
 	{
@@ -17,7 +17,6 @@ namespace UnityEngine
 
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 
 		public GameObject() : this( "New Game Object" ) { }
 		public GameObject( string name ) : this( name, new Type[0] ) { }
@@ -47,7 +46,6 @@ namespace UnityEngine
 				return p == null || p.gameObject.activeInHierarchy;
 			}
 		}
-		public SceneManagement.Scene scene { get { return SceneManagement.SceneManager.GetActiveScene(); } }
 
 		public void SetActive( bool value )
 		{
@@ -90,20 +88,14 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent( typeof( T ) ); }
 		public Component GetComponent( Type type ) { return m_components.FirstOrDefault( c => !c.m_destroyed && type.IsInstanceOfType( c ) ); }
-		public Component GetComponent( string type ) { return m_components.FirstOrDefault( c => !c.m_destroyed && c.GetType().Name == type ); }
 		public T[] GetComponents<T>() { return m_components.Where( c => !c.m_destroyed && c is T ).Cast<T>().ToArray(); }
-		public void GetComponents<T>( List<T> results ) { results.Clear(); results.AddRange( GetComponents<T>() ); }
-		public Component[] GetComponents( Type type ) { return m_components.Where( c => !c.m_destroyed && type.IsInstanceOfType( c ) ).ToArray(); }
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>( false ); }
 		public T GetComponentInChildren<T>( bool includeInactive ) { return (T)(object)GetComponentInChildren( typeof( T ), includeInactive ); }
-		public Component GetComponentInChildren( Type type ) { return GetComponentInChildren( type, false ); }
 		public Component GetComponentInChildren( Type type, bool includeInactive ) { return GetComponentsInChildren( type, includeInactive ).FirstOrDefault(); }
 
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>( false ); }
 		public T[] GetComponentsInChildren<T>( bool includeInactive ) { return GetComponentsInChildren( typeof( T ), includeInactive ).Cast<T>().ToArray(); }
-		public void GetComponentsInChildren<T>( List<T> results ) { results.Clear(); results.AddRange( GetComponentsInChildren<T>( false ) ); }
-		public void GetComponentsInChildren<T>( bool includeInactive, List<T> results ) { results.Clear(); results.AddRange( GetComponentsInChildren<T>( includeInactive ) ); }
 
 		public Component[] GetComponentsInChildren( Type type, bool includeInactive = false )
 		{
@@ -129,59 +121,13 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public T[] GetComponentsInParent<T>( bool includeInactive = false )
-		{
-			var found = new List<T>();
-			for ( Transform t = m_transform; t != null; t = t.m_parent ) found.AddRange( t.gameObject.GetComponents<T>() );
-			return found.ToArray();
-		}
 
-		public void SendMessage( string methodName ) { SendMessage( methodName, null, SendMessageOptions.RequireReceiver ); }
 		public void SendMessage( string methodName, object value ) { SendMessage( methodName, value, SendMessageOptions.RequireReceiver ); }
-		public void SendMessage( string methodName, SendMessageOptions options ) { SendMessage( methodName, null, options ); }
 		public void SendMessage( string methodName, object value, SendMessageOptions options )
 		{
 			foreach ( MonoBehaviour mb in GetComponents<MonoBehaviour>() ) EngineLoop.SendNow( mb, methodName, value );
 		}
-		public void BroadcastMessage( string methodName ) { BroadcastMessage( methodName, null, SendMessageOptions.RequireReceiver ); }
-		public void BroadcastMessage( string methodName, object value ) { BroadcastMessage( methodName, value, SendMessageOptions.RequireReceiver ); }
-		public void BroadcastMessage( string methodName, SendMessageOptions options ) { BroadcastMessage( methodName, null, options ); }
-		public void BroadcastMessage( string methodName, object value, SendMessageOptions options )
-		{
-			foreach ( MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>() ) EngineLoop.SendNow( mb, methodName, value );
-		}
-
-		public static GameObject Find( string name )
-		{
-			foreach ( GameObject go in EngineLoop.SceneObjects() )
-			{
-				if ( !go.activeInHierarchy || go.transform.parent != null ) continue;
-				if ( go.name == name ) return go;
-				int slash = name.IndexOf( '/' );
-				if ( slash > 0 && go.name == name.Substring( 0, slash ) )
-				{
-					Transform t = go.transform.Find( name.Substring( slash + 1 ) );
-					if ( t != null && t.gameObject.activeInHierarchy ) return t.gameObject;
-				}
-			}
-			foreach ( GameObject go in EngineLoop.SceneObjects() )
-				if ( go.activeInHierarchy && go.name == name ) return go;
-			return null;
-		}
-		public static GameObject FindWithTag( string tag ) { return FindGameObjectWithTag( tag ); }
-		public static GameObject FindGameObjectWithTag( string tag ) { return FindGameObjectsWithTag( tag ).FirstOrDefault(); }
-		public static GameObject[] FindGameObjectsWithTag( string tag ) { return EngineLoop.SceneObjects().Where( g => g.activeInHierarchy && g.tag == tag ).ToArray(); }
-
-		public static GameObject CreatePrimitive( PrimitiveType type )
-		{
-			var go = new GameObject( type.ToString() );
-			go.AddComponent<MeshFilter>();
-			go.AddComponent<MeshRenderer>();
-			return go;
-		}
 	}
-
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	public partial class Component : Object
 	{
@@ -195,27 +141,10 @@ namespace UnityEngine
 		public bool CompareTag( string t ) { return m_gameObject.tag == t; }
 
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-		public Component GetComponent( Type type ) { return m_gameObject.GetComponent( type ); }
-		public Component GetComponent( string type ) { return m_gameObject.GetComponent( type ); }
-		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-		public void GetComponents<T>( List<T> results ) { m_gameObject.GetComponents( results ); }
-		public Component[] GetComponents( Type type ) { return m_gameObject.GetComponents( type ); }
 		public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
-		public T GetComponentInChildren<T>( bool includeInactive ) { return m_gameObject.GetComponentInChildren<T>( includeInactive ); }
-		public Component GetComponentInChildren( Type type ) { return m_gameObject.GetComponentInChildren( type ); }
 		public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>( bool includeInactive ) { return m_gameObject.GetComponentsInChildren<T>( includeInactive ); }
-		public void GetComponentsInChildren<T>( List<T> results ) { m_gameObject.GetComponentsInChildren( results ); }
-		public void GetComponentsInChildren<T>( bool includeInactive, List<T> results ) { m_gameObject.GetComponentsInChildren( includeInactive, results ); }
-		public Component[] GetComponentsInChildren( Type type, bool includeInactive = false ) { return m_gameObject.GetComponentsInChildren( type, includeInactive ); }
 		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>( bool includeInactive = false ) { return m_gameObject.GetComponentsInParent<T>( includeInactive ); }
-
-		public void SendMessage( string methodName ) { m_gameObject.SendMessage( methodName ); }
-		public void SendMessage( string methodName, object value ) { m_gameObject.SendMessage( methodName, value ); }
-		public void SendMessage( string methodName, object value, SendMessageOptions options ) { m_gameObject.SendMessage( methodName, value, options ); }
-		public void BroadcastMessage( string methodName ) { m_gameObject.BroadcastMessage( methodName ); }
-		public void BroadcastMessage( string methodName, object value ) { m_gameObject.BroadcastMessage( methodName, value ); }
 	}
 
 	public partial class Behaviour : Component

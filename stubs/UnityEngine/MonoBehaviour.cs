@@ -11,26 +11,13 @@ namespace UnityEngine
 		internal bool m_started;
 		internal bool m_onEnableCalled;
 
-		public bool useGUILayout { get; set; }
-
 		public Coroutine StartCoroutine( IEnumerator routine ) { return EngineLoop.StartCoroutine( this, routine, null ); }
-		public Coroutine StartCoroutine( string methodName ) { return StartCoroutine( methodName, null ); }
-		public Coroutine StartCoroutine( string methodName, object value )
-		{
-			object result = EngineLoop.Call( this, methodName, value );
-			return result is IEnumerator e ? EngineLoop.StartCoroutine( this, e, methodName ) : null;
-		}
-		public void StopCoroutine( Coroutine routine ) { EngineLoop.StopCoroutines( this, c => c == routine ); }
 		public void StopCoroutine( IEnumerator routine ) { EngineLoop.StopCoroutines( this, c => c.m_root == routine ); }
 		public void StopCoroutine( string methodName ) { EngineLoop.StopCoroutines( this, c => c.m_methodName == methodName ); }
 		public void StopAllCoroutines() { EngineLoop.StopCoroutines( this, c => true ); }
 
 		public void Invoke( string methodName, float time ) { EngineLoop.AddInvoke( this, methodName, time, -1f ); }
-		public void InvokeRepeating( string methodName, float time, float repeatRate ) { EngineLoop.AddInvoke( this, methodName, time, repeatRate ); }
-		public void CancelInvoke() { EngineLoop.CancelInvoke( this, null ); }
 		public void CancelInvoke( string methodName ) { EngineLoop.CancelInvoke( this, methodName ); }
-		public bool IsInvoking() { return EngineLoop.IsInvoking( this, null ); }
-		public bool IsInvoking( string methodName ) { return EngineLoop.IsInvoking( this, methodName ); }
 
 		public static void print( object message ) { Debug.Log( message ); }
 	}
@@ -92,7 +79,6 @@ namespace UnityEngine
 		internal float m_progress;
 		public bool isDone { get { return m_isDone; } }
 		public float progress { get { return m_progress; } }
-		public int priority { get; set; }
 		public bool allowSceneActivation { get; set; } = true;
 		public event Action<AsyncOperation> completed;
 		internal void Complete() { m_isDone = true; m_progress = 1f; completed?.Invoke( this ); }

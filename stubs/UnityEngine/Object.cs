@@ -5,16 +5,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
-
 	public partial class Object
 	{
 		static int s_nextId;
 		internal readonly int m_instanceId = ++s_nextId;
 		internal bool m_destroyed;
 		string m_name = "";
-
-		public HideFlags hideFlags { get; set; }
 
 		public virtual string name
 		{
@@ -42,7 +38,6 @@ namespace UnityEngine
 		public static void Destroy( Object obj ) { Destroy( obj, 0f ); }
 		public static void Destroy( Object obj, float t ) { if ( !IsNull( obj ) ) EngineLoop.ScheduleDestroy( obj, t ); }
 		public static void DestroyImmediate( Object obj ) { if ( !IsNull( obj ) ) EngineLoop.DestroyNow( obj ); }
-		public static void DestroyImmediate( Object obj, bool allowDestroyingAssets ) { DestroyImmediate( obj ); }
 
 		public static void DontDestroyOnLoad( Object target )
 		{
@@ -57,10 +52,6 @@ namespace UnityEngine
 		public static T Instantiate<T>( T original, Transform parent, bool instantiateInWorldSpace ) where T : Object { return (T)Cloner.Clone( original, parent, instantiateInWorldSpace, null ); }
 		public static T Instantiate<T>( T original, Vector3 position, Quaternion rotation ) where T : Object { return (T)Cloner.Clone( original, null, false, Tuple.Create( position, rotation ) ); }
 		public static T Instantiate<T>( T original, Vector3 position, Quaternion rotation, Transform parent ) where T : Object { return (T)Cloner.Clone( original, parent, false, Tuple.Create( position, rotation ) ); }
-		public static Object Instantiate( Object original ) { return Cloner.Clone( original, null, false, null ); }
-		public static Object Instantiate( Object original, Transform parent ) { return Cloner.Clone( original, parent, false, null ); }
-		public static Object Instantiate( Object original, Vector3 position, Quaternion rotation ) { return Cloner.Clone( original, null, false, Tuple.Create( position, rotation ) ); }
-		public static Object Instantiate( Object original, Vector3 position, Quaternion rotation, Transform parent ) { return Cloner.Clone( original, parent, false, Tuple.Create( position, rotation ) ); }
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType( typeof( T ) ); }
 		public static Object FindObjectOfType( Type type ) { return FindObjectsOfType( type ).FirstOrDefault(); }

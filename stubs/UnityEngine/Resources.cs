@@ -40,7 +40,6 @@ namespace UnityEngine
 		internal static string FileOf( string path ) { return Path.Combine( RootFolder, path.Replace( '\\', '/' ) + ".json" ); }
 
 		public static T Load<T>( string path ) where T : Object { return (T)Load( path, typeof( T ) ); }
-		public static Object Load( string path ) { return Load( path, typeof( Object ) ); }
 
 		public static Object Load( string path, Type type )
 		{
@@ -83,27 +82,12 @@ namespace UnityEngine
 			finally { EngineLoop.s_buildingAssets--; }
 		}
 
-		public static T[] LoadAll<T>( string path ) where T : Object { return LoadAll( path, typeof( T ) ).Cast<T>().ToArray(); }
-		public static Object[] LoadAll( string path ) { return LoadAll( path, typeof( Object ) ); }
-		public static Object[] LoadAll( string path, Type type )
-		{
-			string dir = Path.Combine( RootFolder, path );
-			if ( !Directory.Exists( dir ) ) return new Object[0];
-			return Directory.GetFiles( dir, "*.json" ).OrderBy( f => f, StringComparer.Ordinal )
-				.Select( f => Load( ( path.Length > 0 ? path + "/" : "" ) + Path.GetFileNameWithoutExtension( f ), type ) )
-				.Where( o => o != null ).ToArray();
-		}
-
 		public static ResourceRequest LoadAsync<T>( string path ) where T : Object { return LoadAsync( path, typeof( T ) ); }
-		public static ResourceRequest LoadAsync( string path ) { return LoadAsync( path, typeof( Object ) ); }
 		public static ResourceRequest LoadAsync( string path, Type type )
 		{
 			var request = new ResourceRequest();
 			EngineLoop.Post( () => { request.m_asset = Load( path, type ); request.Complete(); } );
 			return request;
 		}
-
-		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-		public static void UnloadAsset( Object assetToUnload ) { }
 	}
 }

@@ -15,12 +15,7 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad { get { return time - s_levelLoadTime; } }
-		public static float fixedTime { get { return time; } }
 		public static float fixedDeltaTime { get; set; } = EngineLoop.FrameTime;
-		public static float fixedUnscaledDeltaTime { get { return EngineLoop.FrameTime; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
 		static float s_levelLoadTime;
@@ -46,13 +41,12 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Warning, Log, Exception }
 
 	public static partial class Debug
 	{
 		/// <summary>Every line logged, for the host and the tests to read.</summary>
 		public static event Action<LogType, string> LogMessageReceived;
-		public static bool isDebugBuild { get { return true; } }
 
 		static void Write( LogType type, object message )
 		{
@@ -62,32 +56,15 @@ namespace UnityEngine
 		}
 
 		public static void Log( object message ) { Write( LogType.Log, message ); }
-		public static void Log( object message, Object context ) { Write( LogType.Log, message ); }
 		public static void LogFormat( string format, params object[] args ) { Write( LogType.Log, string.Format( format, args ) ); }
-		public static void LogFormat( Object context, string format, params object[] args ) { Write( LogType.Log, string.Format( format, args ) ); }
 		public static void LogWarning( object message ) { Write( LogType.Warning, message ); }
-		public static void LogWarning( object message, Object context ) { Write( LogType.Warning, message ); }
-		public static void LogWarningFormat( string format, params object[] args ) { Write( LogType.Warning, string.Format( format, args ) ); }
 		public static void LogError( object message ) { Write( LogType.Error, message ); }
-		public static void LogError( object message, Object context ) { Write( LogType.Error, message ); }
 		public static void LogErrorFormat( string format, params object[] args ) { Write( LogType.Error, string.Format( format, args ) ); }
-		public static void LogErrorFormat( Object context, string format, params object[] args ) { Write( LogType.Error, string.Format( format, args ) ); }
 		public static void LogException( Exception exception ) { Write( LogType.Exception, exception ); }
-		public static void LogException( Exception exception, Object context ) { Write( LogType.Exception, exception ); }
-		public static void Assert( bool condition ) { if ( !condition ) Write( LogType.Assert, "Assertion failed" ); }
-		public static void Assert( bool condition, object message ) { if ( !condition ) Write( LogType.Assert, message ); }
-		public static void DrawLine( Vector3 start, Vector3 end ) { }
-		public static void DrawLine( Vector3 start, Vector3 end, Color color ) { }
-		public static void DrawLine( Vector3 start, Vector3 end, Color color, float duration ) { }
 		public static void DrawRay( Vector3 start, Vector3 dir ) { }
-		public static void DrawRay( Vector3 start, Vector3 dir, Color color ) { }
-		public static void DrawRay( Vector3 start, Vector3 dir, Color color, float duration ) { }
-		public static void Break() { }
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-	public enum SystemLanguage { English = 10, Unknown = 42 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
 
 	public static partial class Application
 	{
@@ -113,21 +90,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static string dataPath { get { return Resources.RootFolder; } }
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
 		public static string version { get; set; } = "1.0.0";
-		public static string identifier { get { return "com.example.game"; } }
-		public static string productName { get { return "Game"; } }
-		public static string unityVersion { get { return "stand-in"; } }
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isFocused { get { return true; } }
-		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
-		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
 		/// <summary>Every address opened, newest last.</summary>
 		public static readonly List<string> OpenedURLs = new List<string>();
@@ -177,7 +143,6 @@ namespace UnityEngine
 
 		public static bool HasKey( string key ) { return Values.ContainsKey( key ); }
 		public static void DeleteKey( string key ) { if ( Values.Remove( key ) ) Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void SetInt( string key, int value ) { Set( key, value ); }
 		public static void SetFloat( string key, float value ) { Set( key, value ); }
 		public static void SetString( string key, string value ) { Set( key, value ?? "" ); }

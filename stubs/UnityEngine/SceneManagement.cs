@@ -5,16 +5,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	public enum LoadSceneMode { Single }
 
 	public partial struct Scene
 	{
 		internal string m_name;
 		internal int m_buildIndex;
 		public string name { get { return m_name; } }
-		public int buildIndex { get { return m_buildIndex; } }
-		public bool isLoaded { get { return m_name != null; } }
-		public bool IsValid() { return m_name != null; }
 		public static bool operator ==( Scene a, Scene b ) { return a.m_name == b.m_name; }
 		public static bool operator !=( Scene a, Scene b ) { return a.m_name != b.m_name; }
 		public override bool Equals( object o ) { return o is Scene s && s == this; }
@@ -34,16 +31,10 @@ namespace UnityEngine.SceneManagement
 		/// <summary>Every scene activated, in order, for the host and the tests.</summary>
 		public static readonly List<string> History = new List<string>();
 
-		public static int sceneCount { get { return 1; } }
-		public static int sceneCountInBuildSettings { get { return s_buildOrder.Count; } }
 		public static Scene GetActiveScene() { return s_active; }
-		public static Scene GetSceneAt( int index ) { return s_active; }
-		public static Scene GetSceneByName( string name ) { return name == s_active.m_name ? s_active : new Scene(); }
-		public static bool SetActiveScene( Scene scene ) { return scene == s_active; }
 
 		public static void LoadScene( string sceneName ) { LoadScene( sceneName, LoadSceneMode.Single ); }
 		public static void LoadScene( string sceneName, LoadSceneMode mode ) { s_pending.Add( (sceneName, new AsyncOperation()) ); }
-		public static void LoadScene( int sceneBuildIndex ) { LoadScene( NameOf( sceneBuildIndex ) ); }
 
 		public static AsyncOperation LoadSceneAsync( string sceneName ) { return LoadSceneAsync( sceneName, LoadSceneMode.Single ); }
 		public static AsyncOperation LoadSceneAsync( string sceneName, LoadSceneMode mode )
@@ -52,10 +43,6 @@ namespace UnityEngine.SceneManagement
 			s_pending.Add( (sceneName, op) );
 			return op;
 		}
-		public static AsyncOperation LoadSceneAsync( int sceneBuildIndex ) { return LoadSceneAsync( NameOf( sceneBuildIndex ) ); }
-		public static AsyncOperation UnloadSceneAsync( string sceneName ) { var op = new AsyncOperation(); op.Complete(); return op; }
-
-		static string NameOf( int index ) { return index >= 0 && index < s_buildOrder.Count ? s_buildOrder[index] : "scene" + index; }
 
 		/// <summary>At the end of a frame: an operation allowed to activate replaces the scene; one
 		/// that is held waits at 0.9 progress.</summary>

@@ -372,29 +372,6 @@ namespace UnityEngine
 
 	public static partial class JsonUtility
 	{
-		public static string ToJson( object obj ) { return ToJson( obj, false ); }
-		public static string ToJson( object obj, bool prettyPrint )
-		{
-			if ( obj == null ) return "";
-			return Write( obj ).ToString( prettyPrint ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None );
-		}
-
-		static JToken Write( object v )
-		{
-			switch ( v )
-			{
-				case null: return JValue.CreateNull();
-				case string s: return new JValue( s );
-				case Object o: return new JObject( new JProperty( "instanceID", o.GetInstanceID() ) );
-				case Enum e: return new JValue( Convert.ToInt64( e ) );
-				case IList list: return new JArray( list.Cast<object>().Select( Write ) );
-			}
-			if ( v.GetType().IsPrimitive ) return new JValue( v );
-			var result = new JObject();
-			foreach ( FieldInfo f in Fields.Serialized( v.GetType() ) ) result[f.Name] = Write( f.GetValue( v ) );
-			return result;
-		}
-
 		public static T FromJson<T>( string json ) { return (T)FromJson( json, typeof( T ) ); }
 		public static object FromJson( string json, Type type )
 		{

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
+	public enum Space { Self }
 
 	public partial class Transform : Component, IEnumerable
 	{
@@ -30,7 +30,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; hasChanged = true; } }
 		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value.normalized; hasChanged = true; } }
 		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; hasChanged = true; } }
-		public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { localRotation = Quaternion.Euler( value ); } }
 
 		public Vector3 position
 		{
@@ -79,14 +78,11 @@ namespace UnityEngine
 
 		static float Div( float a, float b ) { return b == 0f ? a : a / b; }
 
-		public void SetPositionAndRotation( Vector3 p, Quaternion r ) { position = p; rotation = r; }
-
 		public Vector3 TransformPoint( Vector3 p )
 		{
 			Vector3 v = m_localRotation * Vector3.Scale( m_localScale, p ) + m_localPosition;
 			return m_parent == null ? v : m_parent.TransformPoint( v );
 		}
-		public Vector3 TransformPoint( float x, float y, float z ) { return TransformPoint( new Vector3( x, y, z ) ); }
 
 		public Vector3 InverseTransformPoint( Vector3 p )
 		{
@@ -94,45 +90,18 @@ namespace UnityEngine
 			v = Quaternion.Inverse( m_localRotation ) * ( v - m_localPosition );
 			return new Vector3( Div( v.x, m_localScale.x ), Div( v.y, m_localScale.y ), Div( v.z, m_localScale.z ) );
 		}
-		public Vector3 InverseTransformPoint( float x, float y, float z ) { return InverseTransformPoint( new Vector3( x, y, z ) ); }
 
 		public Vector3 TransformDirection( Vector3 d ) { return rotation * d; }
-		public Vector3 TransformDirection( float x, float y, float z ) { return TransformDirection( new Vector3( x, y, z ) ); }
 		public Vector3 InverseTransformDirection( Vector3 d ) { return Quaternion.Inverse( rotation ) * d; }
-		public Vector3 InverseTransformDirection( float x, float y, float z ) { return InverseTransformDirection( new Vector3( x, y, z ) ); }
 		public Vector3 TransformVector( Vector3 v ) { return TransformPoint( v ) - TransformPoint( Vector3.zero ); }
-		public Vector3 InverseTransformVector( Vector3 v ) { return InverseTransformPoint( v ) - InverseTransformPoint( Vector3.zero ); }
 
-		public void Translate( Vector3 translation ) { Translate( translation, Space.Self ); }
-		public void Translate( Vector3 translation, Space relativeTo ) { position += relativeTo == Space.World ? translation : TransformDirection( translation ); }
-		public void Translate( float x, float y, float z ) { Translate( new Vector3( x, y, z ) ); }
-		public void Translate( float x, float y, float z, Space relativeTo ) { Translate( new Vector3( x, y, z ), relativeTo ); }
-		public void Translate( Vector3 translation, Transform relativeTo ) { position += relativeTo == null ? translation : relativeTo.TransformDirection( translation ); }
-
-		public void Rotate( Vector3 eulers ) { Rotate( eulers, Space.Self ); }
-		public void Rotate( Vector3 eulers, Space relativeTo )
-		{
-			Quaternion q = Quaternion.Euler( eulers );
-			if ( relativeTo == Space.Self ) localRotation = m_localRotation * q;
-			else rotation = q * rotation;
-		}
-		public void Rotate( float x, float y, float z ) { Rotate( new Vector3( x, y, z ) ); }
-		public void Rotate( float x, float y, float z, Space relativeTo ) { Rotate( new Vector3( x, y, z ), relativeTo ); }
 		public void Rotate( Vector3 axis, float angle ) { Rotate( axis, angle, Space.Self ); }
 		public void Rotate( Vector3 axis, float angle, Space relativeTo )
 		{
 			if ( relativeTo == Space.Self ) localRotation = m_localRotation * Quaternion.AngleAxis( angle, axis );
 			else rotation = Quaternion.AngleAxis( angle, axis ) * rotation;
 		}
-		public void RotateAround( Vector3 point, Vector3 axis, float angle )
-		{
-			Quaternion q = Quaternion.AngleAxis( angle, axis );
-			position = point + q * ( position - point );
-			rotation = q * rotation;
-		}
 
-		public void LookAt( Transform target ) { LookAt( target.position, Vector3.up ); }
-		public void LookAt( Transform target, Vector3 worldUp ) { LookAt( target.position, worldUp ); }
 		public void LookAt( Vector3 worldPosition ) { LookAt( worldPosition, Vector3.up ); }
 		public void LookAt( Vector3 worldPosition, Vector3 worldUp )
 		{
@@ -141,7 +110,6 @@ namespace UnityEngine
 		}
 
 		public Transform GetChild( int index ) { return m_children[index]; }
-		public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf( this ); }
 		public void SetSiblingIndex( int index )
 		{
 			if ( m_parent == null ) return;
@@ -150,7 +118,6 @@ namespace UnityEngine
 		}
 		public void SetAsFirstSibling() { SetSiblingIndex( 0 ); }
 		public void SetAsLastSibling() { SetSiblingIndex( int.MaxValue ); }
-		public void DetachChildren() { foreach ( Transform c in m_children.ToArray() ) c.SetParent( null ); }
 		public bool IsChildOf( Transform p ) { for ( Transform t = this; t != null; t = t.m_parent ) if ( t == p ) return true; return false; }
 
 		public Transform Find( string n )

@@ -57,7 +57,6 @@ namespace UnityEngine
 		public bool overrideSorting { get; set; }
 		public float planeDistance { get; set; } = 100f;
 		public bool pixelPerfect { get; set; }
-		public Canvas rootCanvas { get { Canvas c = this; foreach ( Canvas p in GetComponentsInParent<Canvas>() ) c = p; return c; } }
 		public static void ForceUpdateCanvases() { }
 	}
 

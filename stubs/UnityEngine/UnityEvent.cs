@@ -7,9 +7,8 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>( T0 arg0 );
-	public delegate void UnityAction<T0, T1>( T0 arg0, T1 arg1 );
 
-	public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
+	public enum PersistentListenerMode { EventDefined, Object, Int, Float, String, Bool }
 
 	/// <summary>A call the editor wires: a target, a method and the argument of its mode.</summary>
 	[Serializable]
@@ -43,10 +42,6 @@ namespace UnityEngine.Events
 	{
 		public List<PersistentCall> m_persistentCalls = new List<PersistentCall>();
 
-		public int GetPersistentEventCount() { return m_persistentCalls.Count; }
-		public string GetPersistentMethodName( int index ) { return m_persistentCalls[index].m_methodName; }
-		public Object GetPersistentTarget( int index ) { return m_persistentCalls[index].m_target; }
-
 		protected void InvokePersistent( object arg )
 		{
 			foreach ( PersistentCall call in m_persistentCalls.ToArray() )
@@ -64,9 +59,6 @@ namespace UnityEngine.Events
 		[NonSerialized] List<UnityAction> m_calls = new List<UnityAction>();
 
 		List<UnityAction> Calls { get { return m_calls ?? ( m_calls = new List<UnityAction>() ); } }
-		public void AddListener( UnityAction call ) { Calls.Add( call ); }
-		public void RemoveListener( UnityAction call ) { Calls.Remove( call ); }
-		public void RemoveAllListeners() { Calls.Clear(); }
 
 		public void Invoke()
 		{
@@ -81,9 +73,6 @@ namespace UnityEngine.Events
 		[NonSerialized] List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
 
 		List<UnityAction<T0>> Calls { get { return m_calls ?? ( m_calls = new List<UnityAction<T0>>() ); } }
-		public void AddListener( UnityAction<T0> call ) { Calls.Add( call ); }
-		public void RemoveListener( UnityAction<T0> call ) { Calls.Remove( call ); }
-		public void RemoveAllListeners() { Calls.Clear(); }
 
 		public void Invoke( T0 arg0 )
 		{
