@@ -12,9 +12,7 @@ public static class AndroidLocalNotification
 	{
 		public int id;
 		public long delaySeconds;
-		public string title;
 		public string message;
-		public NotificationExecuteMode executeMode;
 	}
 
 	static AndroidLocalNotification()
@@ -27,6 +25,6 @@ public static class AndroidLocalNotification
 
 	public static void SendNotification( int id, long delay, string title, string message, Color32 bgColor, bool sound, bool vibrate, bool lights, string bigIcon, NotificationExecuteMode executeMode )
 	{
-		Sent.Add( new Notification { id = id, delaySeconds = delay, title = title, message = message, executeMode = executeMode } );
+		Sent.Add( new Notification { id = id, delaySeconds = delay, message = message } );
 	}
 }

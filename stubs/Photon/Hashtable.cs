@@ -26,7 +26,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
 {
 	public class LoadBalancingPeer
 	{
-		public ConnectionProtocol UsedProtocol { get; internal set; }
 
 		/// <summary>In-process, a request is answered on the next frame: one frame, in milliseconds.</summary>
 		public int RoundTripTime { get { return (int)( EngineLoop.FrameTime * 1000f ); } }

@@ -23,7 +23,6 @@ public static class PhotonNetwork
 	public static bool connecting { get; private set; }
 	public static bool insideLobby { get; private set; }
 	public static bool inRoom { get { return s_roomName != null; } }
-	public static string gameVersion { get; private set; }
 	public static string ServerAddress { get; private set; }
 	public static PhotonPlayer player { get; private set; }
 	public static NetworkingPeer networkingPeer { get; private set; }
@@ -47,7 +46,7 @@ public static class PhotonNetwork
 		OnEventCall = null;
 		AuthValues = null;
 		connected = connecting = insideLobby = false;
-		gameVersion = ServerAddress = s_roomName = null;
+		ServerAddress = s_roomName = null;
 		player = new PhotonPlayer();
 		networkingPeer = new NetworkingPeer();
 		s_session++;
@@ -68,7 +67,6 @@ public static class PhotonNetwork
 
 	public static bool SwitchToProtocol( ConnectionProtocol protocol )
 	{
-		networkingPeer.UsedProtocol = protocol;
 		return true;
 	}
 
@@ -86,7 +84,6 @@ public static class PhotonNetwork
 		}
 		connecting = true;
 		ServerAddress = masterServerAddress + ":" + port;
-		PhotonNetwork.gameVersion = gameVersion;
 		Answer( () =>
 		{
 			connecting = false;

@@ -15,7 +15,6 @@ namespace PhotonStandIn
 
 		public class RaisedEvent
 		{
-			public string Room;
 			public int Actor;
 			public byte Code;
 			public object Content;
@@ -118,7 +117,7 @@ namespace PhotonStandIn
 		{
 			Room room;
 			if ( roomName == null || !s_rooms.TryGetValue( roomName, out room ) || !room.Actors.ContainsKey( actor ) ) return;
-			s_received.Add( new RaisedEvent { Room = roomName, Actor = actor, Code = code, Content = content } );
+			s_received.Add( new RaisedEvent { Actor = actor, Code = code, Content = content } );
 		}
 	}
 }

@@ -29,7 +29,6 @@ namespace PlayFab.ClientModels
 	{
 		public string PlayFabId;
 		public string SessionTicket;
-		public bool NewlyCreated;
 	}
 
 	public class LinkCustomIDRequest
@@ -98,7 +97,6 @@ namespace PlayFab.ClientModels
 
 	public class UserAccountInfo
 	{
-		public string PlayFabId;
 		public DateTime Created;
 		public UserTitleInfo TitleInfo;
 		public UserFacebookInfo FacebookInfo;
@@ -133,7 +131,6 @@ namespace PlayFab.ClientModels
 
 	public class GetPlayerCombinedInfoResult : PlayFabResultCommon
 	{
-		public string PlayFabId;
 		public GetPlayerCombinedInfoResultPayload InfoResultPayload;
 	}
 
@@ -187,7 +184,6 @@ namespace PlayFab.ClientModels
 	public class GetUserInventoryResult : PlayFabResultCommon
 	{
 		public List<ItemInstance> Inventory;
-		public Dictionary<string, int> VirtualCurrency;
 	}
 
 	public class CatalogItemBundleInfo

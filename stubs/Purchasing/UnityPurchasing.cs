@@ -152,12 +152,10 @@ namespace UnityEngine.Purchasing
 		{
 			this.id = id;
 			this.storeSpecificId = storeSpecificId;
-			this.type = type;
 		}
 
 		public string id { get; private set; }
 		public string storeSpecificId { get; private set; }
-		public ProductType type { get; private set; }
 	}
 
 	public class ProductMetadata

@@ -9,9 +9,9 @@ namespace UnityEngine
 	public class PropertyAttribute : Attribute { }
 
 	[AttributeUsage( AttributeTargets.Field, AllowMultiple = true )]
-	public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute( string header ) { this.header = header; } }
+	public class HeaderAttribute : PropertyAttribute { public HeaderAttribute( string header ) { } }
 	[AttributeUsage( AttributeTargets.Field )]
-	public class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute( float min, float max ) { this.min = min; this.max = max; } }
+	public class RangeAttribute : PropertyAttribute { public RangeAttribute( float min, float max ) { } }
 	[AttributeUsage( AttributeTargets.Class, AllowMultiple = true )]
 	public sealed class RequireComponent : Attribute
 	{
@@ -29,7 +29,6 @@ namespace UnityEngine.Serialization
 	[AttributeUsage( AttributeTargets.Field, AllowMultiple = true )]
 	public sealed class FormerlySerializedAsAttribute : Attribute
 	{
-		public FormerlySerializedAsAttribute( string oldName ) { this.oldName = oldName; }
-		public string oldName { get; }
+		public FormerlySerializedAsAttribute( string oldName ) { }
 	}
 }

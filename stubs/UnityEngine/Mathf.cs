@@ -153,8 +153,8 @@ namespace UnityEngine
 	[Serializable]
 	public partial struct Keyframe
 	{
-		public float time, value, inTangent, outTangent;
-		public Keyframe( float time, float value ) { this.time = time; this.value = value; inTangent = outTangent = 0f; }
+		public float time, value;
+		public Keyframe( float time, float value ) { this.time = time; this.value = value; }
 	}
 
 	/// <summary>Evaluates linearly between its keys.</summary>

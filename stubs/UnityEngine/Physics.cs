@@ -89,8 +89,7 @@ namespace UnityEngine
 
 	public partial class WWW : CustomYieldInstruction, IDisposable
 	{
-		public WWW( string url ) { this.url = url; }
-		public string url { get; }
+		public WWW( string url ) { }
 		public Texture2D texture { get { return new Texture2D(); } }
 		public override bool keepWaiting { get { return false; } }
 		public void Dispose() { }

@@ -33,17 +33,13 @@ namespace UnityEngine
 	public partial class RenderTexture : Texture
 	{
 		public RenderTexture() { }
-		public RenderTexture( int width, int height, int depth ) { this.width = width; this.height = height; this.depth = depth; }
-		public int depth { get; set; }
+		public RenderTexture( int width, int height, int depth ) { this.width = width; this.height = height; }
 		public static RenderTexture active { get; set; }
 	}
 
 	public partial class Sprite : Object
 	{
-		public Texture2D texture { get; set; }
-		public Rect rect { get; set; }
-		public Vector2 pivot { get; set; }
-		public static Sprite Create( Texture2D texture, Rect rect, Vector2 pivot ) { return new Sprite { texture = texture, rect = rect, pivot = pivot }; }
+		public static Sprite Create( Texture2D texture, Rect rect, Vector2 pivot ) { return new Sprite(); }
 	}
 
 	public partial class Shader : Object
@@ -53,7 +49,6 @@ namespace UnityEngine
 	public partial class Material : Object
 	{
 		readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
-		readonly HashSet<string> m_keywords = new HashSet<string>();
 
 		public Material() { }
 		public Material( Material source )
@@ -74,8 +69,8 @@ namespace UnityEngine
 		public void SetFloat( string name, float value ) { m_values[name] = value; }
 		public void SetTexture( string name, Texture value ) { m_values[name] = value; }
 		public void SetTextureOffset( string name, Vector2 value ) { m_values[name + "_ST_offset"] = value; }
-		public void EnableKeyword( string keyword ) { m_keywords.Add( keyword ); }
-		public void DisableKeyword( string keyword ) { m_keywords.Remove( keyword ); }
+		public void EnableKeyword( string keyword ) { }
+		public void DisableKeyword( string keyword ) { }
 	}
 
 	public partial class Mesh : Object
@@ -200,12 +195,10 @@ namespace UnityEngine
 
 	public partial class Animator : Behaviour
 	{
-		readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
-
 		public float speed { get; set; } = 1f;
 
-		public void SetTrigger( string name ) { m_parameters[name] = true; }
-		public void SetBool( string name, bool value ) { m_parameters[name] = value; }
+		public void SetTrigger( string name ) { }
+		public void SetBool( string name, bool value ) { }
 		public void Play( string stateName, int layer, float normalizedTime ) { }
 		public void Update( float deltaTime ) { }
 	}

@@ -13,28 +13,23 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static float fixedDeltaTime { get; set; } = EngineLoop.FrameTime;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
-		static float s_levelLoadTime;
 
 		internal static void Advance( float dt )
 		{
 			frameCount++;
-			unscaledDeltaTime = dt;
 			unscaledTime += dt;
 			realtimeSinceStartup += dt;
 			deltaTime = dt * timeScale;
 			time += deltaTime;
 		}
 
-		internal static void LevelLoaded() { s_levelLoadTime = time; }
-
 		internal static void ResetClock()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = s_levelLoadTime = 0f;
+			time = deltaTime = unscaledTime = realtimeSinceStartup = 0f;
 			frameCount = 0;
 			timeScale = 1f;
 			fixedDeltaTime = EngineLoop.FrameTime;

@@ -10,7 +10,6 @@ namespace UnityEngine.SceneManagement
 	public partial struct Scene
 	{
 		internal string m_name;
-		internal int m_buildIndex;
 		public string name { get { return m_name; } }
 		public static bool operator ==( Scene a, Scene b ) { return a.m_name == b.m_name; }
 		public static bool operator !=( Scene a, Scene b ) { return a.m_name != b.m_name; }
@@ -20,7 +19,6 @@ namespace UnityEngine.SceneManagement
 
 	public static partial class SceneManager
 	{
-		static readonly List<string> s_buildOrder = new List<string> { "loading", "tutorial", "mainMenu", "game" };
 		static Scene s_active = new Scene { m_name = "loading" };
 		static readonly List<(string name, AsyncOperation op)> s_pending = new List<(string, AsyncOperation)>();
 
@@ -65,9 +63,8 @@ namespace UnityEngine.SceneManagement
 			Scene old = s_active;
 			EngineLoop.UnloadScene();
 			sceneUnloaded?.Invoke( old );
-			s_active = new Scene { m_name = name, m_buildIndex = s_buildOrder.IndexOf( name ) };
+			s_active = new Scene { m_name = name };
 			History.Add( name );
-			Time.LevelLoaded();
 			Debug.Log( "Scene activated: " + name );
 			activeSceneChanged?.Invoke( old, s_active );
 			sceneLoaded?.Invoke( s_active, LoadSceneMode.Single );
@@ -77,7 +74,7 @@ namespace UnityEngine.SceneManagement
 		{
 			s_pending.Clear();
 			History.Clear();
-			s_active = new Scene { m_name = "loading", m_buildIndex = 0 };
+			s_active = new Scene { m_name = "loading" };
 			sceneLoaded = null;
 			sceneUnloaded = null;
 			activeSceneChanged = null;

@@ -14,7 +14,6 @@ namespace UnityEngine
 		Quaternion m_localRotation = Quaternion.identity;
 		Vector3 m_localScale = Vector3.one;
 
-		public bool hasChanged { get; set; }
 
 		internal virtual void CopyFrom( Transform other )
 		{
@@ -27,9 +26,9 @@ namespace UnityEngine
 			m_localScale = other.m_localScale;
 		}
 
-		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; hasChanged = true; } }
-		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value.normalized; hasChanged = true; } }
-		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; hasChanged = true; } }
+		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
+		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value.normalized; } }
+		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 
 		public Vector3 position
 		{

@@ -1,5 +1,5 @@
 // Stand-in for the engine's UI (not the engine itself): graphics keep their values and draw
-// nothing; a button's onClick is a real event; input fields keep their text.
+// nothing; a button's click is a real event; input fields keep their text.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -180,7 +180,6 @@ namespace UnityEngine.UI
 
 	public partial class InputField : Selectable
 	{
-		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 		[SerializeField] string m_Text = "";
 		public OnChangeEvent onValueChanged = new OnChangeEvent();

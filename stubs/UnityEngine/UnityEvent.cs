@@ -1,13 +1,10 @@
-// Stand-in for the engine's serialized events (not the engine itself): listeners added in code,
-// and persistent calls (a target object and a method name) as a data file writes them.
+// Stand-in for the engine's serialized events (not the engine itself): persistent calls (a target
+// object and a method name) as a data file writes them.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
-	public delegate void UnityAction<T0>( T0 arg0 );
-
 	public enum PersistentListenerMode { EventDefined, Object, Int, Float, String, Bool }
 
 	/// <summary>A call the editor wires: a target, a method and the argument of its mode.</summary>
@@ -56,28 +53,18 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent : UnityEventBase
 	{
-		[NonSerialized] List<UnityAction> m_calls = new List<UnityAction>();
-
-		List<UnityAction> Calls { get { return m_calls ?? ( m_calls = new List<UnityAction>() ); } }
-
 		public void Invoke()
 		{
 			InvokePersistent( null );
-			foreach ( UnityAction a in Calls.ToArray() ) a();
 		}
 	}
 
 	[Serializable]
 	public class UnityEvent<T0> : UnityEventBase
 	{
-		[NonSerialized] List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
-
-		List<UnityAction<T0>> Calls { get { return m_calls ?? ( m_calls = new List<UnityAction<T0>>() ); } }
-
 		public void Invoke( T0 arg0 )
 		{
 			InvokePersistent( arg0 );
-			foreach ( UnityAction<T0> a in Calls.ToArray() ) a( arg0 );
 		}
 	}
 }

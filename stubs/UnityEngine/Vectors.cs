@@ -138,11 +138,4 @@ namespace UnityEngine
 		public override string ToString() { return string.Format( "({0:F1}, {1:F1})", x, y ); }
 	}
 
-	[Serializable]
-	public partial struct Vector4
-	{
-		public float x, y, z, w;
-		public override string ToString() { return string.Format( "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w ); }
-	}
-
 }

@@ -229,7 +229,7 @@ namespace PlayFab.Server
 			string newTicket = Guid.NewGuid().ToString("N");
 			s_sessions[newTicket] = player.PlayFabId;
 			Save();
-			return new LoginResult { PlayFabId = player.PlayFabId, SessionTicket = newTicket, NewlyCreated = created };
+			return new LoginResult { PlayFabId = player.PlayFabId, SessionTicket = newTicket };
 		}
 
 		internal static LoginResult LoginWithFacebook(string ticket, LoginWithFacebookRequest request)
@@ -310,7 +310,6 @@ namespace PlayFab.Server
 			{
 				payload.AccountInfo = new UserAccountInfo
 				{
-					PlayFabId = player.PlayFabId,
 					Created = player.Created,
 					TitleInfo = new UserTitleInfo { DisplayName = player.DisplayName }
 				};
@@ -335,13 +334,13 @@ namespace PlayFab.Server
 			{
 				payload.PlayerStatistics = StatisticValues(player);
 			}
-			return new GetPlayerCombinedInfoResult { PlayFabId = player.PlayFabId, InfoResultPayload = payload };
+			return new GetPlayerCombinedInfoResult { InfoResultPayload = payload };
 		}
 
 		internal static GetUserInventoryResult GetUserInventory(string ticket, GetUserInventoryRequest request)
 		{
 			PlayerRecord player = Session(ticket);
-			return new GetUserInventoryResult { Inventory = player.Inventory, VirtualCurrency = player.Currencies };
+			return new GetUserInventoryResult { Inventory = player.Inventory };
 		}
 
 		internal static GetUserDataResult GetUserData(string ticket, GetUserDataRequest request)
