@@ -1,7 +1,6 @@
 // Stand-in for the engine's math helpers, colours, rectangles, bounds, curves and random numbers
 // (not the engine itself): computed for real.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine

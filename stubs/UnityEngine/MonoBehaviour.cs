@@ -1,7 +1,6 @@
 // Stand-in for the engine's script component (not the engine itself): coroutines and Invoke.
 using System;
 using System.Collections;
-using System.Linq;
 
 namespace UnityEngine
 {

@@ -2,7 +2,6 @@
 // bodies keep their fields, rays hit nothing, collision messages come only when a caller sends
 // them; WWW has no network and finishes with an error.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

@@ -1,6 +1,5 @@
 // Stand-in for the engine's drawing, animation and sound (not the engine itself): plain and inert,
 // the objects keep the values set on them and draw nothing.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
