@@ -199,6 +199,5 @@ namespace UnityEngine
 		public void SetTrigger( string name ) { }
 		public void SetBool( string name, bool value ) { }
 		public void Play( string stateName, int layer, float normalizedTime ) { }
-		public void Update( float deltaTime ) { }
 	}
 }

@@ -54,12 +54,6 @@ namespace UnityEngine.EventSystems
 	public partial class UIBehaviour : MonoBehaviour
 	{
 		public virtual bool IsActive() { return isActiveAndEnabled; }
-		protected virtual void Awake() { }
-		protected virtual void OnEnable() { }
-		protected virtual void Start() { }
-		protected virtual void OnDisable() { }
-		protected virtual void OnDestroy() { }
-		protected virtual void OnValidate() { }
 	}
 
 	public partial class BaseEventData
