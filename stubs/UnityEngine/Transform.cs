@@ -14,7 +14,6 @@ namespace UnityEngine
 		Quaternion m_localRotation = Quaternion.identity;
 		Vector3 m_localScale = Vector3.one;
 
-
 		internal virtual void CopyFrom( Transform other )
 		{
 			m_parent = other.m_parent;
