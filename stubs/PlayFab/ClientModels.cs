@@ -22,16 +22,13 @@ namespace PlayFab.ClientModels
 
 	public class LoginWithFacebookRequest
 	{
-		public string TitleId;
 		public string AccessToken;
-		public bool? CreateAccount;
 	}
 
 	public class LoginResult : PlayFabResultCommon
 	{
 		public string PlayFabId;
 		public string SessionTicket;
-		public bool NewlyCreated;
 	}
 
 	public class LinkCustomIDRequest
@@ -61,7 +58,6 @@ namespace PlayFab.ClientModels
 
 	public class FacebookPlayFabIdPair
 	{
-		public string FacebookId;
 		public string PlayFabId;
 	}
 
@@ -97,12 +93,10 @@ namespace PlayFab.ClientModels
 
 	public class UserFacebookInfo
 	{
-		public string FacebookId;
 	}
 
 	public class UserAccountInfo
 	{
-		public string PlayFabId;
 		public DateTime Created;
 		public UserTitleInfo TitleInfo;
 		public UserFacebookInfo FacebookInfo;
@@ -137,7 +131,6 @@ namespace PlayFab.ClientModels
 
 	public class GetPlayerCombinedInfoResult : PlayFabResultCommon
 	{
-		public string PlayFabId;
 		public GetPlayerCombinedInfoResultPayload InfoResultPayload;
 	}
 
@@ -191,7 +184,6 @@ namespace PlayFab.ClientModels
 	public class GetUserInventoryResult : PlayFabResultCommon
 	{
 		public List<ItemInstance> Inventory;
-		public Dictionary<string, int> VirtualCurrency;
 	}
 
 	public class CatalogItemBundleInfo
