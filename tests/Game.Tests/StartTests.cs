@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using PlayFab.Server;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -63,5 +65,24 @@ public class StartTests : GameTest
 		GlobalEvents.Subscribe( GlobalEvents.Events.PLAYFAB_BANNED, () => banned = true );
 		RunUntil( () => banned, 2f, "PLAYFAB_BANNED" );
 		Assert.False( Bootstrap.Instance.PlayfabManager.GotUserReadonlyData );
+	}
+
+	[Fact]
+	public void ResumeAfterTheWaitTimeRefetchesTitleData()
+	{
+		StartGame();
+		PlayfabManager playfab = Bootstrap.Instance.PlayfabManager;
+		StandInServer.TitleDataChanges["GameData"] = "{\"MaxDailyGems\":7}";
+		EngineLoop.Broadcast( "OnApplicationPause", false );
+		RunFor( 0.5f );
+		Assert.Equal( 5, playfab.MaxDailyGems );
+
+		typeof( PlayfabManager ).GetField( "m_lastReceivedTitleData", BindingFlags.NonPublic | BindingFlags.Instance ).SetValue( playfab, DateTime.Now.AddMinutes( -11 ) );
+		EngineLoop.Broadcast( "OnApplicationPause", true );
+		RunFor( 0.5f );
+		Assert.Equal( 5, playfab.MaxDailyGems );
+		EngineLoop.Broadcast( "OnApplicationPause", false );
+		RunFor( 0.5f );
+		Assert.Equal( 7, playfab.MaxDailyGems );
 	}
 }
