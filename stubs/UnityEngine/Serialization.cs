@@ -14,6 +14,7 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<Type, FieldInfo[]> s_serialized = new Dictionary<Type, FieldInfo[]>();
 		static readonly Dictionary<string, Type> s_byName = new Dictionary<string, Type>();
+		static Assembly[] s_ours;
 		static readonly Assembly s_stubs = typeof( Object ).Assembly;
 
 		internal static bool IsStandIn( Type t ) { return t.Assembly == s_stubs; }
@@ -64,16 +65,25 @@ namespace UnityEngine
 			return null;
 		}
 
+		/// <summary>The stand-ins and the assemblies that use them (the game's scripts), loaded from
+		/// the program's folder once.</summary>
+		static Assembly[] GameAssemblies()
+		{
+			if ( s_ours != null ) return s_ours;
+			foreach ( string dll in System.IO.Directory.GetFiles( AppContext.BaseDirectory, "*.dll" ) )
+				try { Assembly.Load( AssemblyName.GetAssemblyName( dll ) ); } catch ( Exception ) { }
+			s_ours = AppDomain.CurrentDomain.GetAssemblies()
+				.Where( a => !a.IsDynamic && ( a == s_stubs || a.GetReferencedAssemblies().Any( r => r.Name == s_stubs.GetName().Name ) ) ).ToArray();
+			return s_ours;
+		}
+
 		/// <summary>A type of the game or its stand-ins by full or short name.</summary>
 		internal static Type TypeByName( string name )
 		{
 			lock ( s_byName )
 			{
 				if ( s_byName.TryGetValue( name, out Type found ) ) return found;
-				foreach ( string dll in System.IO.Directory.GetFiles( AppContext.BaseDirectory, "*.dll" ) )
-					try { Assembly.Load( AssemblyName.GetAssemblyName( dll ) ); } catch ( Exception ) { }
-				Assembly[] ours = AppDomain.CurrentDomain.GetAssemblies()
-					.Where( a => !a.IsDynamic && ( a == s_stubs || a.GetReferencedAssemblies().Any( r => r.Name == s_stubs.GetName().Name ) ) ).ToArray();
+				Assembly[] ours = GameAssemblies();
 				found = ours.Select( a => a.GetType( name, false ) ).FirstOrDefault( t => t != null );
 				if ( found == null )
 					foreach ( Assembly a in ours )
