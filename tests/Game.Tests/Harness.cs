@@ -65,12 +65,17 @@ public abstract class GameTest : IDisposable
 		return scene;
 	}
 
+	static void WaitForAccountData()
+	{
+		RunUntil( () => Bootstrap.Instance != null && Bootstrap.Instance.PlayfabManager != null && Bootstrap.Instance.PlayfabManager.GotUserReadonlyData, 10f, "account data" );
+	}
+
 	/// <summary>Starts the game as the tests' player and runs until the account data is in.</summary>
 	protected static void StartGame()
 	{
 		PlayerPrefs.SetString( "ID", PlayerId );
 		OpenLoadingScene();
-		RunUntil( () => Bootstrap.Instance != null && Bootstrap.Instance.PlayfabManager != null && Bootstrap.Instance.PlayfabManager.GotUserReadonlyData, 10f, "account data" );
+		WaitForAccountData();
 	}
 
 	/// <summary>Stops the running game and opens the loading scene again with the same data folder.</summary>
@@ -85,7 +90,7 @@ public abstract class GameTest : IDisposable
 	protected static void RestartGame()
 	{
 		Restart();
-		RunUntil( () => Bootstrap.Instance != null && Bootstrap.Instance.PlayfabManager != null && Bootstrap.Instance.PlayfabManager.GotUserReadonlyData, 10f, "account data" );
+		WaitForAccountData();
 	}
 
 	/// <summary>Starts as a player who owns a car of the given model: the main menu's player.</summary>
