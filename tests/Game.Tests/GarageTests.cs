@@ -23,19 +23,11 @@ public class GarageTests : GameTest
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu" );
 		GameObject garage = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) );
 		RunFor( 0.5f );
-		Tap( garage, "Wall/Home/Garage" );
+		Press( garage.transform, "Wall/Home/Garage" );
 		RunFor( 0.5f );
 		return garage;
 	}
 
-	static void Tap( GameObject garage, string path )
-	{
-		Button3D button = garage.transform.Find( path ).GetComponent<Button3D>();
-		button.OnPointerDown( null );
-		button.OnPointerUp( null );
-	}
-
-	static string TextAt( GameObject garage, string path ) { return garage.transform.Find( path ).GetComponent<Text>().text; }
 
 	static ItemInstance RecordCar( string model ) { return Record.Inventory.Single( i => i.ItemId == "CAR" && i.CustomData["Body"].StartsWith( model ) ); }
 
@@ -115,20 +107,20 @@ public class GarageTests : GameTest
 	public void PerkGoesIntoAFreeSlotOnce()
 	{
 		GameObject garage = OpenGarage( r => RecordCar( "Compact1" ).CustomData["Body"] = "Compact1,0,0,S,G", "Compact1" );
-		Tap( garage, "Wall/Garage/PerksButton" );
+		Press( garage.transform, "Wall/Garage/PerksButton" );
 		RunFor( 0.5f );
-		Tap( garage, "Wall/Perks/PerkArmour" );
+		Press( garage.transform, "Wall/Perks/PerkArmour" );
 		RunFor( 0.5f );
-		Assert.Equal( "Apply Perk", TextAt( garage, "Wall/ApplyPerk/Status/Text" ) );
+		Assert.Equal( "Apply Perk", TextOf( garage.transform, "Wall/ApplyPerk/Status/Text" ) );
 
-		Tap( garage, "Wall/ApplyPerk/ApplyButton" );
+		Press( garage.transform, "Wall/ApplyPerk/ApplyButton" );
 		RunUntil( () => WallController.instance.m_currentCanvas.name == "Perks", 10f, "back to the perks" );
 		Assert.Equal( new[] { "PerkArmour" }, Inventory.CurrentCar.m_perks );
 		Assert.Equal( "PerkArmour", Car.LocalPlayerCar.PerkSlots[0].m_perk.name );
 
-		Tap( garage, "Wall/Perks/PerkArmour" );
+		Press( garage.transform, "Wall/Perks/PerkArmour" );
 		RunFor( 0.5f );
-		Assert.Equal( "This car already has this perk", TextAt( garage, "Wall/ApplyPerk/Status/Text" ) );
+		Assert.Equal( "This car already has this perk", TextOf( garage.transform, "Wall/ApplyPerk/Status/Text" ) );
 		Assert.DoesNotContain( Log, l => l.StartsWith( "Exception" ) );
 	}
 
@@ -170,21 +162,21 @@ public class GarageTests : GameTest
 	public void ProfileShowsStatsAndCompletion()
 	{
 		GameObject garage = OpenGarage( r => { r.UserData["Stats"] = "{\"SCR\":{\"m\":1500,\"t\":4000},\"DST\":{\"m\":1000,\"t\":3000}}"; r.UserData["Perks"] = "[\"PerkArmour\"]"; }, "Compact1" );
-		Tap( garage, "Wall/Garage/ProfileButton" );
+		Press( garage.transform, "Wall/Garage/ProfileButton" );
 		RunFor( 0.5f );
-		Assert.Equal( "1,500", TextAt( garage, "Wall/Profile/Stats/HighScore" ) );
-		Assert.Equal( "4,000", TextAt( garage, "Wall/Profile/Stats/TotalScore" ) );
-		Assert.Equal( "5.00 mi.", TextAt( garage, "Wall/Profile/Stats/MaxDistance" ) );
-		Assert.Equal( "Cars Unlocked: 1/7", TextAt( garage, "Wall/Profile/Cars/Heading" ) );
-		Assert.Equal( "Perks Unlocked: 1/5", TextAt( garage, "Wall/Profile/Perks/Heading" ) );
-		Assert.Equal( "19.7%", TextAt( garage, "Wall/Profile/Overall" ) );
+		Assert.Equal( "1,500", TextOf( garage.transform, "Wall/Profile/Stats/HighScore" ) );
+		Assert.Equal( "4,000", TextOf( garage.transform, "Wall/Profile/Stats/TotalScore" ) );
+		Assert.Equal( "5.00 mi.", TextOf( garage.transform, "Wall/Profile/Stats/MaxDistance" ) );
+		Assert.Equal( "Cars Unlocked: 1/7", TextOf( garage.transform, "Wall/Profile/Cars/Heading" ) );
+		Assert.Equal( "Perks Unlocked: 1/5", TextOf( garage.transform, "Wall/Profile/Perks/Heading" ) );
+		Assert.Equal( "19.7%", TextOf( garage.transform, "Wall/Profile/Overall" ) );
 
 		Record.Inventory.Add( new ItemInstance { ItemId = "Wheel 2", ItemInstanceId = "W2" } );
 		Bootstrap.Instance.PlayfabManager.RequestUserData();
-		Tap( garage, "Wall/Profile/Back" );
+		Press( garage.transform, "Wall/Profile/Back" );
 		RunFor( 0.5f );
-		Tap( garage, "Wall/Garage/ProfileButton" );
+		Press( garage.transform, "Wall/Garage/ProfileButton" );
 		RunFor( 0.5f );
-		Assert.Equal( "24.7%", TextAt( garage, "Wall/Profile/Overall" ) );
+		Assert.Equal( "24.7%", TextOf( garage.transform, "Wall/Profile/Overall" ) );
 	}
 }

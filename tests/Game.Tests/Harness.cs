@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using PlayFab.Server;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [CollectionDefinition( "engine", DisableParallelization = true )]
@@ -102,4 +103,17 @@ public abstract class GameTest : IDisposable
 	}
 
 	protected static PlayerRecord Record { get { return StandInServer.Player( PlayerId ); } }
+
+	protected static string TextOf( Transform root, string path ) { return root.Find( path ).GetComponent<Text>().text; }
+	protected static bool Shown( Transform root, string path ) { return root.Find( path ).gameObject.activeInHierarchy; }
+
+	/// <summary>A tap on a menu button: a 3D button gets the pointer down and up, a UI button its click.</summary>
+	protected static void Press( Transform root, string path )
+	{
+		Transform target = root.Find( path );
+		Button3D button = target.GetComponent<Button3D>();
+		if ( button == null ) { target.GetComponent<Button>().Press(); return; }
+		button.OnPointerDown( null );
+		button.OnPointerUp( null );
+	}
 }

@@ -24,7 +24,6 @@ public class MatchFlowTests : GameTest
 		return tutorial;
 	}
 
-	static bool Active( GameObject root, string path ) { return root.transform.Find( path ).gameObject.activeInHierarchy; }
 
 	static void Tap( GameObject root, string button ) { root.transform.Find( button ).GetComponent<Button3D>().FireEvents(); }
 
@@ -59,7 +58,6 @@ public class MatchFlowTests : GameTest
 
 	static object[] Raised( byte code ) { return RoomServer.Received.Where( e => e.Code == code ).Select( e => e.Content ).ToArray(); }
 
-	static string TextOf( GameObject root, string path ) { return root.transform.Find( path ).GetComponent<Text>().text; }
 
 	[Fact]
 	public void TutorialRunsItsMessagesToTheEndAndLeavesForTheMenu()
@@ -67,24 +65,24 @@ public class MatchFlowTests : GameTest
 		GameObject tutorial = StartTutorial();
 		UITutorialMessagesManager messages = Game.Instance.m_tutorialMessagesManager;
 		JoinClub( tutorial, "Blues" );
-		RunUntil( () => Active( tutorial, "TutorialMessages/Welcome" ), 2f, "welcome" );
-		RunUntil( () => Active( tutorial, "TutorialMessages/Boost" ), 6f, "boost message" );
+		RunUntil( () => Shown( tutorial.transform, "TutorialMessages/Welcome" ), 2f, "welcome" );
+		RunUntil( () => Shown( tutorial.transform, "TutorialMessages/Boost" ), 6f, "boost message" );
 		Tap( tutorial, "HUD/Boost/Holder/Button" );
-		RunUntil( () => Active( tutorial, "TutorialMessages/Smash" ), 3f, "smash message" );
+		RunUntil( () => Shown( tutorial.transform, "TutorialMessages/Smash" ), 3f, "smash message" );
 		Car.LocalPlayerCar.AddScore( 20, Car.ScoreSource.Smashable );
 		RunFor( 1f );
-		Assert.True( Active( tutorial, "TutorialMessages/Smash" ) );
+		Assert.True( Shown( tutorial.transform, "TutorialMessages/Smash" ) );
 		Car.LocalPlayerCar.AddScore( 20, Car.ScoreSource.Smashable );
 		RunUntil( () => Car.LocalPlayerCar.NextTokenReady, 9f, "tutorial token" );
 		messages.RespondToToken();
-		RunUntil( () => Active( tutorial, "TutorialMessages/Shop" ), 5f, "shop message" );
+		RunUntil( () => Shown( tutorial.transform, "TutorialMessages/Shop" ), 5f, "shop message" );
 		messages.RespondToShopEnter();
 		RunFor( 1f );
 		messages.RespondToShopExit();
-		RunUntil( () => Active( tutorial, "TutorialMessages/Shoot" ), 5f, "shoot message" );
+		RunUntil( () => Shown( tutorial.transform, "TutorialMessages/Shoot" ), 5f, "shoot message" );
 		for ( int shot = 0; shot < 3; shot++ ) messages.RespondToShoot();
 		Car.LocalPlayerCar.AddScore( 100, Car.ScoreSource.Smashable );
-		RunUntil( () => Active( tutorial, "Popups/TrainingComplete" ), 8f, "training complete" );
+		RunUntil( () => Shown( tutorial.transform, "Popups/TrainingComplete" ), 8f, "training complete" );
 		Assert.False( Car.LocalPlayerCar.InputEnabled );
 
 		tutorial.transform.Find( "Popups/TrainingComplete/AllDone/Next" ).GetComponent<Button>().Press();
@@ -95,13 +93,13 @@ public class MatchFlowTests : GameTest
 
 		GameObject menu = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) );
 		RunFor( 0.1f );
-		Assert.True( Active( menu, "Showroom/EndOfTutorial" ) );
+		Assert.True( Shown( menu.transform, "Showroom/EndOfTutorial" ) );
 		menu.transform.Find( "Showroom/EndOfTutorial/Choose1" ).GetComponent<Button>().Press();
 		RunUntil( () => Bootstrap.Instance.PlayfabManager.DoneTutorial, 3f, "tutorial finished" );
 		Assert.Equal( "Compact2", Bootstrap.Instance.InventoryManager.CurrentCar.m_carMakeAndModel.name );
 		Assert.Equal( Record.ReadOnlyData["SelectedCar"], Bootstrap.Instance.InventoryManager.CurrentCar.m_playfabID );
 		RunFor( 0.5f );
-		Assert.False( Active( menu, "Showroom/EndOfTutorial" ) );
+		Assert.False( Shown( menu.transform, "Showroom/EndOfTutorial" ) );
 		Assert.DoesNotContain( Log, l => l.StartsWith( "Exception" ) );
 	}
 
@@ -121,8 +119,8 @@ public class MatchFlowTests : GameTest
 		Car.LocalPlayerCar.AddScore( 45, Car.ScoreSource.Smashable );
 		RunFor( 1.6f );
 		Assert.Equal( 2, Car.LocalPlayerCar.LeaderboardPosition );
-		Assert.Equal( "2", TextOf( tutorial, "HUD/Leaderboard/Position" ) );
-		Assert.Equal( "Driver 1", TextOf( tutorial, "HUD/Leaderboard/Row1/Name" ) );
+		Assert.Equal( "2", TextOf( tutorial.transform, "HUD/Leaderboard/Position" ) );
+		Assert.Equal( "Driver 1", TextOf( tutorial.transform, "HUD/Leaderboard/Row1/Name" ) );
 	}
 
 	[Fact]
@@ -146,7 +144,7 @@ public class MatchFlowTests : GameTest
 		Assert.Equal( 3, laps.Length );
 		Assert.InRange( laps[1], 4f, 4.2f );
 		Assert.Equal( Mathf.Floor( laps[1] * 100f ) / 100f, Bootstrap.Instance.PlayfabManager.GetBestRaceTime(), 3 );
-		Assert.Equal( "Best: " + RaceManager.FormatTime( Bootstrap.Instance.PlayfabManager.GetBestRaceTime() ), TextOf( game, "HUD/Race/Panel/Best" ) );
+		Assert.Equal( "Best: " + RaceManager.FormatTime( Bootstrap.Instance.PlayfabManager.GetBestRaceTime() ), TextOf( game.transform, "HUD/Race/Panel/Best" ) );
 		Assert.Equal( new object[] { 0, 3, 2, 1, 3, 2, 1, 3, 2, 1 }, Raised( 74 ) );
 
 		track[2].OnTriggerEnter( car );
@@ -157,7 +155,7 @@ public class MatchFlowTests : GameTest
 		RunFor( 10.5f );
 		Assert.Null( race.CurrentCheckpoint );
 		Assert.Equal( 2, Raised( 72 ).Length );
-		Assert.False( Active( game, "HUD/Race/Panel" ) );
+		Assert.False( Shown( game.transform, "HUD/Race/Panel" ) );
 	}
 
 	[Fact]
@@ -181,17 +179,17 @@ public class MatchFlowTests : GameTest
 	public void ClubPickShowsTheBonusAndTheFullClubAndJoinsTheChosenOne()
 	{
 		GameObject game = JoinMatch( beforeSpawn: () => ServerSends( 26, new[] { 1, 5, 0, 0, 2, 0, 0, 10, 20, 30 } ) );
-		Assert.True( Active( game, "Popups/ClubSelect/Window" ) );
-		Assert.Equal( "Greens Start Bonus", TextOf( game, "Popups/ClubSelect/Window/Heading" ) );
-		Assert.True( Active( game, "Popups/ClubSelect/Window/Clubs/Blues/FullTag" ) );
+		Assert.True( Shown( game.transform, "Popups/ClubSelect/Window" ) );
+		Assert.Equal( "Greens Start Bonus", TextOf( game.transform, "Popups/ClubSelect/Window/Heading" ) );
+		Assert.True( Shown( game.transform, "Popups/ClubSelect/Window/Clubs/Blues/FullTag" ) );
 		Assert.Equal( new[] { "5 Tokens" }, game.GetComponentsInChildren<UIBonusTab>().Select( t => t.m_text.text ) );
 
 		Tap( game, "Popups/ClubSelect/Window/Clubs/Greens/Button" );
-		Assert.Equal( "Join Greens", TextOf( game, "Popups/ClubSelect/Window/Join/Button/Visual/Text" ) );
-		Assert.True( Active( game, "Popups/ClubSelect/Window/StartBonus" ) );
+		Assert.Equal( "Join Greens", TextOf( game.transform, "Popups/ClubSelect/Window/Join/Button/Visual/Text" ) );
+		Assert.True( Shown( game.transform, "Popups/ClubSelect/Window/StartBonus" ) );
 		Tap( game, "Popups/ClubSelect/Window/Join/Button" );
 		RunFor( 0.5f );
-		Assert.False( Active( game, "Popups/ClubSelect/Window" ) );
+		Assert.False( Shown( game.transform, "Popups/ClubSelect/Window" ) );
 		Assert.Equal( new object[] { 2 }, Raised( 59 ) );
 		Assert.Equal( "2", Record.Inventory.Single( i => i.ItemId == "CAR" ).CustomData["Custom"].Split( ',' )[7] );
 	}
@@ -212,21 +210,21 @@ public class MatchFlowTests : GameTest
 		UIResultsScreen2 results = menu.GetComponentInChildren<UIResultsScreen2>();
 		int coins = Bootstrap.Instance.PlayfabManager.GetCurrency( "CN" );
 		results.StartAnimating();
-		RunUntil( () => Active( menu, "Showroom/Results/MissionNext" ), 2f, "mission reward button" );
+		RunUntil( () => Shown( menu.transform, "Showroom/Results/MissionNext" ), 2f, "mission reward button" );
 		int missionReward = Bootstrap.Instance.MissionManager.CompletedMission.RewardAmount;
 		results.PressNext();
-		RunUntil( () => Active( menu, "Showroom/Results/Next" ), 10f, "next button" );
+		RunUntil( () => Shown( menu.transform, "Showroom/Results/Next" ), 10f, "next button" );
 		Assert.Equal( coins + missionReward, Bootstrap.Instance.PlayfabManager.GetCurrency( "CN" ) );
-		Assert.Equal( "850", TextOf( menu, "Showroom/Results/Main/Points" ) );
-		Assert.Equal( "+120", TextOf( menu, "Showroom/Results/Main/Currency/Coins" ) );
-		Assert.Equal( "+90", TextOf( menu, "Showroom/Results/Main/Currency/XP" ) );
-		Assert.Equal( "You Wrecked Yourself!", TextOf( menu, "Showroom/Results/Main/Wrecked" ) );
+		Assert.Equal( "850", TextOf( menu.transform, "Showroom/Results/Main/Points" ) );
+		Assert.Equal( "+120", TextOf( menu.transform, "Showroom/Results/Main/Currency/Coins" ) );
+		Assert.Equal( "+90", TextOf( menu.transform, "Showroom/Results/Main/Currency/XP" ) );
+		Assert.Equal( "You Wrecked Yourself!", TextOf( menu.transform, "Showroom/Results/Main/Wrecked" ) );
 		results.PressNext();
 		RunFor( 1f );
 		Assert.Equal( coins + missionReward + 120, Bootstrap.Instance.PlayfabManager.GetCurrency( "CN" ) );
 		Assert.Equal( 1, Bootstrap.Instance.PlayfabManager.XPLevel );
 		Assert.Empty( Bootstrap.Instance.RewardManager.m_rewardsToGive );
-		Assert.False( Active( menu, "Showroom/Results" ) );
+		Assert.False( Shown( menu.transform, "Showroom/Results" ) );
 	}
 
 	[Fact]

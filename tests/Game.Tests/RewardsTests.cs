@@ -49,21 +49,6 @@ public class RewardsTests : GameTest
 		return gift;
 	}
 
-	protected static void Press( Transform screen, string button )
-	{
-		screen.Find( button ).GetComponent<Button>().Press();
-	}
-
-	protected static string TextOf( Transform screen, string path )
-	{
-		return screen.Find( path ).GetComponent<Text>().text;
-	}
-
-	protected static bool Shown( Transform screen, string path )
-	{
-		return screen.Find( path ).gameObject.activeInHierarchy;
-	}
-
 	/// <summary>Opens the daily gift and runs until the spinner has landed on the claimed gift.</summary>
 	protected static Transform OpenGift()
 	{

@@ -27,16 +27,9 @@ public class ShopTests : GameTest
 
 	GameObject Find( string path ) { return m_shop.transform.Find( path ).gameObject; }
 	T Find<T>( string path ) where T : Component { return Find( path ).GetComponent<T>(); }
-	string TextOf( string path ) { return Find<Text>( path ).text; }
-	bool Shown( string path ) { return Find( path ).activeInHierarchy; }
-
-	void Press( string path )
-	{
-		Button3D button = Find<Button3D>( path );
-		if ( button == null ) { Find<Button>( path ).Press(); return; }
-		button.OnPointerDown( null );
-		button.OnPointerUp( null );
-	}
+	string TextOf( string path ) { return TextOf( m_shop.transform, path ); }
+	bool Shown( string path ) { return Shown( m_shop.transform, path ); }
+	void Press( string path ) { Press( m_shop.transform, path ); }
 
 	/// <summary>Changes the player's server record and has the client read it again, as the menu does.</summary>
 	void ChangeOnServer( Action<PlayerRecord> change )
