@@ -675,6 +675,7 @@ public class MenuController : MonoBehaviour
         {
             print("Creating level up message!");
             m_messageManager.CreatePrefilledMessage(m_messageManager.m_levelUp);
+            Bootstrap.Instance.PlayfabManager.NeedLevelUp = false;
             m_showroomController.GoToBlankShowroom();
         }
         else

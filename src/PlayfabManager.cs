@@ -2458,7 +2458,7 @@ public class PlayfabManager : MonoBehaviour
                         });
     }
 
-    public void UploadCar(CarInstanceDefinition definition)
+    public void UploadCar(CarInstanceDefinition definition, Action<bool> callback = null)
     {
         string uploadString = definition.Serialize();
         CallCloudscript(CLOUDSCRIPT_FUNCTION_UPLOAD_CAR, new { definition = uploadString },
@@ -2485,8 +2485,13 @@ public class PlayfabManager : MonoBehaviour
 
                                 UISwitchCars switchCars = FindObjectOfType<UISwitchCars>();
                                 switchCars.SwitchCar(def);
+
+                                if (callback != null)
+                                {
+                                    callback(true);
+                                }
                             }
-                        }, (PlayFabError error) => { OnCloudError(error); });
+                        }, (PlayFabError error) => { if (callback != null) callback(false); });
     }
 
     public void CollectTournamentReward(string tournamentId, Action<bool, int, int, CarInstanceDefinition> callback)

@@ -203,10 +203,13 @@ public class UIApplyPerk : MonoBehaviour
             yield return null;
         }
 
-        // After the intro, the badge's landing spot is looked up for ApplySuccess and the perk is
-        // applied.
+        // After the intro, the badge's landing spot is looked up for ApplySuccess, and the car is
+        // uploaded with the perk; the server's answer decides in AttemptApply.
         m_destination = m_myPerks.GetPerkLocation(m_perkDef.m_category);
-        AttemptApply(true);
+        CarInstanceDefinition car = Bootstrap.Instance.InventoryManager.CurrentCar;
+        car.m_perks.Add(m_perkDef.name);
+        Bootstrap.Instance.PlayfabManager.UploadCar(car, AttemptApply);
+        car.m_perks.Remove(m_perkDef.name);
     }
 
     private IEnumerator ApplySuccess()

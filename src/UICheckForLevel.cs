@@ -154,6 +154,7 @@ public class UICheckForLevel : MonoBehaviour
 		{
 			print("levelup");
 			m_messageManager.CreatePrefilledMessage(m_messageManager.m_levelUp);
+			Bootstrap.Instance.PlayfabManager.NeedLevelUp = false;
 
 			m_menuController.m_showroomController.GoToBlankShowroom();
 		}

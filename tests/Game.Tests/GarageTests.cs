@@ -103,25 +103,48 @@ public class GarageTests : GameTest
 		Assert.DoesNotContain( Log, l => l.StartsWith( "Exception" ) );
 	}
 
-	[Fact]
-	public void PerkGoesIntoAFreeSlotOnce()
+	/// <summary>The apply screen of the armour perk, for a car with one free general slot.</summary>
+	static GameObject OpenArmourPerk()
 	{
 		GameObject garage = OpenGarage( r => RecordCar( "Compact1" ).CustomData["Body"] = "Compact1,0,0,S,G", "Compact1" );
 		Press( garage.transform, "Wall/Garage/PerksButton" );
 		RunFor( 0.5f );
 		Press( garage.transform, "Wall/Perks/PerkArmour" );
 		RunFor( 0.5f );
+		return garage;
+	}
+
+	[Fact]
+	public void PerkGoesIntoAFreeSlotOnce()
+	{
+		GameObject garage = OpenArmourPerk();
 		Assert.Equal( "Apply Perk", TextOf( garage.transform, "Wall/ApplyPerk/Status/Text" ) );
 
 		Press( garage.transform, "Wall/ApplyPerk/ApplyButton" );
 		RunUntil( () => WallController.instance.m_currentCanvas.name == "Perks", 10f, "back to the perks" );
 		Assert.Equal( new[] { "PerkArmour" }, Inventory.CurrentCar.m_perks );
 		Assert.Equal( "PerkArmour", Car.LocalPlayerCar.PerkSlots[0].m_perk.name );
+		Assert.Equal( "PerkArmour", RecordCar( "Compact1" ).CustomData["Perks"] );
 
 		Press( garage.transform, "Wall/Perks/PerkArmour" );
 		RunFor( 0.5f );
 		Assert.Equal( "This car already has this perk", TextOf( garage.transform, "Wall/ApplyPerk/Status/Text" ) );
 		Assert.DoesNotContain( Log, l => l.StartsWith( "Exception" ) );
+		RestartGame();
+		Assert.Equal( new[] { "PerkArmour" }, Inventory.CurrentCar.m_perks );
+		Assert.Equal( "G", Inventory.CurrentCar.m_perkSlots );
+	}
+
+	[Fact]
+	public void PerkRefusedByTheServerShowsTheErrorAndStaysOff()
+	{
+		GameObject garage = OpenArmourPerk();
+		Record.Inventory.Remove( RecordCar( "Compact1" ) );
+		Press( garage.transform, "Wall/ApplyPerk/ApplyButton" );
+		RunUntil( () => WallController.instance.m_currentCanvas.name == "Perks", 10f, "back to the perks" );
+		Assert.Equal( "Error", garage.GetComponentInChildren<UIBlockingMessageManager>().CurrMsgStyle );
+		Assert.Empty( Inventory.CurrentCar.m_perks );
+		Assert.Empty( Car.LocalPlayerCar.Perks );
 	}
 
 	[Fact]

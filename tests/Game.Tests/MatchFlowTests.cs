@@ -237,7 +237,8 @@ public class MatchFlowTests : GameTest
 		RunFor( 0.5f );
 		CarInstanceDefinition car = Bootstrap.Instance.InventoryManager.CurrentCar;
 		Assert.Equal( new[] { 1, 0, 1 }, new[] { car.m_wheels, car.m_decal, car.m_suspension } );
-		Assert.Equal( 2, Record.Inventory.Count( i => i.ItemId == "CAR" ) );
+		string[] stored = Record.Inventory.Single( i => i.ItemId == "CAR" ).CustomData["Custom"].Split( ',' );
+		Assert.Equal( new[] { "1", "0" }, new[] { stored[1], stored[3] } );
 
 		Button smash = Load<Button>( "UI/DebugSmashables" );
 		for ( int tap = 0; tap < 4; tap++ ) smash.Press();

@@ -271,4 +271,23 @@ public class ShopTests : GameTest
 		Assert.True( Shown( "Messages/LevelUp" ) );
 		Assert.True( Shown( "Showroom/Blank" ) );
 	}
+
+	[Fact]
+	public void EachLevelGainedShowsOneLevelUpThenTheStarterPack()
+	{
+		OpenShop();
+		ChangeOnServer( r => r.Statistics["XPLevel"] = 1 );
+		Press( "Messages/News/Button" );
+		Playfab.AddXP( 600 );
+		m_shop.GetComponent<MenuController>().ExitShowroom();
+		for ( int shown = 0; shown < 2; shown++ )
+		{
+			Assert.True( Shown( "Messages/LevelUp" ) );
+			Press( "Messages/LevelUp/Button" );
+			RunFor( 1f );
+		}
+		Assert.False( Shown( "Messages/LevelUp" ) );
+		Assert.Same( Find<CanvasController>( "Wall/StarterPack" ), WallController.instance.m_currentCanvas );
+		Assert.Equal( 3, PlayerPrefs.GetInt( "StarterPackSeen" ) );
+	}
 }

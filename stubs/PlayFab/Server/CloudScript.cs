@@ -213,14 +213,22 @@ namespace PlayFab.Server
 		/// <summary>A car from the JSON that CarInstanceDefinition.Serialize writes.</summary>
 		static ItemInstance CarFromDefinition(PlayerRecord player, string definition)
 		{
-			JObject d = JObject.Parse(definition);
-			return AddCar(player,
-				d["MakeModel"] + "," + d["Body"] + "," + d["Suspension"] + "," + d["Rarity"] + "," + d["PerkSlots"],
-				d["Color"] + "," + d["Wheels"] + "," + d["Aerial"] + "," + d["Decal"] + "," + Cars(player).Count + ",-1,-1," + d["Team"] + "," + d["Horn"],
-				d["Windshield"] + ",0," + d["Owners"] + "," + d["Name1"] + "," + d["Name2"],
-				string.Join(",", d["Components"] ?? new JArray()),
-				(string)d["Rarity"],
-				(string)d["Perks"] ?? string.Empty);
+			Dictionary<string, string> data = DataFromDefinition(JObject.Parse(definition), Cars(player).Count + ",-1,-1");
+			return AddCar(player, data["Body"], data["Custom"], data["Facade"], data["Components"], data["Rarity"], data["Perks"]);
+		}
+
+		/// <summary>A car's custom data from that JSON; place is Custom's fields 4 to 6 (the garage index, -1, -1).</summary>
+		static Dictionary<string, string> DataFromDefinition(JObject d, string place)
+		{
+			return new Dictionary<string, string>
+			{
+				{ "Body", d["MakeModel"] + "," + d["Body"] + "," + d["Suspension"] + "," + d["Rarity"] + "," + d["PerkSlots"] },
+				{ "Custom", d["Color"] + "," + d["Wheels"] + "," + d["Aerial"] + "," + d["Decal"] + "," + place + "," + d["Team"] + "," + d["Horn"] },
+				{ "Facade", d["Windshield"] + ",0," + d["Owners"] + "," + d["Name1"] + "," + d["Name2"] },
+				{ "Components", string.Join(",", d["Components"] ?? new JArray()) },
+				{ "Rarity", (string)d["Rarity"] },
+				{ "Perks", (string)d["Perks"] ?? string.Empty }
+			};
 		}
 
 		static List<string> CarsOfCategory(string category)
@@ -375,13 +383,31 @@ namespace PlayFab.Server
 			return answer;
 		}
 
+		/// <summary>
+		/// The upload is stored on the player's current car (the selected one, else the first) when
+		/// it is of the same model; otherwise only an admin's upload is added as a new car.
+		/// </summary>
 		static JObject UploadCarWithPerks(PlayerRecord player, JObject args)
 		{
-			if (!IsAdmin(player))
+			JObject d = JObject.Parse((string)args["definition"]);
+			ItemInstance car = Car(player, ReadOnly(player, "SelectedCar")) ?? Cars(player).FirstOrDefault();
+			if (car != null && car.CustomData["Body"].Split(',')[0] == (string)d["MakeModel"])
+			{
+				foreach (KeyValuePair<string, string> field in DataFromDefinition(d, car.CustomData["Custom"].Split(',')[4] + ",-1,-1"))
+				{
+					car.CustomData[field.Key] = field.Value;
+				}
+				car.ItemClass = car.CustomData["Rarity"];
+			}
+			else if (IsAdmin(player))
+			{
+				car = CarFromDefinition(player, (string)args["definition"]);
+			}
+			else
 			{
 				return Fail();
 			}
-			JObject answer = CarData(CarFromDefinition(player, (string)args["definition"]));
+			JObject answer = CarData(car);
 			answer["success"] = true;
 			return answer;
 		}
