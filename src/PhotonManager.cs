@@ -220,6 +220,16 @@ public class PhotonManager : MonoBehaviour
 	}
 
 	/// <summary>
+	/// The room server sets each player's car as player properties: element 0 is the player,
+	/// element 1 the properties that changed.
+	/// </summary>
+	void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
+	{
+		PhotonPlayer player = (PhotonPlayer)playerAndUpdatedProps[0];
+		Car.ReceivePropsSync(player.ID, (Hashtable)playerAndUpdatedProps[1]);
+	}
+
+	/// <summary>
 	/// No open room takes the player, so a new one is opened.
 	/// </summary>
 	void OnPhotonRandomJoinFailed(object[] codeAndMsg)

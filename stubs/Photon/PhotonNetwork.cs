@@ -2,7 +2,8 @@
 // connection, lobby and room operations go to the in-process room server (PhotonStandIn.RoomServer)
 // and are answered on the next frame through the engine messages PUN sends (OnConnectedToMaster,
 // OnJoinedLobby, OnJoinedRoom, OnLeftRoom, OnDisconnectedFromPhoton, OnCustomAuthenticationFailed,
-// OnPhotonCreateRoomFailed, OnPhotonJoinRoomFailed, OnPhotonRandomJoinFailed). Event payloads are
+// OnPhotonCreateRoomFailed, OnPhotonJoinRoomFailed, OnPhotonRandomJoinFailed, and for another player
+// put into the room OnPhotonPlayerConnected and OnPhotonPlayerPropertiesChanged). Event payloads are
 // carried as the objects themselves.
 using System;
 using System.Collections.Generic;
@@ -23,6 +24,7 @@ public static class PhotonNetwork
 	public static bool connecting { get; private set; }
 	public static bool insideLobby { get; private set; }
 	public static bool inRoom { get { return s_roomName != null; } }
+	internal static string RoomName { get { return s_roomName; } }
 	public static string ServerAddress { get; private set; }
 	public static PhotonPlayer player { get; private set; }
 	public static NetworkingPeer networkingPeer { get; private set; }
@@ -196,6 +198,19 @@ public static class PhotonNetwork
 	{
 		int session = s_session;
 		EngineLoop.Post( () => { if ( session == s_session ) answer(); } );
+	}
+
+	/// <summary>Another player joined this client's room and the room server set its properties.</summary>
+	internal static void OtherJoined( int actor, Hashtable properties )
+	{
+		PhotonPlayer other = new PhotonPlayer();
+		other.ID = actor;
+		other.SetCustomProperties( properties );
+		Answer( () =>
+		{
+			EngineLoop.Broadcast( "OnPhotonPlayerConnected", other );
+			EngineLoop.Broadcast( "OnPhotonPlayerPropertiesChanged", new object[] { other, properties } );
+		} );
 	}
 
 	/// <summary>The room server sends an event to this client.</summary>

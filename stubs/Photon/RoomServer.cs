@@ -1,6 +1,7 @@
 // Stand-in for the game's real-time room server (not a rebuild of it): it checks that a client
 // brings custom authentication values, keeps rooms and their actors, records the events clients
-// raise, and sends a joining player the create (code 0) and spawn (code 1) events, nothing else.
+// raise, and sends a joining player the create (code 0) and spawn (code 1) events, nothing else. A
+// test may put another player with its properties into the client's room (its create event follows).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -51,6 +52,20 @@ namespace PhotonStandIn
 		public static void Send( byte code, object content, int sender = 0 )
 		{
 			if ( PhotonNetwork.inRoom ) PhotonNetwork.Send( code, content, sender );
+		}
+
+		/// <summary>For a test playing the game server's part: another player joins the client's room
+		/// and the server sets its player properties (its car); the client then gets its create event.
+		/// Returns its actor number.</summary>
+		public static int AddPlayer( Hashtable properties )
+		{
+			Room room;
+			if ( !PhotonNetwork.inRoom || !s_rooms.TryGetValue( PhotonNetwork.RoomName, out room ) ) return -1;
+			int actor = room.NextActor++;
+			room.Actors.Add( actor, properties );
+			PhotonNetwork.OtherJoined( actor, properties );
+			PhotonNetwork.Send( EventCreate, new int[] { actor, ViewIDOf( actor ), 0, 0 }, 0 );
+			return actor;
 		}
 
 		/// <summary>Null when the values are accepted, otherwise the reason for refusing.</summary>

@@ -1,5 +1,6 @@
 using System.Linq;
 using CrashyTownServerData;
+using ExitGames.Client.Photon;
 using PhotonStandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -271,6 +272,35 @@ public class MatchTests : GameTest
 		RunFor( 0.1f );
 		EngineLoop.SendNow( Me, "OnTriggerEnter", bins[2].GetComponent<Collider>() );
 		Assert.Equal( 20 + 2 * 10, Me.Score );
+		NoExceptions();
+	}
+
+	[Fact]
+	public void AnotherPlayerPutInTheRoomLoadsItsOwnCarMovesHealsAndIsHit()
+	{
+		JoinMatch();
+		int actor = RoomServer.AddPlayer( new Hashtable { { "MakeModel", "Sports1" }, { "Color", 2 } } );
+		for ( int i = 0; i < 3; i++ )
+		{
+			RoomServer.Send( 18, new Car.NetworkSyncPacket { m_position = new Vector3( 4f, 0f, 4f + 2f * i ), m_rotation = Quaternion.identity, m_visualTime = 1f + 0.5f * i, m_health = 3 }, actor );
+			RunFor( 0.5f );
+		}
+		Car other = Car.GetByActorNr( actor );
+		Assert.True( other.IsReady );
+		Assert.Equal( new[] { "Sports1", "Compact1" }, new[] { other.m_carDefinition, Me.m_carDefinition }.Select( d => d.m_carMakeAndModel.name ) );
+		Assert.Equal( 2, other.m_carDefinition.m_color );
+		Assert.InRange( other.transform.position.z, 7f, 8f );
+
+		RoomServer.Send( 25, new[] { other.NetworkViewID, Me.NetworkViewID, PhotonNetwork.ServerTimestamp, 1, 1, 5 } );
+		RunUntil( () => Find( "HUD/HitDamage" ).GetComponentsInChildren<UIHitNumber>().Any( n => n.m_damage.text == "5" ), 3f, "heal's points shown on the local car" );
+
+		RoomServer.Send( 20, new[] { Me.NetworkViewID, (int)Game.Instance.GetWeapon( "MachineGun" ).CRC } );
+		RunFor( 0.1f );
+		TapOn( other );
+		Assert.Equal( new[] { other.NetworkViewID }, ( (WeaponFireRequest)RoomServer.Received.Last( e => e.Code == 51 ).Content ).m_targetViewIDs );
+		SendFireResult( 2, 1, 1 );
+		RunFor( 0.5f );
+		Assert.Equal( 2 * 4 + 6, Me.Score );
 		NoExceptions();
 	}
 }
