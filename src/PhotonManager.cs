@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using ExitGames.Client.Photon;
 
 /// <summary>
@@ -46,6 +47,7 @@ public class PhotonManager : MonoBehaviour
 			m_masterServerAddress = value;
 			if (PhotonNetwork.connected || PhotonNetwork.connecting)
 			{
+				Bootstrap.Instance.m_supressDisconnectMainMenuLoad = true;
 				PhotonNetwork.Disconnect();
 				Connect();
 			}
@@ -227,6 +229,23 @@ public class PhotonManager : MonoBehaviour
 	{
 		PhotonPlayer player = (PhotonPlayer)playerAndUpdatedProps[0];
 		Car.ReceivePropsSync(player.ID, (Hashtable)playerAndUpdatedProps[1]);
+	}
+
+	/// <summary>
+	/// A disconnect the game asked for sets m_supressDisconnectMainMenuLoad first and moves on by
+	/// itself; any other drop takes the player back to the menu with the disconnect message.
+	/// </summary>
+	void OnDisconnectedFromPhoton()
+	{
+		if (Bootstrap.Instance.m_supressDisconnectMainMenuLoad)
+		{
+			Bootstrap.Instance.m_supressDisconnectMainMenuLoad = false;
+			return;
+		}
+
+		m_joinWaiting = false;
+		Bootstrap.Instance.m_showDisconnectError = true;
+		SceneManager.LoadSceneAsync("mainMenu");
 	}
 
 	/// <summary>

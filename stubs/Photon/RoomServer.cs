@@ -1,7 +1,8 @@
 // Stand-in for the game's real-time room server (not a rebuild of it): it checks that a client
 // brings custom authentication values, keeps rooms and their actors, records the events clients
 // raise, and sends a joining player the create (code 0) and spawn (code 1) events, nothing else. A
-// test may put another player with its properties into the client's room (its create event follows).
+// test may put another player with its properties into the client's room (its create event follows),
+// or drop the client.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -66,6 +67,12 @@ namespace PhotonStandIn
 			PhotonNetwork.OtherJoined( actor, properties );
 			PhotonNetwork.Send( EventCreate, new int[] { actor, ViewIDOf( actor ), 0, 0 }, 0 );
 			return actor;
+		}
+
+		/// <summary>For a test: the server drops the client's connection.</summary>
+		public static void Drop()
+		{
+			PhotonNetwork.Disconnect();
 		}
 
 		/// <summary>Null when the values are accepted, otherwise the reason for refusing.</summary>

@@ -226,6 +226,7 @@ public class MatchTests : GameTest
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 6f, "main menu" );
 		Assert.False( PhotonNetwork.inRoom );
 		Assert.True( Bootstrap.Instance.m_goToRewardsList );
+		Assert.False( Bootstrap.Instance.m_showDisconnectError );
 		NoExceptions();
 	}
 
@@ -301,6 +302,20 @@ public class MatchTests : GameTest
 		SendFireResult( 2, 1, 1 );
 		RunFor( 0.5f );
 		Assert.Equal( 2 * 4 + 6, Me.Score );
+		NoExceptions();
+	}
+
+	[Fact]
+	public void ADroppedConnectionTakesThePlayerToTheMenuWithPlayerDisconnected()
+	{
+		JoinMatch();
+		RoomServer.Drop();
+		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 2f, "main menu" );
+		Transform menu = Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) ).transform;
+		RunFor( 0.1f );
+		Assert.True( Shown( menu, "Messages/Generic" ) );
+		Assert.Equal( "Player Disconnected", TextOf( menu, "Messages/Generic/Body" ) );
+		Assert.False( Bootstrap.Instance.m_showDisconnectError );
 		NoExceptions();
 	}
 }
