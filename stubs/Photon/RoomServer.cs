@@ -1,8 +1,8 @@
 // Stand-in for the game's real-time room server (not a rebuild of it): it checks that a client
 // brings custom authentication values, keeps rooms and their actors, records the events clients
-// raise, and sends a joining player the create (code 0) and spawn (code 1) events, nothing else. A
-// test may put another player with its properties into the client's room (its create event follows),
-// or drop the client.
+// raise, and sends a joining player the create (code 0) and spawn (code 1) events, after the events
+// a test gives it to send on join. A test may also put another player with its properties into the
+// client's room (its create event follows), or drop the client.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -37,10 +37,11 @@ namespace PhotonStandIn
 
 		static readonly Dictionary<string, Room> s_rooms = new Dictionary<string, Room>();
 		static readonly List<RaisedEvent> s_received = new List<RaisedEvent>();
+		static readonly List<RaisedEvent> s_onJoin = new List<RaisedEvent>();
 
 		static RoomServer()
 		{
-			EngineLoop.Resetting += () => { s_rooms.Clear(); s_received.Clear(); };
+			EngineLoop.Resetting += () => { s_rooms.Clear(); s_received.Clear(); s_onJoin.Clear(); };
 		}
 
 		/// <summary>Every event raised in a room, in the order the server got them.</summary>
@@ -53,6 +54,13 @@ namespace PhotonStandIn
 		public static void Send( byte code, object content, int sender = 0 )
 		{
 			if ( PhotonNetwork.inRoom ) PhotonNetwork.Send( code, content, sender );
+		}
+
+		/// <summary>For a test playing the game server's part: an event that every joining player gets
+		/// ahead of its create and spawn, as the game's server sends a team room's message.</summary>
+		public static void SendOnJoin( byte code, object content )
+		{
+			s_onJoin.Add( new RaisedEvent { Code = code, Content = content } );
 		}
 
 		/// <summary>For a test playing the game server's part: another player joins the client's room
@@ -118,6 +126,7 @@ namespace PhotonStandIn
 			room.Actors.Add( actor, properties );
 			joined = roomName;
 
+			foreach ( RaisedEvent e in s_onJoin ) PhotonNetwork.Send( e.Code, e.Content, 0 );
 			// Create: four ints per car (actor number, view ID, equipped weapon CRC, upgrades).
 			// Spawn: view ID, position x, y, z, yaw, an unread slot, score.
 			int viewID = ViewIDOf( actor );

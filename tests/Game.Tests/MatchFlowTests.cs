@@ -35,8 +35,8 @@ public class MatchFlowTests : GameTest
 	}
 
 	/// <summary>A named player with a car presses play; the game scene's objects are built from their
-	/// prefab. The action runs once the game object has started, before the room's queued events.</summary>
-	static GameObject JoinMatch( bool admin = false, Action beforeSpawn = null )
+	/// prefab. The action runs just before play is pressed.</summary>
+	static GameObject JoinMatch( bool admin = false, Action beforeJoin = null )
 	{
 		StartGame();
 		Record.DisplayName = "Racer";
@@ -44,11 +44,10 @@ public class MatchFlowTests : GameTest
 		StandInServer.GiveCar( PlayerId, "Compact1" );
 		RestartGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu scene" );
+		if ( beforeJoin != null ) beforeJoin();
 		Bootstrap.Instance.PhotonManager.JoinGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "game", 5f, "game scene" );
 		GameObject game = UnityEngine.Object.Instantiate( Resources.Load<GameObject>( "Game/Game" ) );
-		EngineLoop.Step();
-		if ( beforeSpawn != null ) beforeSpawn();
 		RunUntil( () => Car.LocalPlayerCar != null && Car.LocalPlayerCar.gameObject.activeSelf && Car.LocalPlayerCar.IsReady, 5f, "local car" );
 		return game;
 	}
@@ -176,9 +175,9 @@ public class MatchFlowTests : GameTest
 	}
 
 	[Fact]
-	public void ClubPickShowsTheBonusAndTheFullClubAndJoinsTheChosenOne()
+	public void ATeamRoomsMessageAheadOfTheSpawnOpensTheClubPickWithTheBonusAndTheFullClubAndJoinsTheChosenOne()
 	{
-		GameObject game = JoinMatch( beforeSpawn: () => ServerSends( 26, new[] { 1, 5, 0, 0, 2, 0, 0, 10, 20, 30 } ) );
+		GameObject game = JoinMatch( beforeJoin: () => RoomServer.SendOnJoin( 26, new[] { 1, 5, 0, 0, 2, 0, 0, 10, 20, 30 } ) );
 		Assert.True( Shown( game.transform, "Popups/ClubSelect/Window" ) );
 		Assert.Equal( "Greens Start Bonus", TextOf( game.transform, "Popups/ClubSelect/Window/Heading" ) );
 		Assert.True( Shown( game.transform, "Popups/ClubSelect/Window/Clubs/Blues/FullTag" ) );
