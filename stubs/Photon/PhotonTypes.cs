@@ -1,6 +1,6 @@
 // Stand-in for the classic Photon Unity Networking types in the global namespace (not the library
-// itself): the local player, event and room options, authentication values, regions, the peer and
-// the scene helper.
+// itself): the players (the local one and the others in its room), event and room options,
+// authentication values, regions, the peer and the scene helper.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;

@@ -175,7 +175,7 @@ public class MatchFlowTests : GameTest
 	}
 
 	[Fact]
-	public void ATeamRoomsMessageAheadOfTheSpawnOpensTheClubPickWithTheBonusAndTheFullClubAndJoinsTheChosenOne()
+	public void ATeamRoomsMessageOnJoinOpensTheClubPickWithTheBonusAndJoinsTheChosenClub()
 	{
 		GameObject game = JoinMatch( beforeJoin: () => RoomServer.SendOnJoin( 26, new[] { 1, 5, 0, 0, 2, 0, 0, 10, 20, 30 } ) );
 		Assert.True( Shown( game.transform, "Popups/ClubSelect/Window" ) );
