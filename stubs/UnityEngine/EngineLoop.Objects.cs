@@ -337,7 +337,7 @@ namespace UnityEngine
 
 		// the frame
 
-		/// <summary>Runs one frame: posted work, Start, FixedUpdate, Update, coroutines and Invoke,
+		/// <summary>Runs one frame: posted work, Start, FixedUpdate, physics, Update, coroutines and Invoke,
 		/// LateUpdate, end of frame, scene changes and destroys.</summary>
 		public static void Step()
 		{
@@ -347,6 +347,7 @@ namespace UnityEngine
 			foreach ( MonoBehaviour mb in s_behaviours.ToArray() )
 				if ( Running( mb ) && !mb.m_started ) { mb.m_started = true; SendNow( mb, "Start" ); }
 			SendToAll( "FixedUpdate" );
+			Physics.Step();
 			RunCoroutines( 0 );
 			SendToAll( "Update" );
 			RunInvokes();

@@ -134,6 +134,7 @@ namespace UnityEngine
 		public void SetMinMax( Vector3 mn, Vector3 mx ) { m_extents = ( mx - mn ) * 0.5f; m_center = mn + m_extents; }
 		public void Encapsulate( Vector3 p ) { SetMinMax( Vector3.Min( min, p ), Vector3.Max( max, p ) ); }
 		public void Encapsulate( Bounds b ) { Encapsulate( b.min ); Encapsulate( b.max ); }
+		public bool Intersects( Bounds b ) { return min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z; }
 	}
 
 	[Serializable]
