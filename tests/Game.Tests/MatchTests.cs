@@ -273,4 +273,32 @@ public class MatchTests : GameTest
 		Assert.Equal( 20 + 2 * 10, Me.Score );
 		NoExceptions();
 	}
+
+	[Fact]
+	public void ACarWithTokensDrivesIntoTheShopBuysAndIsFiredToTheDestinationTheServerNames()
+	{
+		JoinMatch();
+		RoomServer.Send( 23, new[] { Me.NetworkViewID, 2 } );
+		Me.transform.rotation = Quaternion.Euler( 0, 180, 0 );
+		Swipe( new Vector2( 640, 200 ), new Vector2( 640, 200 ), 2 );
+		RunUntil( () => Me.InShop, 3f, "car in the shop" );
+		Assert.Equal( 1, Raised( 66 ) );
+		Assert.Equal( true, RoomServer.Received.Single( e => e.Code == 66 ).Content );
+		RoomServer.Send( 30, 1 );
+		RunFor( 0.5f );
+		Assert.Equal( Find( "Map/Shop/Pose" ).transform.position, Me.transform.position );
+		Click( Find( "HUD/Shop/ScoreBoost" ).GetComponent<Button3D>() );
+		Assert.Equal( 0, Me.Tokens );
+		Upgrade boost = Game.Instance.GetUpgrade( 3, 1 );
+		RoomServer.Send( 22, new[] { Me.NetworkViewID, (int)boost.CRC } );
+		Click( Find( "HUD/Shop/Leave" ).GetComponent<Button3D>() );
+		RunFor( 0.1f );
+		Assert.False( Me.InputEnabled );
+		RunUntil( () => Me.InputEnabled, 5f, "landing" );
+		Vector3 destination = Find( "Map/Destination1" ).transform.position;
+		Assert.InRange( Vector3.Distance( destination, Me.transform.position ), 0f, 1f );
+		Assert.Equal( Car.KinematicState.None, Me.NetworkShopState );
+		Assert.True( Me.HaveUpgrade( boost ) );
+		NoExceptions();
+	}
 }
