@@ -60,7 +60,7 @@ public class MatchFlowTests : GameTest
 
 
 	[Fact]
-	public void TutorialRunsItsMessagesToTheEndAndLeavesForTheMenu()
+	public void TutorialRunsItsMessagesThroughAShopVisitToTheEndAndLeavesForTheMenu()
 	{
 		GameObject tutorial = StartTutorial();
 		UITutorialMessagesManager messages = Game.Instance.m_tutorialMessagesManager;
@@ -74,11 +74,18 @@ public class MatchFlowTests : GameTest
 		Assert.True( Shown( tutorial.transform, "TutorialMessages/Smash" ) );
 		Car.LocalPlayerCar.AddScore( 20, Car.ScoreSource.Smashable );
 		RunUntil( () => Car.LocalPlayerCar.NextTokenReady, 9f, "tutorial token" );
+		Car.LocalPlayerCar.AddTokens( 1 );
 		messages.RespondToToken();
 		RunUntil( () => Shown( tutorial.transform, "TutorialMessages/Shop" ), 5f, "shop message" );
-		messages.RespondToShopEnter();
+		Car.LocalPlayerCar.transform.position = Vector3.zero;
+		Car.LocalPlayerCar.transform.rotation = Quaternion.Euler( 0, 180, 0 );
+		RunUntil( () => Car.LocalPlayerCar.InShop && Shown( tutorial.transform, "HUD/Shop" ), 3f, "shop visit" );
+		Tap( tutorial, "HUD/Shop/Armour" );
+		Assert.Equal( 0, Car.LocalPlayerCar.Tokens );
 		RunFor( 1f );
-		messages.RespondToShopExit();
+		Tap( tutorial, "HUD/Shop/Leave" );
+		RunUntil( () => Car.LocalPlayerCar.InputEnabled, 5f, "landing" );
+		Assert.InRange( Vector3.Distance( tutorial.transform.Find( "Map/Destination0" ).position, Car.LocalPlayerCar.transform.position ), 0f, 1f );
 		RunUntil( () => Shown( tutorial.transform, "TutorialMessages/Shoot" ), 5f, "shoot message" );
 		for ( int shot = 0; shot < 3; shot++ ) messages.RespondToShoot();
 		Car.LocalPlayerCar.AddScore( 100, Car.ScoreSource.Smashable );
