@@ -2,6 +2,7 @@ using System.Linq;
 using CrashyTownServerData;
 using ExitGames.Client.Photon;
 using PhotonStandIn;
+using PlayFab.Server;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -16,10 +17,14 @@ public class MatchTests : GameTest
 	Car Me { get { return Car.LocalPlayerCar; } }
 
 	/// <summary>From the main menu's play button (a call on the manager's prefab) to the local car
-	/// spawned in the game scene, whose opening builds the Game object from its prefab.</summary>
+	/// spawned in the game scene, whose opening builds the Game object from its prefab. The player
+	/// has a car and a name, as after the tutorial.</summary>
 	void JoinMatch()
 	{
-		StartWithCar();
+		StartGame();
+		Record.DisplayName = "Driver";
+		StandInServer.GiveCar( PlayerId, "Compact1" );
+		RestartGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 5f, "main menu scene" );
 		Resources.Load<GameObject>( "Managers/PhotonManager" ).GetComponent<PhotonManager>().JoinGame();
 		RunUntil( () => SceneManager.GetActiveScene().name == "game", 5f, "game scene" );
@@ -227,6 +232,18 @@ public class MatchTests : GameTest
 		Assert.False( PhotonNetwork.inRoom );
 		Assert.True( Bootstrap.Instance.m_goToRewardsList );
 		Assert.False( Bootstrap.Instance.m_showDisconnectError );
+
+		Transform menu = Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) ).transform;
+		RunFor( 0.1f );
+		int coins = Bootstrap.Instance.PlayfabManager.GetCurrency( "CN" );
+		UIResultsScreen2 results = menu.GetComponentInChildren<UIResultsScreen2>();
+		results.StartAnimating();
+		RunUntil( () => Shown( menu, "Showroom/Results/Next" ), 10f, "next button" );
+		Assert.Equal( new[] { "1", "+120", "+50" }, new[] { "Wrecked/Number", "Currency/Coins", "Currency/XP" }.Select( t => TextOf( menu, "Showroom/Results/Main/" + t ) ) );
+		results.PressNext();
+		RunFor( 0.1f );
+		Assert.Equal( coins + 120, Bootstrap.Instance.PlayfabManager.GetCurrency( "CN" ) );
+		Assert.Equal( 1, Bootstrap.Instance.PlayfabManager.XPLevel );
 		NoExceptions();
 	}
 
