@@ -225,10 +225,10 @@ public class Bootstrap : MonoBehaviour {
 			SceneManager.LoadSceneAsync( "mainMenu" );
 		}
 		else {
-			// Dropping the pending load here lets a later call see null. Either way a new main
-			// menu load starts.
+			// The pending load is let through rather than queuing a second one behind it, and a
+			// later call sees null.
+			m_mainMenuLoadAsync.allowSceneActivation = true;
 			m_mainMenuLoadAsync = null;
-			SceneManager.LoadSceneAsync( "mainMenu" );
 		}
 	}
 
