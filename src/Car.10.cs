@@ -716,6 +716,7 @@ public partial class Car : MonoBehaviour {
                     if (packet.m_skids) {
                         bools |= 1;
                     }
+                    bools |= (byte)(packet.m_health << 1);
                     MathExtensions.WriteCompressedRotation(w, packet.m_rotation, bools);
 
                     // 0.003921569 is 1/255, so velocity is expected in 0..1 and sent in 1/255
@@ -738,12 +739,17 @@ public partial class Car : MonoBehaviour {
 
                     w.Write(s);
 
-                    // Bits 0-2 carry the launch state (0..7), bit 4 is healing, and bit 5 says a
-                    // 4-byte AI id follows. Deserialize also reads bits 6 and 7 as boosting and
-                    // shield.
+                    // Bits 0-2 carry the launch state (0..7), bit 4 is healing, bit 5 says a
+                    // 4-byte AI id follows, and bits 6 and 7 are boosting and shield.
                     byte b = (byte)(packet.m_shopLaunchState & 0x7);
                     if (packet.m_healing) {
                         b |= 1 << 4;
+                    }
+                    if (packet.m_boosting) {
+                        b |= 1 << 6;
+                    }
+                    if (packet.m_shield) {
+                        b |= 1 << 7;
                     }
                     // An AI id of zero means no id, so zero is never sent and costs no bytes.
                     if (packet.m_AI_ID != 0) {
