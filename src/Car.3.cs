@@ -471,7 +471,12 @@ public partial class Car : MonoBehaviour
 	void RemoveBoostParticles(Transform t)
 	{
 		// Particles with a SelfDestroy component are stopped and left to fade out, and any other
-		// particles are destroyed at once. Either way the Transform must not be null.
+		// particles are destroyed at once. A null or destroyed Transform is skipped.
+		if (t == null)
+		{
+			return;
+		}
+
 		if (t.gameObject.GetComponent<SelfDestroy>() != null)
 		{
 			if (t.GetComponent<ParticleSystem>() != null)
