@@ -724,7 +724,7 @@ public partial class Car : MonoBehaviour
 	{
 		if (m_isBraking)
 		{
-			RemoveSkidReason(Car.SkidReason.Braking, CarWheel.IndexFlags.Back);
+			RemoveSkidReason(Car.SkidReason.Braking, CarWheel.IndexFlags.All);
 			m_resetVirtualTouch = true;
 		}
 
