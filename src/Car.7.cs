@@ -361,7 +361,8 @@ public partial class Car : MonoBehaviour
             {
                 // After packet loss the rotation turns at a fixed speed from where the car stood
                 // when packets stopped, rather than slerping from the segment start.
-                transform.rotation = Quaternion.RotateTowards(m_packetLossStartRotation, curData.m_rotation, m_propNetworking.m_packetLossTurnSpeed * Time.deltaTime);
+                m_packetLossStartRotation = Quaternion.RotateTowards(m_packetLossStartRotation, curData.m_rotation, m_propNetworking.m_packetLossTurnSpeed * Time.deltaTime);
+                transform.rotation = m_packetLossStartRotation;
             }
             
             m_currentTurnRate = Mathf.Lerp(m_currentInterpolatorStart.m_turnRate, curData.m_turnRate, networkLerp);
@@ -408,7 +409,7 @@ public partial class Car : MonoBehaviour
 
                 // A pending unregister takes effect only once playback has reached a packet at or
                 // before that time and nothing newer is queued.
-                if(m_currentInterpolatorStart.m_visualTime <= m_unregisterVisualTime && m_networkPacketQueue.Count == 0)
+                if(m_currentInterpolatorStart.m_baseTime <= m_unregisterVisualTime && m_networkPacketQueue.Count == 0)
                 {
                     VisualDeactivateROI(); //is this where we have finished disabling everything?
                 }
@@ -825,7 +826,7 @@ public partial class Car : MonoBehaviour
             {
                 carsToRemove.Add(aCar.Value);
             }
-            if(m_carViewToActorMapping.ContainsKey(aCar.Value.NetworkViewID))
+            if(aCar.Value.NetworkActorID == actorNr && m_carViewToActorMapping.ContainsKey(aCar.Value.NetworkViewID))
             {
                 m_carViewToActorMapping.Remove(aCar.Value.NetworkViewID);
             }
@@ -975,7 +976,7 @@ public partial class Car : MonoBehaviour
             appliedDefinition = GetDefinitionSync(NetworkActorID);
         }
 
-        if (m_propVisual.m_paintInfo[appliedDefinition.m_color].m_useGradient)
+        if (appliedDefinition.m_color != -1 && m_propVisual.m_paintInfo[appliedDefinition.m_color].m_useGradient)
         {
             return m_propVisual.m_paintInfo[appliedDefinition.m_color].m_backingColor2;
         } else
