@@ -146,7 +146,7 @@ public partial class Car : MonoBehaviour
 			ResetTimeAlive();
 		}
 		m_AIHelpers.Clear();
-		m_roadCorrection = 0;
+		m_roadCorrection = float.MaxValue;
 	}
 
 	/// <summary>
