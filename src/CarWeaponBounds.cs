@@ -33,9 +33,7 @@ public class CarWeaponBounds : MonoBehaviour
 	private void OnTriggerExit(Collider other)
 	{
 		Car component = other.transform.GetComponent<Car>();
-		// Removal checks only the local player car, while adding checks any local car, so the two
-		// tests differ.
-		if (m_car != null && m_car == Car.LocalPlayerCar && component != null)
+		if (m_car != null && m_car.IsLocal && component != null)
 		{
 			if (m_car.IsOpponent(component))
 			{
