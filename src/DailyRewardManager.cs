@@ -252,7 +252,7 @@ public class DailyRewardManager : MonoBehaviour
             }
 
             // On failure the flag stays unset, so NextRewardReadyNow stays false.
-            if (!DateTime.TryParseExact(nextDate, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture, DateTimeStyles.None, out m_nextRewardTime))
+            if (!DateTime.TryParseExact(nextDate, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out m_nextRewardTime))
             {
                 Debug.LogError("Cannot convert daily prize from Playfab :/");
             }
