@@ -24,7 +24,7 @@ public class EventsUI : MonoBehaviour
 
     /// <summary>
     /// FirstCheck flips to false on its first read, so only the first enable after startup shows
-    /// popups from here; later enables refresh just the button.
+    /// popups from here; later enables refresh the button and register this UI as the handler again.
     /// </summary>
     private void OnEnable()
     {
@@ -32,6 +32,10 @@ public class EventsUI : MonoBehaviour
         if (Bootstrap.Instance != null && Bootstrap.Instance.TimedEventsManager.FirstCheck)
         {
             CheckPopups();
+        }
+        else if (m_eventPopup != null && Bootstrap.Instance != null)
+        {
+            Bootstrap.Instance.TimedEventsManager.SetUIHandler(this);
         }
     }
 
