@@ -65,9 +65,9 @@ public static class GlobalEvents
 			return;
 		}
 
-		// A handler that subscribes or unsubscribes on this same event during Invoke changes the
-		// list mid-enumeration, and the foreach throws.
-		foreach (EventHandler handler in m_events[eventType])
+		// Handlers are called from a copy of the list, so a handler that subscribes or unsubscribes
+		// on this same event during Invoke does not disturb the enumeration.
+		foreach (EventHandler handler in new List<EventHandler>(m_events[eventType]))
 		{
 			handler();
 		}
