@@ -1053,10 +1053,7 @@ public class InventoryManager : MonoBehaviour {
                 break;
             case ItemGroup.Horns:
                 {
-                    if (Car.LocalPlayerCar != null && car == CurrentCar)
-                    {
-                        car.m_horn = index;
-                    }
+                    car.m_horn = index;
                     See(itemGroup, ID);
                 }
                 break;
