@@ -345,7 +345,7 @@ public class MissionData : ScriptableObject
 			def = m_typeDefinitions[0];
 			missionType = "Wreck";
         }
-		var mission = new Mission(m_typeDefinitions[0]) { Tag = type, m_type = missionType };
+		var mission = new Mission(def) { Tag = type, m_type = missionType };
 		m_randomMissions.Add(mission); 
 	}
 
