@@ -174,11 +174,14 @@ public class NotificationManager : MonoBehaviour
 
     public void SetDailyPrizeNotification(bool wantNotifications)
     {
-        // The flag is always stored as 1 and opt-in is forced, whatever wantNotifications holds.
-        PlayerPrefs.SetInt("DAILY_NOTIFICATION", 1);
+        // The flag stores the answer as 1 or 0, and only a yes forces the overall opt-in.
+        PlayerPrefs.SetInt("DAILY_NOTIFICATION", wantNotifications ? 1 : 0);
 
-        AskedState = NotificationAskedState.AskedWant;
-        RegisterForNotifications();
+        if (wantNotifications)
+        {
+            AskedState = NotificationAskedState.AskedWant;
+            RegisterForNotifications();
+        }
         UpdateNotifications();
     }
 
