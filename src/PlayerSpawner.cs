@@ -10,8 +10,8 @@ public class PlayerSpawner : MonoBehaviour
 
     /// <summary>
     /// Key is built from the position at 0.1 precision, e.g. x=1.23 and z=4.56 give 12*1000+45 =
-    /// 12045. Different positions can produce the same key, and Dictionary.Add throws on a
-    /// duplicate.
+    /// 12045. Different positions can produce the same key; a spawner whose key is already taken
+    /// is not registered.
     /// </summary>
     public int GetUniqueID()
     {
@@ -20,7 +20,8 @@ public class PlayerSpawner : MonoBehaviour
 
 	void Start()
 	{
-		m_serverLookup.Add(GetUniqueID(), this);
+		if (!m_serverLookup.ContainsKey(GetUniqueID()))
+			m_serverLookup.Add(GetUniqueID(), this);
 	}
 
 	/// <summary>
@@ -77,6 +78,8 @@ public class PlayerSpawner : MonoBehaviour
 	/// </summary>
 	void OnDestroy()
 	{
-		m_serverLookup.Remove(GetUniqueID());
+		PlayerSpawner registered;
+		if (m_serverLookup.TryGetValue(GetUniqueID(), out registered) && registered == this)
+			m_serverLookup.Remove(GetUniqueID());
 	}
 }
