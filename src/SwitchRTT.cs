@@ -22,7 +22,7 @@ public class SwitchRTT : MonoBehaviour {
 			GUI.depth = -1000;
 			GUI.DrawTexture(new Rect(x, 0, (float)m_texture.width, (float)m_texture.height), m_texture);
 
-			if (m_animated)
+			if (m_animated && Event.current.type == EventType.Repaint)
 			{
 				m_currentBackToMenuTime +=Time.deltaTime;
 				if (m_currentBackToMenuTime >= m_backToMenuTime)

@@ -159,6 +159,14 @@ namespace UnityEngine
 		public static void DrawTexture( Rect position, Texture image ) { }
 	}
 
+	public enum EventType { Layout, Repaint }
+
+	public sealed class Event
+	{
+		public static Event current { get; set; }
+		public EventType type { get; set; }
+	}
+
 	public static partial class ColorUtility
 	{
 		public static bool TryParseHtmlString( string htmlString, out Color color )
