@@ -475,7 +475,7 @@ public class TimedEventsManager : MonoBehaviour
                 }
             }
 
-            if (IsLeaderboardLoaded && m_loadedCallback != null)
+            if (IsLeaderboardLoaded && !m_calledLBFail && m_loadedCallback != null)
             {
                 m_loadedCallback(true);
             }
@@ -666,9 +666,12 @@ public class TimedEventsManager : MonoBehaviour
         {
             get
             {
-                // Rank -1 matches the first tier with m_topPlaces of -1 or more, so unset rank
-                // data can still return a tier.
+                // Rank -1 means unset rank data, so no tier is returned.
                 int myPos = TournamentFinalRank;
+                if (myPos == -1)
+                {
+                    return null;
+                }
                 foreach (var reward in m_tournamentRewards)
                 {
                     // First tier covering the rank wins; e.g. tiers 1, 3, 10 and rank 2 give the
