@@ -128,6 +128,8 @@ public class UICollectEventPrize : MonoBehaviour
     {
         m_loadingSpinner.SetActive(false);
         m_buttonText.gameObject.SetActive(true);
+        m_collectButton.isDisabled = false;
+        m_buttonAccent.SetActive(true);
 
         if (success)
         {

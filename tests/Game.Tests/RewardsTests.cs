@@ -264,6 +264,7 @@ public class RewardsTests : GameTest
 		screen.Find( "Messages/RewardPopup" ).GetComponent<UICollectEventPrize>().CollectReward();
 		RunFor( 1f );
 		Assert.True( Shown( screen, "Messages/GenericError" ) );
+		Assert.False( screen.Find( "Messages/RewardPopup/CollectButton" ).GetComponent<Button3D>().isDisabled );
 		Assert.Equal( 500, Record.Currencies["CN"] );
 		Assert.NotNull( events.PendingReward );
 	}
