@@ -43,12 +43,16 @@ public class UIEmojiPopUps : MonoBehaviour
     }
 
     /// <summary>
-    /// Hides the template so only clones show; the list is cleared without destroying clones left
-    /// over from a previous activation.
+    /// Hides the template so only clones show; clones left over from a previous activation are
+    /// destroyed and the list is cleared.
     /// </summary>
     private void OnEnable()
     {
         m_template.gameObject.SetActive(false);
+        foreach (UIEmojiBubble b in m_emojiTracker)
+        {
+            Destroy(b.gameObject);
+        }
         m_emojiTracker.Clear();
     }
 
