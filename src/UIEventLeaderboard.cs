@@ -101,8 +101,12 @@ public class UIEventLeaderboard : MonoBehaviour
         // Repeat for surrounding 10 leaderboards
         if (Bootstrap.Instance.TimedEventsManager.CurrentEvent.MyLeaderboardScore > 0 && Bootstrap.Instance.TimedEventsManager.CurrentEvent.MyLeaderboardPosition > 10)
         {
-            // The surrounding list is not cleared here, so a second call adds duplicate rows until
-            // the next enable.
+            // The surrounding list is rebuilt on each call.
+            foreach (UIEventLeaderboardEntry l in m_leaderboard2)
+            {
+                Destroy(l.gameObject);
+            }
+            m_leaderboard2.Clear();
             m_myRankingLeaderboard.SetActive(true);
 
 
