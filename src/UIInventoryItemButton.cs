@@ -25,6 +25,8 @@ public class UIInventoryItemButton : MonoBehaviour
 
 	public EquipItemProperties m_item;
 
+    private Material m_defaultMaterial = null;
+
     public void SetUpButton(Color col, bool isSpecial, string specialString, Mesh mesh, EquipItemProperties item)
     {
         m_item = item;
@@ -35,10 +37,14 @@ public class UIInventoryItemButton : MonoBehaviour
         
         m_rarityText.text = I2.Loc.ScriptLocalization.Get(specialString);
 
-        // The material is only replaced when the item is not owned, so a reused button keeps its
-        // locked look after a re-setup.
+        // The material is replaced when the item is not owned, and the original one is put back
+        // when it is owned, so a reused button shows the right look after a re-setup.
+        if (m_defaultMaterial == null)
+            m_defaultMaterial = m_meshRenderer.sharedMaterial;
         if (!Bootstrap.Instance.InventoryManager.HasItem(item))
             m_meshRenderer.sharedMaterial = m_lockedMaterial;
+        else
+            m_meshRenderer.sharedMaterial = m_defaultMaterial;
 
         // The "new" sticker appears only on owned items.
         if (Bootstrap.Instance.InventoryManager.IsNew(item) && Bootstrap.Instance.InventoryManager.HasItem(item))
