@@ -363,12 +363,11 @@ public class UIResultsScreen2 : MonoBehaviour
 
         m_button.gameObject.SetActive(true);
 
-        // The flag is not cleared after this wait, so it remains true until the next time the
-        // sequence is run.
         while (m_nextButtonPressed == false)
         {
             yield return null;
         }
+        m_nextButtonPressed = false;
 
         // XP and coins are only granted after Next is pressed; the coin total includes any ad
         // bonus ticked up while the screen was waiting.
@@ -377,6 +376,7 @@ public class UIResultsScreen2 : MonoBehaviour
         m_xpField.AnimateBarFill();
         
 		Bootstrap.Instance.PlayfabManager.AddCurrency("CN", Bootstrap.Instance.RewardManager.CoinReward + m_totalAdRewards);
+		m_totalAdRewards = 0;
 
 		// A tournament notification is scheduled only when the player already has a stored flag
 		// for this event's start date or has said they want notifications.
