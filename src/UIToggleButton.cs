@@ -177,7 +177,7 @@ public class UIToggleButton : MonoBehaviour
 		// The value overload sets both music and effects together whichever type this button is.
 		PersistentAudioSettings.MixerMuted = val;
 		PersistentAudioSettings.MusicMuted = val;
-		SetIcon(val);
+		SetIcon(!val);
 	}
 
 	private void ToggleCycleOption()
