@@ -117,9 +117,8 @@ public class UITuneUpShowroom : MonoBehaviour
         }
 
         // Only set on the first build after enable. It picks the last placeholder added, which is
-        // the lowest empty slot (the next one to be filled). If no slot is empty, m_tags is empty
-        // at this point and the index throws.
-        if (m_preGlowLocation == null)
+        // the lowest empty slot (the next one to be filled). If no slot is empty, none is picked.
+        if (m_preGlowLocation == null && m_tags.Count > 0)
         {
             m_preGlowLocation = m_tags[m_tags.Count - 1].transform;
         }
@@ -214,6 +213,9 @@ public class UITuneUpShowroom : MonoBehaviour
         {
             m_messageManager.CreatePrefilledMessage(m_messageManager.m_genericError);
             m_loadingSwirl.SetActive(false);
+            m_menu.localPosition = Vector3.zero;
+            m_attributes.localPosition = m_attributesStartPos;
+            m_gotServerResult = false;
             StopAllCoroutines();
             yield break;
         }

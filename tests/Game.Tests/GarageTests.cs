@@ -103,6 +103,21 @@ public class GarageTests : GameTest
 		Assert.DoesNotContain( Log, l => l.StartsWith( "Exception" ) );
 	}
 
+	[Fact]
+	public void TuneUpRefusedByTheServerShowsTheErrorAndBringsTheMenuBack()
+	{
+		GameObject garage = OpenGarage( null, "Compact1" );
+		GameObject showroom = garage.transform.Find( "Showroom/TuneUp" ).gameObject;
+		garage.GetComponentInChildren<UIShowroomController>().GoToShowroom( showroom );
+		RunFor( 0.5f );
+		Record.Currencies["CN"] = 0;
+
+		showroom.GetComponent<UITuneUpShowroom>().TuneUp();
+		RunUntil( () => garage.GetComponentInChildren<UIBlockingMessageManager>().CurrMsgStyle == "Error", 10f, "error" );
+		Assert.Equal( Vector3.zero, showroom.transform.Find( "Menu" ).localPosition );
+		Assert.Equal( "C", RecordCar( "Compact1" ).CustomData["Rarity"] );
+	}
+
 	/// <summary>The apply screen of the armour perk, for a car with one free general slot.</summary>
 	static GameObject OpenArmourPerk()
 	{
