@@ -669,7 +669,7 @@ public class WeaponInstance : MonoBehaviour
 
 		//Decrement ammo
 		bool debugInfinite = false;
-		if (m_car == Car.LocalPlayerCar && m_weaponVisualDef.m_ammoUI != null && !debugInfinite && SceneManagerHelper.ActiveSceneName != "tutorial" && !m_infiniteAmmo)
+		if (m_car == Car.LocalPlayerCar && m_weaponVisualDef != null && m_weaponVisualDef.m_ammoUI != null && !debugInfinite && SceneManagerHelper.ActiveSceneName != "tutorial" && !m_infiniteAmmo)
 		{
 			Game.Instance.m_onscreenAmmo.SpendAmmo();
 		}
@@ -731,7 +731,7 @@ public class WeaponInstance : MonoBehaviour
 						{
 							// Shielded targets are drawn as misses, but damage has already been
 							// applied above without regard to the shield.
-							FireMultiHitVisual(targets[i], i, targets[i].HasShield ?  HitType.Miss : HitType.Hit, fireResult.m_hitPnts);
+							FireMultiHitVisual(targets[i], i, (targets[i] == null || targets[i].HasShield) ?  HitType.Miss : HitType.Hit, fireResult.m_hitPnts);
 						}
 						else
 						{
