@@ -3,7 +3,7 @@ using System.Collections;
 
 /// <summary>
 /// Pooled hit-scan tracer. A streak that grows from the barrel, reaches the target, then shrinks
-/// into it. The hit is reported once, halfway through its run.
+/// into it. The hit is reported once, when the head reaches the target.
 /// </summary>
 public class WeaponTracer : MonoBehaviour {
     public Vector3 m_start;
@@ -139,9 +139,9 @@ public class WeaponTracer : MonoBehaviour {
 
         m_rayDistance += Time.deltaTime * m_definition.m_tracerSpeed;
 
-        // Halfway through the run is when the head reaches the target, so the hit lines up with
+        // Covering the full length is when the head reaches the target, so the hit lines up with
         // the visual impact.
-        if (!m_playedVHit && m_rayDistance >= distance / 2) {
+        if (!m_playedVHit && m_rayDistance >= length) {
             m_playedVHit = true;
             if (m_target != null) {
                 m_target.DoWeaponVisualHit(m_definition, m_hitType, m_points, m_source, m_destination, 0);

@@ -317,7 +317,7 @@ public class MatchTests : GameTest
 		TapOn( other );
 		Assert.Equal( new[] { other.NetworkViewID }, ( (WeaponFireRequest)RoomServer.Received.Last( e => e.Code == 51 ).Content ).m_targetViewIDs );
 		SendFireResult( 2, 1, 1 );
-		RunFor( 0.5f );
+		RunFor( 1f );
 		Assert.Equal( 2 * 4 + 6, Me.Score );
 		NoExceptions();
 	}
