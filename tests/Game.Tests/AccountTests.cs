@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Nickname, account linking, menu messages, settings and rate-me (J2–J5, J25).</summary>
+/// <summary>Nickname, account linking, menu messages, settings and rate-me.</summary>
 public class AccountTests : GameTest
 {
 	GameObject m_menu;

@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Joining a match, driving, weapons, death and respawn, smashing and the in-match shop
-/// (J26–J30), another player in the room and a dropped connection. The room stand-in sends only the
+/// <summary>Joining a match, driving, weapons, death and respawn, smashing and the in-match shop,
+/// another player in the room and a dropped connection. The room stand-in sends only the
 /// create and spawn events; a test plays the game server's other answers through RoomServer.</summary>
 public class MatchTests : GameTest
 {

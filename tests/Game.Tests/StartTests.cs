@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J1: the start, from the loading scene the host opens.</summary>
+/// <summary>The start, from the loading scene the host opens.</summary>
 public class StartTests : GameTest
 {
 	static string Scene { get { return SceneManager.GetActiveScene().name; } }
