@@ -796,10 +796,10 @@ public partial class Car : MonoBehaviour
         return m_networkActorCars[actorNr];
     }
 
-    public static Car GetByViewID(int actorNr)
+    public static Car GetByViewID(int viewID)
     {
         Car car = null;
-        m_networkViewCars.TryGetValue(actorNr, out car);
+        m_networkViewCars.TryGetValue(viewID, out car);
         return car;
     }
 
@@ -937,13 +937,13 @@ public partial class Car : MonoBehaviour
 
             // Every submesh slot of the body gets the override, using an array the same length as
             // the original.
-            Material[] backupArray = new Material[m_backupMaterials.Length];
-            for (int i = 0; i < backupArray.Length; i++)
+            Material[] overrideMaterials = new Material[m_backupMaterials.Length];
+            for (int i = 0; i < overrideMaterials.Length; i++)
             {
-                backupArray[i] = material;
+                overrideMaterials[i] = material;
             }
 
-            GetBodyMeshMeshObject().GetComponent<MeshRenderer>().sharedMaterials = backupArray; //also set body to a copy of the override material
+            GetBodyMeshMeshObject().GetComponent<MeshRenderer>().sharedMaterials = overrideMaterials; //also set body to a copy of the override material
         }
         else
         {

@@ -304,16 +304,16 @@ public partial class Car : MonoBehaviour
 		// slopes do not tilt the sensors into the ground.
 		direction.y = 0;
 		direction = direction.normalized;
-		RaycastHit leftHit;
+		RaycastHit hit;
 		Vector3 basePosition = transform.position;
 		basePosition.y = m_AISensors.transform.GetChild((int)AISensors.Left).position.y;
-		Ray leftRay = new Ray( basePosition, (direction) );
+		Ray ray = new Ray( basePosition, (direction) );
 		Debug.DrawRay( basePosition, direction * m_propAI.m_rayDistance );
 		// Only the AIWalls and Walls layers block the sensors; other cars and props are ignored.
 		// Returns float.MaxValue on a miss, and callers treat that as no wall.
-		if ( Physics.Raycast( leftRay, out leftHit, m_propAI.m_rayDistance, (1<<Layers.AIWalls) | (1<<Layers.Walls) ) )
+		if ( Physics.Raycast( ray, out hit, m_propAI.m_rayDistance, (1<<Layers.AIWalls) | (1<<Layers.Walls) ) )
 		{
-			return leftHit.distance;
+			return hit.distance;
 		}
 		else
 		{

@@ -74,12 +74,12 @@ public class ComboManager : MonoBehaviour
 
             /// <summary>
             /// True only when adding points carries the counter from below m_count to at least
-            /// m_count, so a jump of several points still fires once. Example: m_count 3, p 2, c 4
-            /// fires; p 3, c 5 does not.
+            /// m_count, so a jump of several points still fires once. Example: m_count 3, previous 2,
+            /// current 4 fires; previous 3, current 5 does not.
             /// </summary>
-            public bool Fire(int p, int c)
+            public bool Fire(int previous, int current)
             {
-                return p < m_count && m_count <= c;
+                return previous < m_count && m_count <= current;
             }
         }
 
@@ -120,7 +120,7 @@ public class ComboManager : MonoBehaviour
         /// Returns true when the next sequence fires; index is that sequence's position, read
         /// before m_nextIdx advances.
         /// </summary>
-        public bool Add(int p, int id, out int index)
+        public bool Add(int points, int id, out int index)
         {
             index = m_tracker.m_nextIdx;
             if (m_trackIndividual)
@@ -136,7 +136,7 @@ public class ComboManager : MonoBehaviour
             }
 
             int counter = m_tracker.m_counter;
-            m_tracker.m_counter += p;
+            m_tracker.m_counter += points;
             m_tracker.m_lastTimeStamp = DateTime.UtcNow.Ticks;
             // At most one sequence fires per add, even if the points pass several thresholds.
             if (m_tracker.m_nextIdx < m_comboList.Length && m_comboList[m_tracker.m_nextIdx].Fire(counter, m_tracker.m_counter))
@@ -162,12 +162,12 @@ public class ComboManager : MonoBehaviour
     /// </summary>
     public void Start()
     {
-        string @string = PlayerPrefs.GetString("ComboProgress", string.Empty);
+        string progress = PlayerPrefs.GetString("ComboProgress", string.Empty);
         for (int i = 0; i < m_styleList.Count; i++)
         {
             for (int j = 0; j < m_styleList[i].m_comboList.Length; j++)
             {
-                m_styleList[i].m_comboList[j].m_triggered = @string.Contains(m_styleList[i].m_comboList[j].m_progressId);
+                m_styleList[i].m_comboList[j].m_triggered = progress.Contains(m_styleList[i].m_comboList[j].m_progressId);
                 m_styleList[i].m_tracker.Reset();
             }
         }
@@ -181,28 +181,28 @@ public class ComboManager : MonoBehaviour
         // only once.
         if (m_upload)
         {
-            string @string = PlayerPrefs.GetString("ComboProgress", string.Empty);
-            Bootstrap.Instance.PlayfabManager.OnCombo(@string);
-            Debug.LogFormat("Send combo string : {0}", @string);
+            string progress = PlayerPrefs.GetString("ComboProgress", string.Empty);
+            Bootstrap.Instance.PlayfabManager.OnCombo(progress);
+            Debug.LogFormat("Send combo string : {0}", progress);
             m_upload = false;
         }
     }
 
     public void AddCombo(string style, int id, int num = 1)
     {
-        Style style2 = m_styleList.Find((Style x) => x.m_type.Equals(style));
-        if (style2 != null && style2.m_enable)
+        Style comboStyle = m_styleList.Find((Style x) => x.m_type.Equals(style));
+        if (comboStyle != null && comboStyle.m_enable)
         {
             // An expired streak restarts from zero before this add counts.
-            if (!style2.InTime())
+            if (!comboStyle.InTime())
             {
-                style2.m_tracker.Reset();
+                comboStyle.m_tracker.Reset();
             }
 
             int index;
-            if (style2.Add(num, id, out index))
+            if (comboStyle.Add(num, id, out index))
             {
-                Trigger(style2, style2.m_comboList[index]);
+                Trigger(comboStyle, comboStyle.m_comboList[index]);
             }
         }
     }

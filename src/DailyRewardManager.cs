@@ -28,42 +28,42 @@ public class DailyRewardManager : MonoBehaviour
         /// <summary>
         /// Parsed from "Type:value" strings; an unknown type keeps the Coins default with value 0.
         /// </summary>
-        public Reward(string param0, string param1)
+        public Reward(string type, string value)
         {
-            SetProperties(param0, param1, null);
+            SetProperties(type, value, null);
         }
 
-        public Reward(string param0, string param1, string param2)
+        public Reward(string type, string value, string desirability)
         {
-            SetProperties(param0, param1, param2);
+            SetProperties(type, value, desirability);
         }
 
-        private void SetProperties(string param0, string param1, string param2)
+        private void SetProperties(string type, string value, string desirability)
         {
-            if (param0 == "Coins")
+            if (type == "Coins")
             {
                 Type = RewardType.Coins;
-                m_intValue = int.Parse(param1);
+                m_intValue = int.Parse(value);
             }
-            else if (param0 == "Gems")
+            else if (type == "Gems")
             {
                 Type = RewardType.Gems;
-                m_intValue = int.Parse(param1);
+                m_intValue = int.Parse(value);
             }
-            else if (param0 == "DropTable")
+            else if (type == "DropTable")
             {
                 Type = RewardType.DropTable;
-                m_stringValue = param1;
+                m_stringValue = value;
             }
-            else if (param0 == "Car")
+            else if (type == "Car")
             {
                 Type = RewardType.Car;
-                m_stringValue = param1;
+                m_stringValue = value;
             }
 
-            if (param2 != null)
+            if (desirability != null)
             {
-                Desirability = int.Parse(param2);
+                Desirability = int.Parse(desirability);
             }
         }
 
@@ -152,14 +152,14 @@ public class DailyRewardManager : MonoBehaviour
     /// </summary>
     private int DailyTimeToMinutes(string timing)
     {
-        string[] array = timing.Split(':');
-        if (array.Length == 3)
+        string[] parts = timing.Split(':');
+        if (parts.Length == 3)
         {
-            return int.Parse(array[0]) * 60 + int.Parse(array[1]);
+            return int.Parse(parts[0]) * 60 + int.Parse(parts[1]);
         }
-        else if (array.Length == 2)
+        else if (parts.Length == 2)
         {
-            return int.Parse(array[0]);
+            return int.Parse(parts[0]);
         }
 
         return 0;
@@ -168,14 +168,14 @@ public class DailyRewardManager : MonoBehaviour
     public void LoadTitleData(JSONObject rewards, JSONObject timingData, string gemsSell)
     {
         m_firstRewards = new List<Reward>();
-        int num = 0;
+        int firstCount = 0;
         // Each reward is added to the first set as many times as its First count; those counts are
         // expected to sum to 6.
         for (int i = 0; i < rewards.Count; i++)
         {
             if (rewards[i].HasField("First"))
             {
-                num += rewards[i]["First"].AsInt;
+                firstCount += rewards[i]["First"].AsInt;
                 for (int j = 0; j < rewards[i]["First"].AsInt; j++)
                 {
                     m_firstRewards.Add(FromPlayfab(rewards[i].GetField("Name").AsString + ":" + rewards[i].GetField("Desirability").AsInt));
@@ -183,7 +183,7 @@ public class DailyRewardManager : MonoBehaviour
             }
         }
 
-        if (num != 6)
+        if (firstCount != 6)
         {
             Debug.LogError("Amount of first things in Daily Prize is not 6...");
         }
@@ -223,13 +223,13 @@ public class DailyRewardManager : MonoBehaviour
 
     public void LoadPlayerData(string nextRewards, string nextDate)
     {
-        JSONObject jSONObject = null;
+        JSONObject json = null;
         if (nextRewards != null)
         {
-            jSONObject = new JSONObject(nextRewards);
+            json = new JSONObject(nextRewards);
         }
 
-        LoadPlayerData(jSONObject, nextDate);
+        LoadPlayerData(json, nextDate);
     }
 
     public void LoadPlayerData(JSONObject nextRewards, string nextDate)

@@ -1185,7 +1185,7 @@ public class Game : MonoBehaviour
 			// cars.
 			for (int index = 0; index < list.Length/4; index++)
 			{
-				Car playerIDController = Instantiate(m_carPrefab) as Car;
+				Car newCar = Instantiate(m_carPrefab) as Car;
 				
 				int actorID = (int)list[index * 4 + 0];
 				int viewID = (int)list[index * 4 + 1];
@@ -1200,16 +1200,16 @@ public class Game : MonoBehaviour
 				{
 					Debug.Log ("Got create message for me (" + actorID + "), viewID is " + viewID);
 
-					playerIDController.gameObject.name = "Car (mine)";
-					playerIDController.SetLocalPlayer();
-					Camera.SetTarget(playerIDController);
+					newCar.gameObject.name = "Car (mine)";
+					newCar.SetLocalPlayer();
+					Camera.SetTarget(newCar);
 
-					playerIDController.UpdateFromGarageInfo(Bootstrap.Instance.InventoryManager.CurrentCar);
-					playerIDController.RegisterAsNetworkCar(actorID, viewID, false, true);
+					newCar.UpdateFromGarageInfo(Bootstrap.Instance.InventoryManager.CurrentCar);
+					newCar.RegisterAsNetworkCar(actorID, viewID, false, true);
 
 					// The local car stays inactive until the spawn message arrives; if spawn came
 					// first, its stored parameters are applied straight away below.
-					playerIDController.gameObject.SetActive(m_gotSpawnMessage);
+					newCar.gameObject.SetActive(m_gotSpawnMessage);
 
 					if( m_gotSpawnMessage )
 					{
@@ -1223,16 +1223,16 @@ public class Game : MonoBehaviour
 
 					Debug.Log ("Got create message for other (" + actorID + "), viewID is " + viewID);
 
-					playerIDController.gameObject.name = "Car (actor " + viewID + ")";
-					playerIDController.VisualDeactivateROI();
-					playerIDController.RegisterAsNetworkCar(actorID, viewID, true, true);
+					newCar.gameObject.name = "Car (actor " + viewID + ")";
+					newCar.VisualDeactivateROI();
+					newCar.RegisterAsNetworkCar(actorID, viewID, true, true);
 				
-					playerIDController.m_bullbar.enabled = false;
+					newCar.m_bullbar.enabled = false;
 				
 					if(itemType != 0)
-						playerIDController.GiveWeapon(Instance.GetWeapon(itemType), false);
+						newCar.GiveWeapon(Instance.GetWeapon(itemType), false);
 
-					playerIDController.QueueUpgrades(upgrades);
+					newCar.QueueUpgrades(upgrades);
 				}
 			}
 
@@ -1333,9 +1333,9 @@ public class Game : MonoBehaviour
 		carToUpdate.SetHealing( ( healthStatus & 4 ) != 0 );
 		carToUpdate.SetDesiredHealth( (byte)( healthStatus & 3 ) );
 
-		int newmsg1 = (int)package[4];
-		int newmsg2 = (int)package[5];
-		int newmsg3 = (int)package[6];
+		int pulseID = (int)package[4];
+		int pulseScore = (int)package[5];
+		int scoreFromPulse = (int)package[6];
 
 		if((byte)package[1] != carToUpdate.LeaderboardPosition)
 		{
@@ -1352,7 +1352,7 @@ public class Game : MonoBehaviour
 		}
 
 		//Lockon and v2 battering
-		carToUpdate.ValidateROIPulseScore(newmsg1, newmsg2, newmsg3);
+		carToUpdate.ValidateROIPulseScore(pulseID, pulseScore, scoreFromPulse);
 	}
 
 	private void HandleMsgAISpawn( int sender, object data )

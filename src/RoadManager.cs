@@ -50,16 +50,16 @@ public class RoadManager : MonoBehaviour
 		 Vector2 position2 = new Vector2(position.x, position.z);
 		int i = 0;
 		// i must stay in step with m_roads, so it is incremented on the skip path too.
-		foreach(LineSegment2D a in m_roads)
+		foreach(LineSegment2D road in m_roads)
 		{		
-			Vector2 closestPointOnLine = GeometryExtensions.ClosestPointOnLine(a.a, a.b, position2);
+			Vector2 closestPointOnLine = GeometryExtensions.ClosestPointOnLine(road.a, road.b, position2);
 			if ((position2 - closestPointOnLine).magnitude > maxDistance)
 			{				
 				++i;
 				continue;
 			}			
 
-			float deltaAngle = Mathf.DeltaAngle(a.angle, angle);
+			float deltaAngle = Mathf.DeltaAngle(road.angle, angle);
 			
 			if (Mathf.Abs(deltaAngle) < bestAngle)
 			{
@@ -67,7 +67,7 @@ public class RoadManager : MonoBehaviour
 				roadName = m_roadNames[i];
 			}			
 
-			deltaAngle = Mathf.DeltaAngle(a.angle, angle + 180);
+			deltaAngle = Mathf.DeltaAngle(road.angle, angle + 180);
 			if (Mathf.Abs(deltaAngle) < bestAngle)
 			{
 				bestAngle = Mathf.Abs(deltaAngle);
@@ -95,27 +95,27 @@ public class RoadManager : MonoBehaviour
         
         for (int i = 0; i < m_roads.Count; i++)
 		{
-            LineSegment2D roadAngle = m_roads[i];
+            LineSegment2D road = m_roads[i];
 
-            Vector2 closestPointOnLine = GeometryExtensions.ClosestPointOnLine(roadAngle.a, roadAngle.b, roadAngle.BANorm, roadAngle.Distance, position2);
+            Vector2 closestPointOnLine = GeometryExtensions.ClosestPointOnLine(road.a, road.b, road.BANorm, road.Distance, position2);
 			if ((position2 - closestPointOnLine).sqrMagnitude > maxDistance)
 				continue;
 			
-			float a = Mathf.Abs(Mathf.DeltaAngle(roadAngle.angle, angle));
-			if (a < maxAngle && a < bestAngle)
+			float delta = Mathf.Abs(Mathf.DeltaAngle(road.angle, angle));
+			if (delta < maxAngle && delta < bestAngle)
 			{
-				bestAngle = a;
-				correctAngle = roadAngle.angle;
+				bestAngle = delta;
+				correctAngle = road.angle;
 			}
 			else
 			{
-				a = Mathf.Abs(Mathf.DeltaAngle(roadAngle.angle, angle + 180));
-				if (a < maxAngle && a < bestAngle)
+				delta = Mathf.Abs(Mathf.DeltaAngle(road.angle, angle + 180));
+				if (delta < maxAngle && delta < bestAngle)
 				{
-					bestAngle = a;
+					bestAngle = delta;
 					// The reverse direction is the road angle minus 180, which can go below zero
 					// and is wrapped below.
-					correctAngle = roadAngle.angle - 180;
+					correctAngle = road.angle - 180;
 				}
 			}
 		}

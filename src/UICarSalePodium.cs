@@ -79,31 +79,31 @@ public class UICarSalePodium : MonoBehaviour
         m_displayCar2.UpdateCar(m_carToLoad[m_currindex]);
     }
 
-    private IEnumerator ChangeCar(UILoadDisplayCar ldc)
+    private IEnumerator ChangeCar(UILoadDisplayCar displayCar)
     {
         // Index advances before the shrink so consecutive swaps cycle through the list in order.
         m_currindex = (m_currindex + 1) % m_carToLoad.Length;
-        Vector3 origScale = ldc.transform.localScale;
+        Vector3 origScale = displayCar.transform.localScale;
         float time = 0;
 
         while (time < m_transitionTime)
         {
-            ldc.transform.localScale = Vector3.LerpUnclamped(origScale, origScale * 0.6f, m_transitionCurve.Evaluate(time / m_transitionTime));
+            displayCar.transform.localScale = Vector3.LerpUnclamped(origScale, origScale * 0.6f, m_transitionCurve.Evaluate(time / m_transitionTime));
             time += Time.deltaTime;
             yield return null;
         }
         // Swap the model at the smallest scale, 0.6 of the original, then play the curve backwards
         // to grow it back.
-        ldc.UpdateCar(m_carToLoad[m_currindex]);
+        displayCar.UpdateCar(m_carToLoad[m_currindex]);
         time = 0f;
         while (time < m_transitionTime)
         {
-            ldc.transform.localScale = Vector3.LerpUnclamped(origScale, origScale * 0.6f, m_transitionCurve.Evaluate(1f - (time / m_transitionTime)));
+            displayCar.transform.localScale = Vector3.LerpUnclamped(origScale, origScale * 0.6f, m_transitionCurve.Evaluate(1f - (time / m_transitionTime)));
             time += Time.deltaTime;
             yield return null;
         }
 
-        ldc.transform.localScale = origScale;
+        displayCar.transform.localScale = origScale;
 
  
     }

@@ -88,23 +88,21 @@ public class UICollectEventPrize : MonoBehaviour
 
 		m_statistic.text = m_stat;
 
-        TimedEventsManager.EventFromServer tEvent2 = Bootstrap.Instance.TimedEventsManager.PendingReward;
-
         if (tEvent.StatisticForUI == Events.Event.Statistic.Distance)
         {
 			// The distance score is divided by 200 to give miles with two decimals, so 3050 shows
 			// as "15.25 mi.".
-			m_myScore.text = string.Format("{0:n0}", (tEvent2.TournamentFinalScore / 200f).ToString("F2"))+ " mi.";
+			m_myScore.text = string.Format("{0:n0}", (tEvent.TournamentFinalScore / 200f).ToString("F2"))+ " mi.";
         }
         else if (tEvent.StatisticForUI == Events.Event.Statistic.RaceLapTime)
         {
 			// The lap time score is stored in hundredths of a second, so 6543 becomes 65.43
 			// seconds before formatting.
-			m_myScore.text = RaceManager.FormatTime(tEvent2.TournamentFinalScore / 100.0f);
+			m_myScore.text = RaceManager.FormatTime(tEvent.TournamentFinalScore / 100.0f);
         }
         else
         {
-			m_myScore.text = string.Format("{0:n0}" , tEvent2.TournamentFinalScore);
+			m_myScore.text = string.Format("{0:n0}" , tEvent.TournamentFinalScore);
         }
     }
 

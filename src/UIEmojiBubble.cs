@@ -98,10 +98,10 @@ public class UIEmojiBubble : MonoBehaviour {
         Vector3 heightOffset = m_offset + (m_moveDist * m_moveCurve.Evaluate(m_moveTimer / m_moveTime));
         if (m_transformPos != null)
         {
-            Vector3 screenPos1 = Camera.main.WorldToViewportPoint(m_transformPos.position);
+            Vector3 viewportPos = Camera.main.WorldToViewportPoint(m_transformPos.position);
             // Viewport 0..1 times canvas size gives local position, e.g. x 0.5 on an 800-wide
             // canvas gives 400, which assumes the canvas pivot sits at its lower-left corner.
-            transform.localPosition = new Vector3(screenPos1.x * m_parentCanvas.rect.width, screenPos1.y * m_parentCanvas.rect.height) + heightOffset;
+            transform.localPosition = new Vector3(viewportPos.x * m_parentCanvas.rect.width, viewportPos.y * m_parentCanvas.rect.height) + heightOffset;
         }
     }
 }

@@ -31,9 +31,9 @@ public class UIEventPrizeSetUp : MonoBehaviour
 
         m_prizeTemplate.gameObject.SetActive(false);
 
-        foreach(UIEventPrize prizeG in m_prizeList)
+        foreach(UIEventPrize prize in m_prizeList)
         {
-            Destroy(prizeG.gameObject);
+            Destroy(prize.gameObject);
         }
         m_prizeList.Clear();
 
@@ -59,9 +59,9 @@ public class UIEventPrizeSetUp : MonoBehaviour
 
     public void LeaderboardsSet()
     {
-        foreach (UIEventPrize prizeG in m_prizeList)
+        foreach (UIEventPrize prize in m_prizeList)
         {
-            prizeG.SetScores();
+            prize.SetScores();
         }
     }
 

@@ -37,14 +37,14 @@ public class UIShareCar : MonoBehaviour
             // Turns the front wheels for the display pose.
             m_car.m_steerOverride = -35f;
 
-            foreach (Image i in m_rarityImages)
+            foreach (Image image in m_rarityImages)
             {
-                i.color = Bootstrap.Instance.InventoryManager.CurrentCar.Value.m_rarityProperties.m_color;
+                image.color = Bootstrap.Instance.InventoryManager.CurrentCar.Value.m_rarityProperties.m_color;
             }
 
-            foreach (Text t1 in m_rarityText)
+            foreach (Text text in m_rarityText)
             {
-                t1.text = ScriptLocalization.Get(Bootstrap.Instance.InventoryManager.CurrentCar.Value.m_rarityProperties.m_name);
+                text.text = ScriptLocalization.Get(Bootstrap.Instance.InventoryManager.CurrentCar.Value.m_rarityProperties.m_name);
             }
             m_car.SetLocalPlayer();
             m_car.ForUI = true;
@@ -60,10 +60,10 @@ public class UIShareCar : MonoBehaviour
             pre = I2.Loc.ScriptLocalization.Get("Car Name Builder/" + pre);
             post = I2.Loc.ScriptLocalization.Get("Car Name Builder/" + post);
 
-            string[] s = pre.Split(',');
-            string[] p = post.Split(',');
+            string[] preParts = pre.Split(',');
+            string[] postParts = post.Split(',');
 
-            string nm = s[cid.m_namePart1 % s.Length] + p[cid.m_namePart2 % p.Length];
+            string nm = preParts[cid.m_namePart1 % preParts.Length] + postParts[cid.m_namePart2 % postParts.Length];
             m_name.text = nm;
 
 
@@ -95,10 +95,10 @@ public class UIShareCar : MonoBehaviour
         }
 
         // Antialiasing and shadow quality are raised only for the capture and restored afterwards.
-        int aa = QualitySettings.antiAliasing;
+        int savedAntiAliasing = QualitySettings.antiAliasing;
         QualitySettings.antiAliasing = 8;
 
-        ShadowResolution sr = QualitySettings.shadowResolution;
+        ShadowResolution savedShadowResolution = QualitySettings.shadowResolution;
         QualitySettings.shadowResolution = ShadowResolution.VeryHigh;
 
         // Wait till the last possible moment before screen rendering to hide the UI
@@ -111,8 +111,8 @@ public class UIShareCar : MonoBehaviour
         var path = MobileNativeShare.ShareScreenshot((Screen.width - size)/2, (Screen.height - size) / 2, size, size, "ss", shareMessage);
         Debug.LogFormat("Screenshot saved at {0}", path);
 
-        QualitySettings.antiAliasing = aa;
-        QualitySettings.shadowResolution = sr;
+        QualitySettings.antiAliasing = savedAntiAliasing;
+        QualitySettings.shadowResolution = savedShadowResolution;
 
         for (int i = 0; i < m_removeUI.Length; i++)
         {

@@ -120,7 +120,7 @@ public class UISwitchCars : MonoBehaviour
 		m_bigSpinner.SetActive(false);
 	}
 	
-	private IEnumerator MoveGift(bool moveOn)
+	private IEnumerator MoveGift(bool showGift)
 	{
 		m_carOutAudioLink.Play();
 		float timer = 0f;
@@ -134,7 +134,7 @@ public class UISwitchCars : MonoBehaviour
 		}
 		// True shows the spinner and hides the cars; false restores the cars and the last chosen
 		// car.
-		if (moveOn)
+		if (showGift)
 		{
 			foreach (GameObject g in m_carObjects) g.SetActive(false);
 			m_bigSpinner.SetActive(true);

@@ -24,9 +24,9 @@ public class UITuneUpButton : MonoBehaviour
 		{
 			return;
 		}
-		CarInstanceDefinition aa = Bootstrap.Instance.InventoryManager.CurrentCar;
+		CarInstanceDefinition car = Bootstrap.Instance.InventoryManager.CurrentCar;
 
-		int index = aa.Value.m_rarityIndex;
+		int index = car.Value.m_rarityIndex;
 
 		switch (index)
 		{

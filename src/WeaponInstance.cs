@@ -487,7 +487,7 @@ public class WeaponInstance : MonoBehaviour
 		{
 			return;
 		}
-		List<int> m_multiTargetIDs = new List<int>();
+		List<int> networkedTargetIDs = new List<int>();
 		for (int i = 0; i < m_targets.Count; i++)
 		{
 			//Remove dead targets
@@ -503,7 +503,7 @@ public class WeaponInstance : MonoBehaviour
 				}
 				if (m_targets[i].IsNetworked)
 				{
-					m_multiTargetIDs.Add(m_targets[i].NetworkViewID);
+					networkedTargetIDs.Add(m_targets[i].NetworkViewID);
 				}
 			}
 		}
@@ -530,14 +530,14 @@ public class WeaponInstance : MonoBehaviour
 		m_firedThisTarget = true;
 		m_timeWithoutTap = 0f;
 		m_firing = true;
-		if (m_multiTargetIDs.Count > 0)
+		if (networkedTargetIDs.Count > 0)
 		{
 			WeaponFireRequest wfr = new WeaponFireRequest
 			{ 
 				m_senderViewID = m_car.NetworkViewID,
 				m_weaponID = m_definition.CRC,
 				m_time = PhotonNetwork.ServerTimestamp + (int)(m_definition.m_warmUpTime * 1000f),
-				m_targetViewIDs = m_multiTargetIDs.ToArray(),
+				m_targetViewIDs = networkedTargetIDs.ToArray(),
 				m_power = 1
 			};
 			PhotonNetwork.RaiseEvent((byte)Car.PhotonEventID.WeaponFire, wfr, true, RaiseEventOptions.Default);
@@ -545,7 +545,7 @@ public class WeaponInstance : MonoBehaviour
 
 		// Local resolution runs only when at least one target is not networked; networked targets
 		// go through the WeaponFire event above.
-		if (m_targets.Count > m_multiTargetIDs.Count)
+		if (m_targets.Count > networkedTargetIDs.Count)
 		{
 			// Hit and crit points are sent as a third of the per-impact damage and cast to byte,
 			// so values of 768 or more wrap. Example: damage 90 gives 30.
@@ -1167,11 +1167,11 @@ public class WeaponInstance : MonoBehaviour
 			return;
 		}
 		// Unlike hitscan, this ratio is not clamped, so the accuracy curve can be read past 1.
-		float distClamped = Vector3.Distance(target.transform.position, m_car.transform.position) / m_definition.m_projectileAccuracyMaxDist;
+		float distRatio = Vector3.Distance(target.transform.position, m_car.transform.position) / m_definition.m_projectileAccuracyMaxDist;
 
 		for (int i = 0; i < amountToFire; i++)
 		{
-			HitType type = RollHitType(distClamped);
+			HitType type = RollHitType(distRatio);
 			if (type == HitType.Miss)
 				misses++;
 			else if (type == HitType.Hit)
