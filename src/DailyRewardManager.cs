@@ -89,7 +89,7 @@ public class DailyRewardManager : MonoBehaviour
             {
                 // Throws if the stored text is not a ShopCategory name, including when it is null
                 // for non-car rewards.
-                return (CarMakeAndModel.ShopCategory)(int)Enum.Parse(typeof(CarMakeAndModel.ShopCategory), m_stringValue);
+                return (CarMakeAndModel.ShopCategory)Enum.Parse(typeof(CarMakeAndModel.ShopCategory), m_stringValue);
             }
         }
     }

@@ -350,7 +350,7 @@ public class Game : MonoBehaviour
 
 	public Car SpawnDevCar(CarInstanceDefinition def = null)
 	{
-		Car playerCar = Instantiate(m_carPrefab) as Car;
+		Car playerCar = Instantiate(m_carPrefab);
 		playerCar.SetLocalPlayer ();
 		Camera.SetTarget(playerCar);
 		playerCar.gameObject.name = "Car (mine)";
@@ -1043,7 +1043,7 @@ public class Game : MonoBehaviour
 		if(Car.LocalPlayerCar.NetworkViewID != package[0])
 			return;
 
-		for(int index = 0; index < (int)package[1]; index++)//This is the number of tokens rewarded the body was hit
+		for(int index = 0; index < package[1]; index++)//This is the number of tokens rewarded the body was hit
 		{
 
 			// The token popup is shown only after spawning, but the tokens are added either way.
@@ -1101,8 +1101,8 @@ public class Game : MonoBehaviour
 		int[] package = data as int[];
 		if(package == null || package.Length < 12)
 			return;
-		int viewID = (int)package[0];
-		int rank = (int)package[1];
+		int viewID = package[0];
+		int rank = package[1];
 
 		Car killed = Car.GetByViewID(viewID);
 		Debug.Log ("Got reward message for " + viewID);
@@ -1185,12 +1185,12 @@ public class Game : MonoBehaviour
 			// cars.
 			for (int index = 0; index < list.Length/4; index++)
 			{
-				Car newCar = Instantiate(m_carPrefab) as Car;
+				Car newCar = Instantiate(m_carPrefab);
 				
-				int actorID = (int)list[index * 4 + 0];
-				int viewID = (int)list[index * 4 + 1];
+				int actorID = list[index * 4 + 0];
+				int viewID = list[index * 4 + 1];
 				uint itemType = (uint)list[index*4 + 2];
-				int upgrades = (int)list[index*4 + 3];
+				int upgrades = list[index*4 + 3];
 
 				// Dictionary.Add throws on a view ID that is already mapped, so a repeated create
 				// message for the same car stops the rest of this loop.
@@ -1359,7 +1359,7 @@ public class Game : MonoBehaviour
 	{
 		if( data is string )
 		{
-			Car playerCar = Instantiate( m_carPrefab ) as Car;
+			Car playerCar = Instantiate( m_carPrefab );
 			CarInstanceDefinition def = new CarInstanceDefinition( (string)data );
 			def.m_live = true;
 			playerCar.gameObject.name = "Car (AI " + def.m_AI_ID + ")";

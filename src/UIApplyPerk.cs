@@ -126,7 +126,7 @@ public class UIApplyPerk : MonoBehaviour
 
         m_description.text = ScriptLocalization.Get("Perks/" + perkDef.m_displayDescription);
 
-        m_pinMesh = Instantiate(perkDef.m_mesh, m_pin, false) as GameObject;
+        m_pinMesh = Instantiate(perkDef.m_mesh, m_pin, false);
 
         m_backing.color = perkDef.m_color;
 
@@ -189,8 +189,7 @@ public class UIApplyPerk : MonoBehaviour
 
         while (timer < m_animationTimeStart)
         {
-            Vector3 desPos = Vector3.LerpUnclamped(startPos, m_gotoSpot, m_moveCurve2.Evaluate(timer / m_animationTimeStart));
-            m_pin.position = desPos;
+            m_pin.position = Vector3.LerpUnclamped(startPos, m_gotoSpot, m_moveCurve2.Evaluate(timer / m_animationTimeStart));
 
             // The pin shrinks towards the starting value of the m_scale curve, so its size matches
             // when ApplySuccess takes over.
@@ -222,8 +221,7 @@ public class UIApplyPerk : MonoBehaviour
 
         while (timer < m_animationTime)
         {
-            Vector3 desPos = Vector3.LerpUnclamped(startPos, m_destination.position, m_moveCurve.Evaluate(timer / m_animationTime));
-            m_pin.position = desPos;
+            m_pin.position = Vector3.LerpUnclamped(startPos, m_destination.position, m_moveCurve.Evaluate(timer / m_animationTime));
 
             m_pin.localRotation = Quaternion.AngleAxis(Mathf.LerpUnclamped(0, m_rotationAmount, m_rotationCurve.Evaluate(timer / m_animationTime)), Vector3.up);
 
@@ -239,10 +237,10 @@ public class UIApplyPerk : MonoBehaviour
         m_pin.position = m_destination.position;
         m_pin.localRotation = Quaternion.identity;
 
-        GameObject pfx = Instantiate(m_pfx, m_destination.parent, false) as GameObject;
+        GameObject pfx = Instantiate(m_pfx, m_destination.parent, false);
         pfx.transform.position = m_destination.position;
 
-        GameObject confetti = Instantiate(m_confetti, m_destination.parent, false) as GameObject;
+        GameObject confetti = Instantiate(m_confetti, m_destination.parent, false);
         confetti.transform.position = m_confettiNode.position;
 
         Destroy(m_pinMesh);

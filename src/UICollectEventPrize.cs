@@ -156,7 +156,7 @@ public class UICollectEventPrize : MonoBehaviour
 
             Bootstrap.Instance.TimedEventsManager.RemovePendingReward();
 
-            var pfx = Instantiate(m_confettiEffect, m_confettiPosition.parent, false) as GameObject;
+            var pfx = Instantiate(m_confettiEffect, m_confettiPosition.parent, false);
             pfx.transform.position = m_confettiPosition.position;
             m_confettiAudioLink.Play();
             m_blockingMessageManager.DismissMessage(false);

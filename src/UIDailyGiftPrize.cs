@@ -47,7 +47,7 @@ public class UIDailyGiftPrize : MonoBehaviour
 
 			string boxString = I2.Loc.ScriptLocalization.Get("Car Box Contents");
 
-			m_text.text = string.Format(boxString as string, I2.Loc.ScriptLocalization.Get(category.m_name));
+			m_text.text = string.Format(boxString, I2.Loc.ScriptLocalization.Get(category.m_name));
 
 			m_backingImage.color = category.m_categoryColour;
 		}

@@ -45,7 +45,7 @@ public class UIEventPrizeSetUp : MonoBehaviour
 
         for (int i = 0; i < Bootstrap.Instance.TimedEventsManager.CurrentEvent.TournamentRewards.Count; i++)
         {
-            UIEventPrize prizeNew = Instantiate(m_prizeTemplate, m_prizeTemplate.transform.parent, false) as UIEventPrize;
+            UIEventPrize prizeNew = Instantiate(m_prizeTemplate, m_prizeTemplate.transform.parent, false);
             // Assigned before SetUpPrize, since SetScores formats with it.
             prizeNew.m_prizeStat = m_prizeStat;
             prizeNew.SetUpPrize(Bootstrap.Instance.TimedEventsManager.CurrentEvent.TournamentRewards[i]);

@@ -29,8 +29,7 @@ public class UIShareCar : MonoBehaviour
             // The scene car is replaced by a fresh prefab instance, so each opening shows the
             // current garage car.
             Destroy(m_car.gameObject);
-            Transform t = m_car.transform.parent;
-            m_car = Instantiate(m_prefab, t, false) as Car;
+            m_car = Instantiate(m_prefab, m_car.transform.parent, false);
             m_car.transform.localPosition = new Vector3(0f, -0.189f, 0f);
             m_car.InputEnabled = false;
             m_car.UpdateFromGarageInfo(Bootstrap.Instance.InventoryManager.CurrentCar);
@@ -63,8 +62,7 @@ public class UIShareCar : MonoBehaviour
             string[] preParts = pre.Split(',');
             string[] postParts = post.Split(',');
 
-            string nm = preParts[cid.m_namePart1 % preParts.Length] + postParts[cid.m_namePart2 % postParts.Length];
-            m_name.text = nm;
+            m_name.text = preParts[cid.m_namePart1 % preParts.Length] + postParts[cid.m_namePart2 % postParts.Length];
 
 
             // The distance statistic is divided by 200 to give miles with two decimals, e.g. 3000

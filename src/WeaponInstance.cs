@@ -100,7 +100,7 @@ public class WeaponInstance : MonoBehaviour
 
 		if (m_definition.m_visualGun != null)
 		{
-			m_weaponVisual = Instantiate(m_definition.m_visualGun, Vector3.zero, Quaternion.identity) as Transform;
+			m_weaponVisual = Instantiate(m_definition.m_visualGun, Vector3.zero, Quaternion.identity);
 			m_weaponVisual.SetParent(transform, false);
 			if (m_car == Car.LocalPlayerCar && m_definition.m_useReloadCurve)
 			{
@@ -113,7 +113,7 @@ public class WeaponInstance : MonoBehaviour
 				m_weaponVisualDef = m_weaponVisual.GetComponent<WeaponVisual>();
 				if (m_definition.m_aimingObject != null &&  m_car == Car.LocalPlayerCar && m_weaponVisualDef.m_instaniateTapParent != null)
 				{
-					m_weaponAiming = Instantiate(m_definition.m_aimingObject, m_weaponVisualDef.m_instaniateTapParent, false) as WeaponTargettingLaser;
+					m_weaponAiming = Instantiate(m_definition.m_aimingObject, m_weaponVisualDef.m_instaniateTapParent, false);
 					// A z scale of zero collapses the aiming object's length until something else
 					// scales it.
 					m_weaponAiming.transform.localScale = new Vector3(1f, 1f, 0f);
@@ -981,8 +981,7 @@ public class WeaponInstance : MonoBehaviour
 		{
 			Ray ray = new Ray();
 			ray.origin = spawnTransform.position;
-			Vector3 dir = Quaternion.AngleAxis(shotAngle, Vector3.up) * Quaternion.AngleAxis(m_definition.m_totalMissAngles.Random(), Vector3.right) * (nullTargetPosition - ray.origin).normalized;
-			ray.direction = dir;
+			ray.direction = Quaternion.AngleAxis(shotAngle, Vector3.up) * Quaternion.AngleAxis(m_definition.m_totalMissAngles.Random(), Vector3.right) * (nullTargetPosition - ray.origin).normalized;
 			RaycastHit hit;
 			if (Physics.Raycast(ray, out hit, float.MaxValue, 2816))
 			{
