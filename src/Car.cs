@@ -701,11 +701,11 @@ public partial class Car : MonoBehaviour
 
 	private int m_currentAngularSample = 0;
 	private Vector3 m_previousAngles = Vector3.zero;
-	private Vector3[] m_angularSamples = new Vector3[5];
+	private Vector3[] m_angularSamples = new Vector3[m_angularSampleCount];
 	private Vector3 m_angularVelocity = Vector3.zero;
 	private float m_previousY = 0.0f;
 	private int m_currentYChangeSample = 0;
-	private float[] m_yChangeSamples = new float[5];
+	private float[] m_yChangeSamples = new float[m_yChangeSampleCount];
 	private float m_yChangeVelocity = 0.0f;
 
 	private const int m_angularSampleCount = 5;

@@ -162,7 +162,7 @@ public class ComboManager : MonoBehaviour
     /// </summary>
     public void Start()
     {
-        string progress = PlayerPrefs.GetString("ComboProgress", string.Empty);
+        string progress = PlayerPrefs.GetString(COMBO_SAVE_KEY, string.Empty);
         for (int i = 0; i < m_styleList.Count; i++)
         {
             for (int j = 0; j < m_styleList[i].m_comboList.Length; j++)
@@ -181,7 +181,7 @@ public class ComboManager : MonoBehaviour
         // only once.
         if (m_upload)
         {
-            string progress = PlayerPrefs.GetString("ComboProgress", string.Empty);
+            string progress = PlayerPrefs.GetString(COMBO_SAVE_KEY, string.Empty);
             Bootstrap.Instance.PlayfabManager.OnCombo(progress);
             Debug.LogFormat("Send combo string : {0}", progress);
             m_upload = false;
@@ -216,7 +216,7 @@ public class ComboManager : MonoBehaviour
         if (!combo.m_triggered)
         {
             combo.m_triggered = true;
-            string text = PlayerPrefs.GetString("ComboProgress", string.Empty);
+            string text = PlayerPrefs.GetString(COMBO_SAVE_KEY, string.Empty);
             if (string.IsNullOrEmpty(text))
             {
                 text = combo.m_progressId;
@@ -226,7 +226,7 @@ public class ComboManager : MonoBehaviour
                 text = string.Format("{0},{1}", text, combo.m_progressId);
             }
 
-            PlayerPrefs.SetString("ComboProgress", text);
+            PlayerPrefs.SetString(COMBO_SAVE_KEY, text);
             PlayerPrefs.Save();
             m_upload = true;
         }
@@ -239,7 +239,7 @@ public class ComboManager : MonoBehaviour
 
     public static void Import(string str)
     {
-        PlayerPrefs.SetString("ComboProgress", str);
+        PlayerPrefs.SetString(COMBO_SAVE_KEY, str);
         PlayerPrefs.Save();
     }
 
@@ -262,7 +262,7 @@ public class ComboManager : MonoBehaviour
 
     public static void DebugReset()
     {
-        PlayerPrefs.DeleteKey("ComboProgress");
+        PlayerPrefs.DeleteKey(COMBO_SAVE_KEY);
         PlayerPrefs.Save();
         if (Bootstrap.Instance != null && Bootstrap.Instance.ComboManager != null)
         {

@@ -20,11 +20,11 @@ public class KinematicTrackInstance
 
 	private Vector3[] m_points = new Vector3[10];
 
-	private float[] lengthMapStart = new float[100];
+	private float[] lengthMapStart = new float[lengthMapCount];
 
-	private float[] lengthMapMiddle = new float[100];
+	private float[] lengthMapMiddle = new float[lengthMapCount];
 
-	private float[] lengthMapEnd = new float[100];
+	private float[] lengthMapEnd = new float[lengthMapCount];
 
 	public KinematicTrackInstance(PropKinematicTrack track, Vector3 start, Vector3 end)
 	{
@@ -59,7 +59,7 @@ public class KinematicTrackInstance
 		lengthMapStart[0] = (lengthMapMiddle[0] = (lengthMapEnd[0] = 0f));
 		// 99 steps of 1/99 split each curve into equal parameter steps, sampled at 100 points.
 		float step = 1f / 99f;
-		for (int i = 1; i < 100; i++)
+		for (int i = 1; i < lengthMapCount; i++)
 		{
 			lengthMapStart[i] = lengthMapStart[i - 1] + Vector3.Distance(MathExtensions.GetBezierPoint(m_points[0], m_points[1], m_points[2], m_points[3], (float)(i - 1) * step), MathExtensions.GetBezierPoint(m_points[0], m_points[1], m_points[2], m_points[3], (float)i * step));
 			lengthMapEnd[i] = lengthMapEnd[i - 1] + Vector3.Distance(MathExtensions.GetBezierPoint(m_points[9], m_points[8], m_points[7], m_points[6], (float)(i - 1) * step), MathExtensions.GetBezierPoint(m_points[9], m_points[8], m_points[7], m_points[6], (float)i * step));
@@ -67,7 +67,7 @@ public class KinematicTrackInstance
 		}
 		// Normalising gives the fraction of arc length reached at each sample, running 0 to 1. A
 		// zero-length piece would divide by zero.
-		for (int j = 0; j < 100; j++)
+		for (int j = 0; j < lengthMapCount; j++)
 		{
 			lengthMapStart[j] /= m_lengthStart;
 			lengthMapMiddle[j] /= m_lengthMiddle;
@@ -94,7 +94,7 @@ public class KinematicTrackInstance
 		float step = 1f / 99f;
 		if (t <= m_factorStart)
 		{
-			for (int i = 1; i < 100; i++)
+			for (int i = 1; i < lengthMapCount; i++)
 			{
 				if (lengthMapStart[i] >= t / m_factorStart)
 				{
@@ -109,7 +109,7 @@ public class KinematicTrackInstance
 		// The end piece is measured from the end point, so 1 - t is used.
 		if (t >= 1f - m_factorEnd)
 		{
-			for (int j = 1; j < 100; j++)
+			for (int j = 1; j < lengthMapCount; j++)
 			{
 				if (lengthMapEnd[j] >= (1f - t) / m_factorEnd)
 				{
@@ -119,7 +119,7 @@ public class KinematicTrackInstance
 			}
 			return MathExtensions.GetBezierPoint(m_points[9], m_points[8], m_points[7], m_points[6], (1f - t) / m_factorEnd);
 		}
-		for (int k = 1; k < 100; k++)
+		for (int k = 1; k < lengthMapCount; k++)
 		{
 			if (lengthMapMiddle[k] >= (t - m_factorStart) / (1f - m_factorStart - m_factorEnd))
 			{

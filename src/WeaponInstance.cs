@@ -969,9 +969,9 @@ public class WeaponInstance : MonoBehaviour
 			else
 			{
 				ray.direction = Quaternion.AngleAxis(shotAngle, Vector3.up) * Quaternion.AngleAxis(m_definition.m_totalMissAngles.Random(), Vector3.right) * (targetCenter - ray.origin).normalized;
-				// 2816 is a fixed layer mask for the fallback ray; the misses land on whatever it
-				// hits.
-				if (Physics.Raycast(ray, out hit, float.MaxValue, 2816))
+				// The fallback ray only hits the ground, higher ground and walls layers; the misses
+				// land on whatever it hits.
+				if (Physics.Raycast(ray, out hit, float.MaxValue, (1 << Layers.Ground) | (1 << Layers.HigherGround) | (1 << Layers.Walls)))
 				{
 					adjustedTargetPos = ray.origin + ray.direction * hit.distance;
 				}
@@ -983,7 +983,7 @@ public class WeaponInstance : MonoBehaviour
 			ray.origin = spawnTransform.position;
 			ray.direction = Quaternion.AngleAxis(shotAngle, Vector3.up) * Quaternion.AngleAxis(m_definition.m_totalMissAngles.Random(), Vector3.right) * (nullTargetPosition - ray.origin).normalized;
 			RaycastHit hit;
-			if (Physics.Raycast(ray, out hit, float.MaxValue, 2816))
+			if (Physics.Raycast(ray, out hit, float.MaxValue, (1 << Layers.Ground) | (1 << Layers.HigherGround) | (1 << Layers.Walls)))
 			{
 				adjustedTargetPos = ray.origin + ray.direction * hit.distance;
 			}
