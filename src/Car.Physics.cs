@@ -932,7 +932,7 @@ public partial class Car : MonoBehaviour
 		TrailRenderer trailRenderer = t.GetComponent<TrailRenderer>();
 		
 		if (trailRenderer != null)
-			trailRenderer.material.SetColor("_TintColor", m_trailColorBDRF);
+			trailRenderer.material.SetColor("_TintColor", m_trailColorBRDF);
 	}
 
 	public void UpdateCachedUpgrades()

@@ -945,7 +945,7 @@ public partial class Car : MonoBehaviour
 	public bool m_debugIsLeaderVisual = false;
 	#endregion
 
-	private Color m_trailColorBDRF;
+	private Color m_trailColorBRDF;
 	private Color m_bottomBRDFColor;
 	private Color m_topBRDFColor;
 
