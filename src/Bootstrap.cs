@@ -300,18 +300,18 @@ public class Bootstrap : MonoBehaviour {
 	{
 		get
 		{
-			float num1 = 0f;
-			float num2 = 1f;
-			string[] strArray = Application.version.Split('.');
-			for(int index = 0; index < strArray.Length; ++index)
+			float version = 0f;
+			float divisor = 1f;
+			string[] parts = Application.version.Split('.');
+			for(int i = 0; i < parts.Length; ++i)
 			{
 				// Each dot-separated part is divided by a growing power of 100, so "1.2.3" gives 1
 				// + 0.02 + 0.0003 = 1.0203. A part of 100 or more overlaps the part before it, and
 				// a non-numeric part makes float.Parse throw.
-				num1 += float.Parse(strArray[index]) / num2;
-				num2 *= 100f;
+				version += float.Parse(parts[i]) / divisor;
+				divisor *= 100f;
 			}
-			return num1;
+			return version;
 		}
 	}
 	

@@ -110,14 +110,14 @@ public partial class Car : MonoBehaviour
 		StartCoroutine(DoHealerVisualHitInternal(definition, isHealer, unitsPerHeal, source, worldDestination, delay));
 	}
 
-	IEnumerator DoHealerVisualHitInternal(HealerProperties definition, bool isHealer, int unitsPreHeal, Car source, Vector3 worldDestination, float delay)
+	IEnumerator DoHealerVisualHitInternal(HealerProperties definition, bool isHealer, int unitsPerHeal, Car source, Vector3 worldDestination, float delay)
 	{
 		yield return new WaitForSeconds(delay);
 		FlashWhite(PropVisual.m_whiteFlashTime);
 		if (this == LocalPlayerCar && !isHealer)
 		{
-			Game.Instance.UIHitDamageHandler.CreateMessage(unitsPreHeal, WeaponInstance.HitType.Hit, transform, Vector3.zero, false);
-			SetScoreRemote(Score + unitsPreHeal);
+			Game.Instance.UIHitDamageHandler.CreateMessage(unitsPerHeal, WeaponInstance.HitType.Hit, transform, Vector3.zero, false);
+			SetScoreRemote(Score + unitsPerHeal);
 		}
 
 		UpdateDamageVisual();

@@ -864,15 +864,15 @@ public partial class Car : MonoBehaviour
 		skidHolder.transform.position = transform.position;
 		SelfDestroy skidDestroy = skidHolder.AddComponent<SelfDestroy>();
 		
-		SelfDestroy impactSelfDestroy = m_propEffects.m_skidEffect.GetComponent<SelfDestroy>();
+		SelfDestroy skidEffectSelfDestroy = m_propEffects.m_skidEffect.GetComponent<SelfDestroy>();
 		
-		if (impactSelfDestroy == null)
+		if (skidEffectSelfDestroy == null)
 		{
 			Debug.Log("Skid needs SelfDestroy");
 		}
 		else
 		{
-			skidDestroy.m_time = impactSelfDestroy.m_time;
+			skidDestroy.m_time = skidEffectSelfDestroy.m_time;
 		}
 		
 		return skidHolder;

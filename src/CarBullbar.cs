@@ -71,8 +71,8 @@ public class CarBullbar : MonoBehaviour
 		// Skips the car's own collider and any hit within 1.5 s of the last one.
 		if (collision.gameObject.CompareTag(Tags.Player) && collision.gameObject != base.transform.parent.gameObject && m_otherColliderParticleTime == 0f)
 		{
-			Car component = collision.gameObject.GetComponent<Car>();
-			if (component != null && !component.IsDead && !component.IsDisabledForROI)
+			Car otherCar = collision.gameObject.GetComponent<Car>();
+			if (otherCar != null && !otherCar.IsDead && !otherCar.IsDisabledForROI)
 			{
 				m_otherColliderParticleTime = 1.5f;
 				Tuple<GameObject, GameObject> key = new Tuple<GameObject, GameObject>(m_car.gameObject, collision.gameObject);
@@ -80,7 +80,7 @@ public class CarBullbar : MonoBehaviour
 				{
 					// Passes -45 or +45 degrees, depending on which side of the car's forward the
 					// other car lies.
-					m_car.CollidedOtherCar(component, -45f * Mathf.Sign(MathExtensions.AngleSigned(m_car.transform.forward, (collision.transform.position - m_car.transform.position).normalized, Vector3.up)));
+					m_car.CollidedOtherCar(otherCar, -45f * Mathf.Sign(MathExtensions.AngleSigned(m_car.transform.forward, (collision.transform.position - m_car.transform.position).normalized, Vector3.up)));
 					// The stored 1.5 is never read here; the entry blocks repeats until
 					// RemoveCollisionParticles clears the map.
 					m_collisionTimeout.Add(key, 1.5f);

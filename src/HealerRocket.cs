@@ -301,10 +301,10 @@ public class HealerRocket : MonoBehaviour
 			}
 			else
 			{
-				bool checkTrue = VisualDestroy();
+				bool justArrived = VisualDestroy();
 				if (m_target != null)
 				{
-					if(checkTrue)
+					if(justArrived)
 					m_target.DoHealerVisualHit(m_definition, m_isHealer, m_unitsPerHeal, m_source, dest);
 				}
 				else

@@ -25,18 +25,17 @@ public class PlayerSpawner : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Returns Vector3.zero when no spawners are registered. Despite its name, sqrDist holds the
-	/// plain distance.
+	/// Returns Vector3.zero when no spawners are registered.
 	/// </summary>
 	static public Vector3 GetClosestPos( Vector3 pos )
 	{
-		float sqrDist = float.MaxValue;
+		float closestDist = float.MaxValue;
 		Vector3 res = Vector3.zero;
 		foreach (var v in m_serverLookup)
 		{
-			if (Vector3.Distance(pos, v.Value.transform.position) < sqrDist)
+			if (Vector3.Distance(pos, v.Value.transform.position) < closestDist)
 			{
-				sqrDist = Vector3.Distance(pos, v.Value.transform.position);
+				closestDist = Vector3.Distance(pos, v.Value.transform.position);
 				res = v.Value.transform.position;
 			}
 		}

@@ -56,7 +56,7 @@ public class UIAccessoriesUnlocked : MonoBehaviour
     /// <summary>
     /// Adds this group's counts onto the totals, which each enable starts again from zero.
     /// </summary>
-    private void SetUp(InventoryManager.ItemGroup item, Text t, Image i, string s)
+    private void SetUp(InventoryManager.ItemGroup group, Text label, Image fill, string actionKey)
     {
         int unlocked = 0;
         int max = 0;
@@ -65,9 +65,9 @@ public class UIAccessoriesUnlocked : MonoBehaviour
         if (Bootstrap.Instance == null)
             return;
 
-        foreach (EquipItemProperties x in Bootstrap.Instance.InventoryManager.GetItemListSorted(item))
+        foreach (EquipItemProperties item in Bootstrap.Instance.InventoryManager.GetItemListSorted(group))
         {
-            if (Bootstrap.Instance.InventoryManager.HasItem(x))
+            if (Bootstrap.Instance.InventoryManager.HasItem(item))
             {
                 unlocked++;
 
@@ -80,7 +80,7 @@ public class UIAccessoriesUnlocked : MonoBehaviour
 
         // Decals and aerials each take one entry off both the owned count and the total, in the
         // group figures and in the running totals alike.
-        if (item == InventoryManager.ItemGroup.Decals || item == InventoryManager.ItemGroup.Aerials)
+        if (group == InventoryManager.ItemGroup.Decals || group == InventoryManager.ItemGroup.Aerials)
         {
             unlocked--;
             m_allUnlocked--;
@@ -89,10 +89,10 @@ public class UIAccessoriesUnlocked : MonoBehaviour
             max--;
         }
 
-        t.text = ScriptLocalization.GetFormat("Unlocked Progress", unlocked.ToString(), max.ToString(), ScriptLocalization.Get(s));
+        label.text = ScriptLocalization.GetFormat("Unlocked Progress", unlocked.ToString(), max.ToString(), ScriptLocalization.Get(actionKey));
 
         // For example, 3 of 12 unlocked gives a fill of 0.25. A group whose max is zero gives a
         // NaN fill.
-        i.fillAmount = (float)unlocked / (float)max;
+        fill.fillAmount = (float)unlocked / (float)max;
     }
 }

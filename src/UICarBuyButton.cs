@@ -483,8 +483,8 @@ public class UICarBuyButton : MonoBehaviour
 
             // Moves the fill effect to the bar's leading edge, assuming a centred pivot: fill 0.4
             // on a 200-wide bar puts it at x -20.
-            float m_fillXpos = (-0.5f + m_progressBar.fillAmount) * m_progressBar.rectTransform.rect.width;
-            m_barFillPFX.localPosition = new Vector3(m_fillXpos, 0f, -10f);
+            float fillX = (-0.5f + m_progressBar.fillAmount) * m_progressBar.rectTransform.rect.width;
+            m_barFillPFX.localPosition = new Vector3(fillX, 0f, -10f);
 
             timer += Time.deltaTime;
             m_progressText.text = string.Format(I2.Loc.ScriptLocalization.Get("Unlock Requirement Progress"),

@@ -56,13 +56,13 @@ public class UICheckForLevel : MonoBehaviour
 
         // When m_ignoreIfLegendaryCar is set, the sequence only plays if the current car's rarity
         // index is 2 or lower.
-        bool ignore = true;
+        bool playSequence = true;
 
         if( m_ignoreIfLegendaryCar )
         {
 			if( Bootstrap.Instance.InventoryManager.CurrentCar.Value.m_rarityIndex > 2 )
             {
-                ignore = false;
+                playSequence = false;
             }
         }
 
@@ -72,7 +72,7 @@ public class UICheckForLevel : MonoBehaviour
             if ( m_levelReward.m_unlocksAtLevel <= Bootstrap.Instance.PlayfabManager.XPLevel 
                 && !PlayerPrefs.HasKey(m_levelReward.name + "seq" ) 
                 && m_hasExplodeSequence
-                && ignore
+                && playSequence
                 )
         {
 

@@ -479,17 +479,17 @@ public class UIResultsScreen2 : MonoBehaviour
 		else
 		{
 			m_wreckedByText.text = ScriptLocalization.Get("You Wrecked Yourself!");
-			Car killerCar = m_rewardController.GetCar(Bootstrap.Instance.InventoryManager.CurrentCar);
+			Car ownCar = m_rewardController.GetCar(Bootstrap.Instance.InventoryManager.CurrentCar);
 
 			UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false) as UICarSubMenu;
 			subMenu.gameObject.SetActive(true);
-			killerCar.transform.SetParent(subMenu.m_carMesh);
-			killerCar.transform.localPosition = Vector3.zero;
-			killerCar.m_steerOverride = Random.Range(-45.0f, 45.0f); ;
-			killerCar.ForMaskedUIList = true;
+			ownCar.transform.SetParent(subMenu.m_carMesh);
+			ownCar.transform.localPosition = Vector3.zero;
+			ownCar.m_steerOverride = Random.Range(-45.0f, 45.0f); ;
+			ownCar.ForMaskedUIList = true;
 			subMenu.m_carMesh.localRotation = Quaternion.AngleAxis(m_carRotation, Vector3.up);
             subMenu.transform.localPosition = new Vector3(0.0f, m_carPositionBaseY, 0.0f);
-            subMenu.SetUp(killerCar.m_carDefinition.m_playerName, true, Vector3.one * 0.75f);
+            subMenu.SetUp(ownCar.m_carDefinition.m_playerName, true, Vector3.one * 0.75f);
             subMenu.transform.localScale = Vector3.one * 0.001f;
 
             m_cars.Add(subMenu.transform);

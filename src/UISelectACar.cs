@@ -55,13 +55,12 @@ public class UISelectACar : MonoBehaviour
         pre = I2.Loc.ScriptLocalization.Get("Car Name Builder/" + pre);
         post = I2.Loc.ScriptLocalization.Get("Car Name Builder/" + post);
 
-        string[] s = pre.Split(',');
-        string[] p = post.Split(',');
+        string[] preParts = pre.Split(',');
+        string[] postParts = post.Split(',');
 
         // The localised Pre and Post strings are comma-separated name parts; the modulo keeps any
         // stored index in range, e.g. index 7 with 3 parts picks part 1.
-        string nm = s[cid.m_namePart1 % s.Length] + p[cid.m_namePart2 % p.Length];
-        name.text = nm;
+        name.text = preParts[cid.m_namePart1 % preParts.Length] + postParts[cid.m_namePart2 % postParts.Length];
     }
 
     public void SelectCar(int i)

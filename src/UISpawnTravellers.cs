@@ -30,14 +30,14 @@ public class UISpawnTravellers : MonoBehaviour
         {
             // Clones go under the template's parent at its position; the reparent keeps the world
             // position.
-            UITravellers go = Instantiate(m_traveller, m_traveller.transform.position, Quaternion.identity, m_traveller.transform.parent) as UITravellers;
+            UITravellers traveller = Instantiate(m_traveller, m_traveller.transform.position, Quaternion.identity, m_traveller.transform.parent);
             if (m_reparent != null)
             {
-                go.transform.SetParent(m_reparent, true);
+                traveller.transform.SetParent(m_reparent, true);
             }
 
-            go.gameObject.SetActive(true);
-            go.Travel(m_startTransform, m_endTransform);
+            traveller.gameObject.SetActive(true);
+            traveller.Travel(m_startTransform, m_endTransform);
         }
 
         // The event fires once per call, even when count is zero.

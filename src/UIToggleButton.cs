@@ -134,8 +134,7 @@ public class UIToggleButton : MonoBehaviour
 
 	private void SetText(int index)
 	{
-		string aa =  m_optionText[Mathf.Max(0, Mathf.Min(m_optionText.Length - 1, index))];
-		m_text.text = I2.Loc.ScriptLocalization.Get(aa);
+		m_text.text = I2.Loc.ScriptLocalization.Get(m_optionText[Mathf.Max(0, Mathf.Min(m_optionText.Length - 1, index))]);
 	}
 
 	private void TogglePlayerPrefs()
@@ -156,20 +155,20 @@ public class UIToggleButton : MonoBehaviour
 
 	private void ToggleMuteAudio()
 	{
-		bool on;
+		bool muted;
 		if (m_toggleType == ToggleType.MUTE_MUSIC)
 		{
-			on = !(PersistentAudioSettings.MusicMuted??false);
-			PersistentAudioSettings.MusicMuted = on;
+			muted = !(PersistentAudioSettings.MusicMuted??false);
+			PersistentAudioSettings.MusicMuted = muted;
 		}
 		else
 		{
-			on = !(PersistentAudioSettings.MixerMuted??false);
-			PersistentAudioSettings.MixerMuted = on;
+			muted = !(PersistentAudioSettings.MixerMuted??false);
+			PersistentAudioSettings.MixerMuted = muted;
 		}
 		// The icon shows on when audio is not muted, so it receives the inverse of the new muted
 		// state.
-		SetIcon(!on);
+		SetIcon(!muted);
 	}
 
 	private void ToggleMuteAudio(bool val)
