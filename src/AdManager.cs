@@ -75,7 +75,6 @@ public class AdManager : MonoBehaviour
     //Value will change to false when no videos are available.
     void RewardedVideoAvailabilityChangedEvent(bool available)
     {
-        bool rewardedVideoAvailability = available;
     }
     //Invoked when the video ad starts playing.
     void RewardedVideoAdStartedEvent()

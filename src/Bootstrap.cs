@@ -178,7 +178,7 @@ public class Bootstrap : MonoBehaviour {
 		if ( def == null ) {
 			return null;
 		}
-		Car newCar = Instantiate( m_carPrefab, parent ) as Car;
+		Car newCar = Instantiate( m_carPrefab, parent );
 		newCar.InputEnabled = false;
 		newCar.UpdateFromGarageInfo( def );
 		newCar.ForUI = true;

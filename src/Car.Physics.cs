@@ -274,7 +274,7 @@ public partial class Car : MonoBehaviour
 			Quaternion rStart = Quaternion.Euler(angles);
 			Vector3 target = new Vector3(360f - m_propCollision.m_pushAngleX, angles.y, angles.z);
 			Quaternion rEnd = Quaternion.Euler(target);
-			rStart = Quaternion.RotateTowards(rStart, rEnd, (float)m_propCollision.m_pushSpeed*Time.deltaTime);
+			rStart = Quaternion.RotateTowards(rStart, rEnd, m_propCollision.m_pushSpeed*Time.deltaTime);
 			angles = (rStart).eulerAngles;
 		}
 		else if (angles.x < 180f && angles.x > m_propCollision.m_pushAngleX)
@@ -283,7 +283,7 @@ public partial class Car : MonoBehaviour
 			Quaternion rStart = Quaternion.Euler(angles);
 			Vector3 target = new Vector3(m_propCollision.m_pushAngleX, angles.y, angles.z);
 			Quaternion rEnd = Quaternion.Euler(target);
-			rStart = Quaternion.RotateTowards(rStart, rEnd, (float)m_propCollision.m_pushSpeed*Time.deltaTime);
+			rStart = Quaternion.RotateTowards(rStart, rEnd, m_propCollision.m_pushSpeed*Time.deltaTime);
 			angles = (rStart).eulerAngles;
 		}
 		
@@ -303,7 +303,7 @@ public partial class Car : MonoBehaviour
 			Quaternion rStart = Quaternion.Euler(angles);
 			Vector3 target = new Vector3(angles.x, angles.y, 360f - m_propCollision.m_pushAngleZ);
 			Quaternion rEnd = Quaternion.Euler(target);
-			rStart = Quaternion.RotateTowards(rStart, rEnd, (float)m_propCollision.m_pushSpeed*Time.deltaTime);
+			rStart = Quaternion.RotateTowards(rStart, rEnd, m_propCollision.m_pushSpeed*Time.deltaTime);
 			angles = (rStart).eulerAngles;
 		}
 		else if (angles.z < 180f && angles.z > m_propCollision.m_pushAngleZ)
@@ -312,7 +312,7 @@ public partial class Car : MonoBehaviour
 			Quaternion rStart = Quaternion.Euler(angles);
 			Vector3 target = new Vector3(angles.x, angles.y, m_propCollision.m_pushAngleZ);
 			Quaternion rEnd = Quaternion.Euler(target);
-			rStart = Quaternion.RotateTowards(rStart, rEnd, (float)m_propCollision.m_pushSpeed*Time.deltaTime);
+			rStart = Quaternion.RotateTowards(rStart, rEnd, m_propCollision.m_pushSpeed*Time.deltaTime);
 			angles = (rStart).eulerAngles;
 		}
 

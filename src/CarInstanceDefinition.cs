@@ -478,9 +478,7 @@ public class CarInstanceDefinition
 		m_team = UnityEngine.Random.Range( 0, 3 );
 
 		int colourMax = 35;
-		int colour = UnityEngine.Random.Range( 0, colourMax );
-
-		m_color = colour;
+		m_color = UnityEngine.Random.Range( 0, colourMax );
 		m_body = UnityEngine.Random.Range( 0, m_carMakeAndModel.m_bodyData.Count );
 		if(Bootstrap.Instance != null)
 		{

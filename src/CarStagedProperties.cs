@@ -262,7 +262,7 @@ public class CarWheel
         }
         if (particle != null)
         {
-            m_specialParticleNode = GameObject.Instantiate(particle, m_node.transform.position + particle.transform.position, m_node.rotation * particle.rotation, m_node) as Transform;
+            m_specialParticleNode = GameObject.Instantiate(particle, m_node.transform.position + particle.transform.position, m_node.rotation * particle.rotation, m_node);
         }
     }
 

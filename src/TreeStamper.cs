@@ -104,7 +104,7 @@ public class TreeStamper : MonoBehaviour
             if (Physics.Raycast(ray, out RaycastHit objectHit, 20, terrainLayer) && objectHit.transform.IsChildOf(m_bounds))
             {
                 // Created at the ray origin, then dropped to the layer 8 hit height.
-                GameObject g = Instantiate(tree, currPos + pos, rotation, transform) as GameObject;
+                GameObject g = Instantiate(tree, currPos + pos, rotation, transform);
 
                 m_instantiatedObjects.Add(g);
 

@@ -178,7 +178,7 @@ public class UIBigSpinner : MonoBehaviour
         {
             for (int i = 0; i < Bootstrap.Instance.DailyRewardManager.NextRewards.Count; i++)
             {
-                UIDailyGiftPrize prize = Instantiate(m_wheelPrizeTemplate, m_wheelPrizeTemplate.transform.parent, false) as UIDailyGiftPrize;
+                UIDailyGiftPrize prize = Instantiate(m_wheelPrizeTemplate, m_wheelPrizeTemplate.transform.parent, false);
 
                 prize.SetUpPrize(Bootstrap.Instance.DailyRewardManager.NextRewards[i]);
 

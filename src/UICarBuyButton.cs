@@ -529,10 +529,10 @@ public class UICarBuyButton : MonoBehaviour
         // IsRemovingPadlock blocks OnEnable from restyling the button during the sequence.
         m_removingPadlock = true;
 
-        GameObject pfx1 = Instantiate(m_padlockPreGlow, m_padlockEffectsNode.position, Quaternion.identity, m_padlockEffectsNode) as GameObject;
+        GameObject pfx1 = Instantiate(m_padlockPreGlow, m_padlockEffectsNode.position, Quaternion.identity, m_padlockEffectsNode);
         m_explodePreGlowSFX.Play();
         yield return new WaitForSeconds(1.5f);
-        GameObject pfx2 = Instantiate(m_padlockExplode, m_padlockEffectsNode.position, Quaternion.identity, m_padlockEffectsNode) as GameObject;
+        GameObject pfx2 = Instantiate(m_padlockExplode, m_padlockEffectsNode.position, Quaternion.identity, m_padlockEffectsNode);
         m_padlockExplodeSFX.Play();
 
         m_cam.ApplyForceEffect(m_cameraShake, 1f);

@@ -147,7 +147,7 @@ public class UICarSequence : MonoBehaviour
         yield return new WaitForSeconds(m_openDelay);
 
         m_crate.SetActive(false);
-        m_pfx = Instantiate(m_openPFX, m_carHolder, false) as GameObject;
+        m_pfx = Instantiate(m_openPFX, m_carHolder, false);
         m_cam.ApplyForceEffect(m_forceEffect);
         ShowCar(car);
 

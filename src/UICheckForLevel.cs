@@ -217,12 +217,12 @@ public class UICheckForLevel : MonoBehaviour
 
 		m_startAudioLink.Play();
 
-		GameObject pfx = Instantiate(m_preExplodePFX , transform , false) as GameObject;
+		GameObject pfx = Instantiate(m_preExplodePFX , transform , false);
 		pfx.transform.position =  m_lockTransform.position + m_preGlowOffset;
 
 		yield return new WaitForSeconds(1.75f);
 
-		pfx = Instantiate(m_explodePFX , transform , false) as GameObject;
+		pfx = Instantiate(m_explodePFX , transform , false);
 		pfx.transform.position = m_lockTransform.position;
 
 		// The key is saved at the explosion rather than at the end, so leaving during the last

@@ -62,7 +62,7 @@ public class UIEventLeaderboard : MonoBehaviour
 
         for (int i = 0; i < Bootstrap.Instance.TimedEventsManager.CurrentEvent.Top10Leaderboard.Count; i++)
         {
-            UIEventLeaderboardEntry e = Instantiate(m_template, m_template.transform.parent, false) as UIEventLeaderboardEntry;
+            UIEventLeaderboardEntry e = Instantiate(m_template, m_template.transform.parent, false);
             e.m_name.text = Bootstrap.Instance.TimedEventsManager.CurrentEvent.Top10Leaderboard[i].DisplayName;
             // Positions are zero-based, so 0 shows as #1.
             e.m_position.text = "#" + (Bootstrap.Instance.TimedEventsManager.CurrentEvent.Top10Leaderboard[i].Position + 1).ToString();
@@ -112,7 +112,7 @@ public class UIEventLeaderboard : MonoBehaviour
 
             for (int i = 0; i < Bootstrap.Instance.TimedEventsManager.CurrentEvent.My10Leaderboard.Count; i++)
             {
-                UIEventLeaderboardEntry e = Instantiate(m_template2, m_template2.transform.parent, false) as UIEventLeaderboardEntry;
+                UIEventLeaderboardEntry e = Instantiate(m_template2, m_template2.transform.parent, false);
                 e.m_name.text = Bootstrap.Instance.TimedEventsManager.CurrentEvent.My10Leaderboard[i].DisplayName;
                 e.m_position.text = "#" + (Bootstrap.Instance.TimedEventsManager.CurrentEvent.My10Leaderboard[i].Position + 1).ToString();
                 if (Bootstrap.Instance.TimedEventsManager.CurrentEvent.StatisticForUI == Events.Event.Statistic.Distance)

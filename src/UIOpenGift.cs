@@ -291,7 +291,7 @@ public class UIOpenGift : MonoBehaviour
         // Desirability 0 plays the bad sound; anything higher gets confetti.
         if (m_claimedReward.Desirability > 0)
         {
-            GameObject pfx = Instantiate(m_confettiPFX, m_confettiNode.parent, false) as GameObject;
+            GameObject pfx = Instantiate(m_confettiPFX, m_confettiNode.parent, false);
             pfx.transform.position = m_confettiNode.position;
             m_confettiAudioLink.Play();
         }
@@ -494,13 +494,13 @@ public class UIOpenGift : MonoBehaviour
 
         m_crusherSlamAudioLink.Play();
 
-        GameObject pfx = Instantiate(m_smashPFX, m_smashPFX.transform.parent, false) as GameObject;
+        GameObject pfx = Instantiate(m_smashPFX, m_smashPFX.transform.parent, false);
         pfx.SetActive(true);
 
         yield return new WaitForSeconds(1);
 
         // Each stamp is kept in m_stamps so Reset can destroy it.
-        UIRewardStamp rs = Instantiate(m_rewardStamp, m_rewardStamp.transform.parent, false) as UIRewardStamp;
+        UIRewardStamp rs = Instantiate(m_rewardStamp, m_rewardStamp.transform.parent, false);
         rs.gameObject.SetActive(true);
         rs.ShowStamp(2, 2);
         m_stamps.Add(rs);

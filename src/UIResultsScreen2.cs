@@ -436,7 +436,7 @@ public class UIResultsScreen2 : MonoBehaviour
 			{
 				Car oldCar = m_rewardController.GetCar(Bootstrap.Instance.RewardManager.Killed[i]);
 
-				UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false) as UICarSubMenu;
+				UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false);
 				subMenu.gameObject.SetActive(true);
 				// The car is reparented into the card's mesh slot, so the car object now belongs
 				// to that card.
@@ -461,7 +461,7 @@ public class UIResultsScreen2 : MonoBehaviour
             m_wreckedByText.text = ScriptLocalization.Get("Wrecked By:");
 			Car killerCar = m_rewardController.GetCar(Bootstrap.Instance.RewardManager.Killer);
 
-			UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false) as UICarSubMenu;
+			UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false);
 			subMenu.gameObject.SetActive(true);
 			killerCar.transform.SetParent(subMenu.m_carMesh);
             killerCar.transform.localPosition = Vector3.zero;
@@ -481,7 +481,7 @@ public class UIResultsScreen2 : MonoBehaviour
 			m_wreckedByText.text = ScriptLocalization.Get("You Wrecked Yourself!");
 			Car ownCar = m_rewardController.GetCar(Bootstrap.Instance.InventoryManager.CurrentCar);
 
-			UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false) as UICarSubMenu;
+			UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false);
 			subMenu.gameObject.SetActive(true);
 			ownCar.transform.SetParent(subMenu.m_carMesh);
 			ownCar.transform.localPosition = Vector3.zero;

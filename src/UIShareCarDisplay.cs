@@ -31,7 +31,7 @@ public class UIShareCarDisplay : MonoBehaviour
             print(m_carList.Count);
 
             Transform t = m_car.transform.parent;
-            m_car = Instantiate(m_prefab, t, false) as Car;
+            m_car = Instantiate(m_prefab, t, false);
             m_car.transform.localPosition = new Vector3(0f, -0.189f, 0f);
             m_car.InputEnabled = false;
 

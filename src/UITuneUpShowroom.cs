@@ -227,9 +227,8 @@ public class UITuneUpShowroom : MonoBehaviour
         MasterAudioLoopLink godRayLoop = default(MasterAudioLoopLink);
         m_boxGodRayAudioLink.PlayLoop(m_carHolder.transform, ref godRayLoop);
 
-        GameObject pfx = (GameObject)Instantiate(m_finalParticles, m_PFXNode.position, Quaternion.identity, m_PFXNode.parent);
-        ParticleSystem[] pfxs = pfx.GetComponentsInChildren<ParticleSystem>();
-        foreach (ParticleSystem p in pfxs)
+        GameObject pfx = Instantiate(m_finalParticles, m_PFXNode.position, Quaternion.identity, m_PFXNode.parent);
+        foreach (ParticleSystem p in pfx.GetComponentsInChildren<ParticleSystem>())
         {
             if (p.name == "Puff")
             {
@@ -240,7 +239,7 @@ public class UITuneUpShowroom : MonoBehaviour
             }
         }
 
-        GameObject pfx2 = (GameObject)Instantiate(m_preGlowPFX, m_preGlowLocation.position, Quaternion.identity, m_PFXNode.parent);
+        GameObject pfx2 = Instantiate(m_preGlowPFX, m_preGlowLocation.position, Quaternion.identity, m_PFXNode.parent);
 
         timer = 0f;
         // The spin is relative to the current yaw. Afterwards it snaps to zero, so m_spinUpAmount
@@ -262,7 +261,7 @@ public class UITuneUpShowroom : MonoBehaviour
         m_carRotator.AddRotationSpeed();
         godRayLoop.Stop();
         m_boxExplodeAudioLink.Play(m_carHolder.transform, false);
-        GameObject pfx3 = (GameObject)Instantiate(m_unlockPFX, m_preGlowLocation.position, Quaternion.identity, m_PFXNode.parent);
+        GameObject pfx3 = Instantiate(m_unlockPFX, m_preGlowLocation.position, Quaternion.identity, m_PFXNode.parent);
         yield return new WaitForSeconds(3.5f);
         // Complete Sequence
         m_viewCarMenu.SetupScreen(Bootstrap.Instance.InventoryManager.CurrentCar);
