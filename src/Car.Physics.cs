@@ -106,16 +106,16 @@ public partial class Car : MonoBehaviour
 
 		// Each sample is divided by 5 so the running sum over the 5 slots is their average.
 		if (Time.deltaTime == 0)
-			newDelta = newDelta / 0.016666668f / 5f;
+			newDelta = newDelta / 0.016666668f / m_angularSampleCount;
 		else
-			newDelta = newDelta / Time.deltaTime / 5f;
+			newDelta = newDelta / Time.deltaTime / m_angularSampleCount;
 
 		// This keeps a running sum: the sample leaving the 5-slot ring is subtracted and the new
 		// one added. m_angularSamples must hold at least 5 entries.
 		m_angularVelocity -= m_angularSamples[m_currentAngularSample];
 		m_angularVelocity += newDelta;
 		m_angularSamples[m_currentAngularSample] = newDelta;
-		m_currentAngularSample = (m_currentAngularSample+1) % 5;
+		m_currentAngularSample = (m_currentAngularSample+1) % m_angularSampleCount;
 
 		m_previousAngles = m_rigidBody.rotation.eulerAngles;
 	}
@@ -238,13 +238,13 @@ public partial class Car : MonoBehaviour
 
 		for (int i = 0; i < 4; i++)
 		{
-			int next = (m_currentYChangeSample+i+2) % 5;
-			int prev = (m_currentYChangeSample+i+1) % 5;
+			int next = (m_currentYChangeSample+i+2) % m_yChangeSampleCount;
+			int prev = (m_currentYChangeSample+i+1) % m_yChangeSampleCount;
 			float diff = m_yChangeSamples[next] - m_yChangeSamples[prev];
 			m_yChangeVelocity += diff / 4f;
 		}
 
-		m_currentYChangeSample = (m_currentYChangeSample+1) % 5;
+		m_currentYChangeSample = (m_currentYChangeSample+1) % m_yChangeSampleCount;
 		m_previousY = m_rigidBody.position.y;
 	}
 

@@ -246,7 +246,7 @@ public class CarWheel
     {
         Ray ray = new Ray(SkidNodePosition + new Vector3(0, m_parent.SuspensionSettings.m_gutterHeight), Vector3.down);
 
-        m_isOnGround = Physics.Raycast(ray, m_parent.SuspensionSettings.m_gutterHeight * 3, 768);
+        m_isOnGround = Physics.Raycast(ray, m_parent.SuspensionSettings.m_gutterHeight * 3, (1 << Layers.Ground) | (1 << Layers.HigherGround));
     }
 
     /// <summary>

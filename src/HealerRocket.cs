@@ -136,8 +136,7 @@ public class HealerRocket : MonoBehaviour
 			// The ray starts at the source body collider, but its direction and length are taken
 			// from the rocket's own position.
 			Ray testHitRay = new Ray(m_source.BodyMeshColliderHome.transform.position, (m_target.transform.position - base.transform.position).normalized);
-			// 2048 is a raw layer mask used for the line-of-sight test.
-			if (Physics.Raycast(testHitRay, out hit, Vector3.Distance(m_target.transform.position, base.transform.position), 2048))
+			if (Physics.Raycast(testHitRay, out hit, Vector3.Distance(m_target.transform.position, base.transform.position), 1 << Layers.Walls))
 			{
 				// If blocked, side directions are tried in 10° steps alternating right and left,
 				// up to five pairs. The waypoint lies at half the distance, at the ray origin's
@@ -146,7 +145,7 @@ public class HealerRocket : MonoBehaviour
 				{
 					testHitRay.direction = Quaternion.AngleAxis((float)test * 10, Vector3.up) * (m_target.BodyMeshColliderHome.position - testHitRay.origin).normalized;
 
-					if (!Physics.Raycast(testHitRay, out hit, Vector3.Distance(m_target.transform.position, base.transform.position), 2048))
+					if (!Physics.Raycast(testHitRay, out hit, Vector3.Distance(m_target.transform.position, base.transform.position), 1 << Layers.Walls))
 					{
 						testHitRay.direction = Quaternion.AngleAxis((float)(test+1) * 10, Vector3.up) * (m_target.BodyMeshColliderHome.position - testHitRay.origin).normalized;
 						Vector3 result = testHitRay.origin + Vector3.Distance(m_target.transform.position, base.transform.position) * 0.5f * (testHitRay.direction);
@@ -156,7 +155,7 @@ public class HealerRocket : MonoBehaviour
 
 					testHitRay.direction = Quaternion.AngleAxis((float)(test + 1) * -10, Vector3.up) * (m_target.BodyMeshColliderHome.position - testHitRay.origin).normalized;
 
-					if (!Physics.Raycast(testHitRay, out hit, Vector3.Distance(m_target.transform.position, base.transform.position), 2048))
+					if (!Physics.Raycast(testHitRay, out hit, Vector3.Distance(m_target.transform.position, base.transform.position), 1 << Layers.Walls))
 					{
 						Vector3 result = testHitRay.origin + Vector3.Distance(m_target.transform.position, base.transform.position) * 0.5f * (testHitRay.direction);
 						SetIntermediatePosition(new Vector3(result.x, testHitRay.origin.y, result.z));

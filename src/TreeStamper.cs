@@ -94,7 +94,7 @@ public class TreeStamper : MonoBehaviour
         currPos.y = 10;
 
         // A tree needs a hit on layer 8 for its height and a layer 2 hit inside m_bounds.
-        int layerMask = 1 << 8;
+        int layerMask = 1 << Layers.Ground;
 
         var ray = new Ray(currPos + pos, Vector3.down);
         if (Physics.Raycast(ray, out RaycastHit hit, 20, layerMask))

@@ -279,7 +279,7 @@ public class UIBigSpinner : MonoBehaviour
             m_blurDepth.SetActive(true);
             m_blurCamera.gameObject.SetActive(true);
             // Hides layer 19 from the main camera while the blur camera draws it.
-            m_mainCamera.cullingMask = int.MaxValue & ~(1 << 19);
+            m_mainCamera.cullingMask = int.MaxValue & ~(1 << Layers.SpinnerBlur);
 
             m_blur.blurSize = amount;
         }
