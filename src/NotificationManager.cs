@@ -66,7 +66,7 @@ public class NotificationManager : MonoBehaviour
             Debug.Log("GCM Init Success");
             
             var request = new AndroidDevicePushNotificationRegistrationRequest();
-            request.DeviceToken = token; // The token we acquired from GCM, in Step 1
+            request.DeviceToken = token; // The token we acquired from GCM
             request.SendPushNotificationConfirmation = false;
             request.ConfirmationMessage = "Thanks for playing!";
             PlayFabClientAPI.AndroidDevicePushNotificationRegistration(request,
