@@ -246,7 +246,7 @@ public class CarWheel
     {
         Ray ray = new Ray(SkidNodePosition + new Vector3(0, m_parent.SuspensionSettings.m_gutterHeight), Vector3.down);
 
-        m_isOnGround = Physics.Raycast(ray, m_parent.SuspensionSettings.m_gutterHeight * 3, 768);
+        m_isOnGround = Physics.Raycast(ray, m_parent.SuspensionSettings.m_gutterHeight * 3, (1 << Layers.Ground) | (1 << Layers.HigherGround));
     }
 
     /// <summary>
@@ -262,7 +262,7 @@ public class CarWheel
         }
         if (particle != null)
         {
-            m_specialParticleNode = GameObject.Instantiate(particle, m_node.transform.position + particle.transform.position, m_node.rotation * particle.rotation, m_node) as Transform;
+            m_specialParticleNode = GameObject.Instantiate(particle, m_node.transform.position + particle.transform.position, m_node.rotation * particle.rotation, m_node);
         }
     }
 

@@ -483,8 +483,8 @@ public class UICarBuyButton : MonoBehaviour
 
             // Moves the fill effect to the bar's leading edge, assuming a centred pivot: fill 0.4
             // on a 200-wide bar puts it at x -20.
-            float m_fillXpos = (-0.5f + m_progressBar.fillAmount) * m_progressBar.rectTransform.rect.width;
-            m_barFillPFX.localPosition = new Vector3(m_fillXpos, 0f, -10f);
+            float fillX = (-0.5f + m_progressBar.fillAmount) * m_progressBar.rectTransform.rect.width;
+            m_barFillPFX.localPosition = new Vector3(fillX, 0f, -10f);
 
             timer += Time.deltaTime;
             m_progressText.text = string.Format(I2.Loc.ScriptLocalization.Get("Unlock Requirement Progress"),
@@ -529,10 +529,10 @@ public class UICarBuyButton : MonoBehaviour
         // IsRemovingPadlock blocks OnEnable from restyling the button during the sequence.
         m_removingPadlock = true;
 
-        GameObject pfx1 = Instantiate(m_padlockPreGlow, m_padlockEffectsNode.position, Quaternion.identity, m_padlockEffectsNode) as GameObject;
+        GameObject pfx1 = Instantiate(m_padlockPreGlow, m_padlockEffectsNode.position, Quaternion.identity, m_padlockEffectsNode);
         m_explodePreGlowSFX.Play();
         yield return new WaitForSeconds(1.5f);
-        GameObject pfx2 = Instantiate(m_padlockExplode, m_padlockEffectsNode.position, Quaternion.identity, m_padlockEffectsNode) as GameObject;
+        GameObject pfx2 = Instantiate(m_padlockExplode, m_padlockEffectsNode.position, Quaternion.identity, m_padlockEffectsNode);
         m_padlockExplodeSFX.Play();
 
         m_cam.ApplyForceEffect(m_cameraShake, 1f);

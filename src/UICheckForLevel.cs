@@ -56,13 +56,13 @@ public class UICheckForLevel : MonoBehaviour
 
         // When m_ignoreIfLegendaryCar is set, the sequence only plays if the current car's rarity
         // index is 2 or lower.
-        bool ignore = true;
+        bool playSequence = true;
 
         if( m_ignoreIfLegendaryCar )
         {
 			if( Bootstrap.Instance.InventoryManager.CurrentCar.Value.m_rarityIndex > 2 )
             {
-                ignore = false;
+                playSequence = false;
             }
         }
 
@@ -72,7 +72,7 @@ public class UICheckForLevel : MonoBehaviour
             if ( m_levelReward.m_unlocksAtLevel <= Bootstrap.Instance.PlayfabManager.XPLevel 
                 && !PlayerPrefs.HasKey(m_levelReward.name + "seq" ) 
                 && m_hasExplodeSequence
-                && ignore
+                && playSequence
                 )
         {
 
@@ -217,12 +217,12 @@ public class UICheckForLevel : MonoBehaviour
 
 		m_startAudioLink.Play();
 
-		GameObject pfx = Instantiate(m_preExplodePFX , transform , false) as GameObject;
+		GameObject pfx = Instantiate(m_preExplodePFX , transform , false);
 		pfx.transform.position =  m_lockTransform.position + m_preGlowOffset;
 
 		yield return new WaitForSeconds(1.75f);
 
-		pfx = Instantiate(m_explodePFX , transform , false) as GameObject;
+		pfx = Instantiate(m_explodePFX , transform , false);
 		pfx.transform.position = m_lockTransform.position;
 
 		// The key is saved at the explosion rather than at the end, so leaving during the last

@@ -436,7 +436,7 @@ public class UIResultsScreen2 : MonoBehaviour
 			{
 				Car oldCar = m_rewardController.GetCar(Bootstrap.Instance.RewardManager.Killed[i]);
 
-				UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false) as UICarSubMenu;
+				UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false);
 				subMenu.gameObject.SetActive(true);
 				// The car is reparented into the card's mesh slot, so the car object now belongs
 				// to that card.
@@ -461,7 +461,7 @@ public class UIResultsScreen2 : MonoBehaviour
             m_wreckedByText.text = ScriptLocalization.Get("Wrecked By:");
 			Car killerCar = m_rewardController.GetCar(Bootstrap.Instance.RewardManager.Killer);
 
-			UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false) as UICarSubMenu;
+			UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false);
 			subMenu.gameObject.SetActive(true);
 			killerCar.transform.SetParent(subMenu.m_carMesh);
             killerCar.transform.localPosition = Vector3.zero;
@@ -479,17 +479,17 @@ public class UIResultsScreen2 : MonoBehaviour
 		else
 		{
 			m_wreckedByText.text = ScriptLocalization.Get("You Wrecked Yourself!");
-			Car killerCar = m_rewardController.GetCar(Bootstrap.Instance.InventoryManager.CurrentCar);
+			Car ownCar = m_rewardController.GetCar(Bootstrap.Instance.InventoryManager.CurrentCar);
 
-			UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false) as UICarSubMenu;
+			UICarSubMenu subMenu = Instantiate(m_carContainer, m_carContainer.transform.parent, false);
 			subMenu.gameObject.SetActive(true);
-			killerCar.transform.SetParent(subMenu.m_carMesh);
-			killerCar.transform.localPosition = Vector3.zero;
-			killerCar.m_steerOverride = Random.Range(-45.0f, 45.0f); ;
-			killerCar.ForMaskedUIList = true;
+			ownCar.transform.SetParent(subMenu.m_carMesh);
+			ownCar.transform.localPosition = Vector3.zero;
+			ownCar.m_steerOverride = Random.Range(-45.0f, 45.0f); ;
+			ownCar.ForMaskedUIList = true;
 			subMenu.m_carMesh.localRotation = Quaternion.AngleAxis(m_carRotation, Vector3.up);
             subMenu.transform.localPosition = new Vector3(0.0f, m_carPositionBaseY, 0.0f);
-            subMenu.SetUp(killerCar.m_carDefinition.m_playerName, true, Vector3.one * 0.75f);
+            subMenu.SetUp(ownCar.m_carDefinition.m_playerName, true, Vector3.one * 0.75f);
             subMenu.transform.localScale = Vector3.one * 0.001f;
 
             m_cars.Add(subMenu.transform);
