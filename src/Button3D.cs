@@ -47,7 +47,7 @@ public class Button3D : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 		if (buttonText != null) {
 			originalTextColour = buttonText.color;
 		}
-		sr = GetComponentInParent<ScrollRect> ();
+		scrollRect = GetComponentInParent<ScrollRect> ();
 	}
 
 	Camera m_myCam;
@@ -55,7 +55,7 @@ public class Button3D : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 	Text buttonText;
 	Material originalBackingMaterial;
 	Color originalTextColour;
-	ScrollRect sr;
+	ScrollRect scrollRect;
 	public void ModifyMesh(Mesh mesh)
 	{
 		var helper = new UnityEngine.UI.VertexHelper(mesh);
@@ -150,24 +150,24 @@ public class Button3D : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 			canClick = false;
 			OnPointerUp( data );
 		}
-		if (sr != null) {
-			sr.OnDrag (data);
+		if (scrollRect != null) {
+			scrollRect.OnDrag (data);
 		}
 	}
 	#endregion
 	#region IBeginDragHandler implementation
 	public void OnBeginDrag (PointerEventData data)
 	{
-		if (sr != null) {
-			sr.OnBeginDrag (data);
+		if (scrollRect != null) {
+			scrollRect.OnBeginDrag (data);
 		}
 	}
 	#endregion
 	#region IEndDragHandler implementation
 	public void OnEndDrag (PointerEventData data)
 	{
-		if (sr != null) {
-			sr.OnEndDrag (data);
+		if (scrollRect != null) {
+			scrollRect.OnEndDrag (data);
 		}
 	}
 	#endregion

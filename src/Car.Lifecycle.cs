@@ -170,39 +170,39 @@ public partial class Car : MonoBehaviour
             }
         }
 
-        foreach (Car pair in m_localCars)
+        foreach (Car car in m_localCars)
         {
-            if (pair == null)
+            if (car == null)
             {
                 continue;
             }
 
-            if (IsFriend(pair))
+            if (IsFriend(car))
             {
                 continue;
             }
 
-            if (pair == this)
+            if (car == this)
             {
                 continue;
             }
 
-            if (pair.gameObject.activeSelf == false)
+            if (car.gameObject.activeSelf == false)
             {
                 continue;
             }
             
-            if (pair.IsDead)
+            if (car.IsDead)
             {
                 continue;
             }
 
-            float distance = Vector3.Distance(pair.transform.position, transform.position);
+            float distance = Vector3.Distance(car.transform.position, transform.position);
 
             if ((distance <= maxDistance) && (distance < closestDist))
             {
                 closestDist = distance;
-                closestCar = pair;
+                closestCar = car;
             }
         }
 
@@ -924,9 +924,9 @@ public partial class Car : MonoBehaviour
         
         UnityEngine.Object.Instantiate(m_propVisual.m_carSplash, splashPos, m_propVisual.m_carSplash.rotation, null);
 
-        Transform sinkTransfrom = Instantiate(m_propVisual.m_carSink, transform.position, transform.rotation, null) as Transform;
+        Transform sinkTransform = Instantiate(m_propVisual.m_carSink, transform.position, transform.rotation, null) as Transform;
         
-        sinkTransfrom.GetComponent<MeshFilter>().sharedMesh = m_ghostMesh;
+        sinkTransform.GetComponent<MeshFilter>().sharedMesh = m_ghostMesh;
 
         m_propAudio.m_splashDeath.Play (transform);
     }

@@ -233,13 +233,13 @@ public partial class Car : MonoBehaviour
         return m_upgrades.Contains(upgrade);
     }
 
-    public bool HaveUpgrade(uint upgrade)
+    public bool HaveUpgrade(uint upgradeID)
     {
-        Upgrade test = Game.Instance.GetUpgrade(upgrade);
-        if (test == null)
+        Upgrade found = Game.Instance.GetUpgrade(upgradeID);
+        if (found == null)
             return false;
 
-        return m_upgrades.Contains(test);
+        return m_upgrades.Contains(found);
     }
 
     void AddNetworkUpgrade(Upgrade upgrade)
@@ -281,12 +281,12 @@ public partial class Car : MonoBehaviour
 
         // Only the first timeout for this upgrade is removed. Its duration audio stops and the end
         // sound plays.
-        int upgradeTimeout = m_upgradeTimeouts.FindIndex(x => x.m_upgrade == upgrade);
-        if (upgradeTimeout >= 0)
+        int timeoutIndex = m_upgradeTimeouts.FindIndex(x => x.m_upgrade == upgrade);
+        if (timeoutIndex >= 0)
         {
-            m_upgradeTimeouts[upgradeTimeout].m_audio.Stop();
-            m_upgradeTimeouts[upgradeTimeout].m_upgrade.m_durationEndAudioLink.Play(transform);
-            m_upgradeTimeouts.RemoveAt(upgradeTimeout);
+            m_upgradeTimeouts[timeoutIndex].m_audio.Stop();
+            m_upgradeTimeouts[timeoutIndex].m_upgrade.m_durationEndAudioLink.Play(transform);
+            m_upgradeTimeouts.RemoveAt(timeoutIndex);
         }
 
         if (m_haltedUpgrades.Contains(upgrade))

@@ -89,9 +89,9 @@ public class CarMakeAndModel : ScriptableObject
 	private int GetBodyIndex()
 	{
 		int num = 0;
-		foreach (ComponentItem m_bodyDatum in m_bodyData)
+		foreach (ComponentItem body in m_bodyData)
 		{
-			switch (m_bodyDatum.m_rarity)
+			switch (body.m_rarity)
 			{
 			case InventoryManager.ComponentRarity.Common:
 				num |= 1;
@@ -152,89 +152,89 @@ public class CarMakeAndModel : ScriptableObject
 	/// </summary>
 	private string GetCustomData(bool stringize)
 	{
-		string text = string.Empty;
+		string bodyRarities = string.Empty;
 		for (int i = 0; i < m_bodyData.Count; i++)
 		{
-			text += InventoryManager.RarityToChar(m_bodyData[i].m_rarity);
+			bodyRarities += InventoryManager.RarityToChar(m_bodyData[i].m_rarity);
 		}
-		string text2 = "\"Components\":[";
+		string componentsJson = "\"Components\":[";
 		for (int j = 0; j < m_components.Count; j++)
 		{
-			string text3 = string.Empty;
+			string componentRarities = string.Empty;
 			if (j != 0)
 			{
-				text3 += ",";
+				componentRarities += ",";
 			}
-			text3 += "\"";
+			componentRarities += "\"";
 			for (int k = 0; k < m_components[j].m_components.Count; k++)
 			{
-				text3 += InventoryManager.RarityToChar(m_components[j].m_components[k].m_rarity);
+				componentRarities += InventoryManager.RarityToChar(m_components[j].m_components[k].m_rarity);
 			}
-			text3 += "\"";
-			text2 += text3;
+			componentRarities += "\"";
+			componentsJson += componentRarities;
 		}
-		text2 += "]";
+		componentsJson += "]";
 		int bodyIndex = GetBodyIndex();
 		string componentIndexString = GetComponentIndexString();
-		string text4 = string.Empty;
+		string suspensions = string.Empty;
 		if (m_allowNormal)
 		{
-			text4 += "N";
+			suspensions += "N";
 		}
 		if (m_allowLowered)
 		{
-			text4 += "L";
+			suspensions += "L";
 		}
 		if (m_allowRaised)
 		{
-			text4 += "R";
+			suspensions += "R";
 		}
 		// Only the first allowed rarity, in the order C, R, S, L, is written, so Rare outranks
 		// Special here.
-		string text5 = string.Empty;
+		string rarity = string.Empty;
 		if (m_allowCommon)
 		{
-			text5 = "C";
+			rarity = "C";
 		}
 		else if (m_allowRare)
 		{
-			text5 = "R";
+			rarity = "R";
 		}
 		else if (m_allowSpecial)
 		{
-			text5 = "S";
+			rarity = "S";
 		}
 		else if (m_allowLegendary)
 		{
-			text5 = "L";
+			rarity = "L";
 		}
-		string text6 = "{\"Body\":\"" + text + "\", " + text2 + ", \"BodyIndex\":" + bodyIndex + ", \"ComponentIndex\":" + componentIndexString + ", \"Points\": " + m_points + ", \"MinPts\":" + m_minPoints + ", \"MaxPts\": " + m_maxPoints + ", \"Suspension\": \"" + text4 + "\", \"ShopCategory\": \"" + m_shopCategory.ToString() + "\", \"Rarity\": \"" + text5 + "\"";
+		string json = "{\"Body\":\"" + bodyRarities + "\", " + componentsJson + ", \"BodyIndex\":" + bodyIndex + ", \"ComponentIndex\":" + componentIndexString + ", \"Points\": " + m_points + ", \"MinPts\":" + m_minPoints + ", \"MaxPts\": " + m_maxPoints + ", \"Suspension\": \"" + suspensions + "\", \"ShopCategory\": \"" + m_shopCategory.ToString() + "\", \"Rarity\": \"" + rarity + "\"";
 		// -1 means no forced colour, and the key is left out.
 		if (m_forceColor != -1)
 		{
-			text6 = text6 + ", \"ForceColor\":" + m_forceColor;
+			json = json + ", \"ForceColor\":" + m_forceColor;
 		}
 		if (m_alwaysGivePerks.Count != 0)
 		{
-			string text7 = string.Empty;
+			string forcedPerks = string.Empty;
 			for (int l = 0; l < m_alwaysGivePerks.Count; l++)
 			{
 				if (l != 0)
 				{
-					text7 += ",";
+					forcedPerks += ",";
 				}
-				text7 += m_alwaysGivePerks[l].name;
+				forcedPerks += m_alwaysGivePerks[l].name;
 			}
-			text6 = text6 + ", \"ForcePerks\":\"" + text7 + "\"";
+			json = json + ", \"ForcePerks\":\"" + forcedPerks + "\"";
 		}
-		text6 += "}";
+		json += "}";
 		// When stringize is true, quotes are escaped so the JSON can sit inside another JSON
 		// string value.
 		if (stringize)
 		{
-			text6 = text6.Replace("\"", "\\\"");
+			json = json.Replace("\"", "\\\"");
 		}
-		return text6;
+		return json;
 	}
 
 	/// <summary>
@@ -245,26 +245,26 @@ public class CarMakeAndModel : ScriptableObject
 	{
 		// Item class follows the same precedence as the Rarity field: Common, Rare, Special, then
 		// Legendary.
-		string value = "Common";
+		string itemClass = "Common";
 		if (m_allowCommon)
 		{
-			value = "Common";
+			itemClass = "Common";
 		}
 		else if (m_allowRare)
 		{
-			value = "Rare";
+			itemClass = "Rare";
 		}
 		else if (m_allowSpecial)
 		{
-			value = "Special";
+			itemClass = "Special";
 		}
 		else if (m_allowLegendary)
 		{
-			value = "Legendary";
+			itemClass = "Legendary";
 		}
 		sr.WriteLine("\t\t{");
 		sr.WriteJSONString("ItemId", "CAR_" + base.name);
-		sr.WriteJSONString("ItemClass", value);
+		sr.WriteJSONString("ItemClass", itemClass);
 		sr.WriteJSONInt("CatalogVersion", 1);
 		sr.WriteJSONString("DisplayName", base.name);
 		sr.WriteJSONNull("Description");

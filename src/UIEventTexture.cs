@@ -67,12 +67,12 @@ public class UIEventTexture : MonoBehaviour
             if (eventFromServer.m_texture != null)
             {
                 m_gotTexture = true;
-                Texture tt = eventFromServer.m_texture;
+                Texture texture = eventFromServer.m_texture;
 
                 // The pivot is at Vector2.zero, which is the bottom-left corner. The cast assumes
                 // the downloaded texture is a Texture2D.
-                m_image.sprite = Sprite.Create((Texture2D) tt,
-                    new Rect(0, 0, tt.width, tt.height), Vector2.zero);
+                m_image.sprite = Sprite.Create((Texture2D) texture,
+                    new Rect(0, 0, texture.width, texture.height), Vector2.zero);
                 m_image.enabled = true;
 
                 if (m_loading != null)

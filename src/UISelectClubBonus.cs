@@ -60,10 +60,10 @@ public class UISelectClubBonus : MonoBehaviour
 
         m_buttonFront.color = m_clubs[i].m_teamProps.m_largeButtonColor;
 
-        string n = ScriptLocalization.Get(m_clubs[i].m_teamProps.m_teamName);
-        string s = ScriptLocalization.Get("Join Club");
+        string clubName = ScriptLocalization.Get(m_clubs[i].m_teamProps.m_teamName);
+        string format = ScriptLocalization.Get("Join Club");
 
-        m_buttonText.text = string.Format(s, n);
+        m_buttonText.text = string.Format(format, clubName);
 
         m_button3D.ResetColour(m_clubs[i].m_teamProps.m_largeButtonColor);
 
@@ -144,10 +144,10 @@ public class UISelectClubBonus : MonoBehaviour
         m_clubs[bonusTeam].transform.SetAsFirstSibling();
         m_clubs[bonusTeam].m_bonusTag.SetActive(true);
 
-        string n = ScriptLocalization.Get(m_clubs[bonusTeam].m_teamProps.m_teamName);
-        string s = ScriptLocalization.Get("Start Bonus Heading");
+        string clubName = ScriptLocalization.Get(m_clubs[bonusTeam].m_teamProps.m_teamName);
+        string format = ScriptLocalization.Get("Start Bonus Heading");
 
-        m_heading.text = string.Format(s, n);
+        m_heading.text = string.Format(format, clubName);
         m_startWithBacking.color = m_clubs[bonusTeam].m_teamProps.m_largeButtonColor;
         m_bannerBacking.color = m_clubs[bonusTeam].m_teamProps.m_largeButtonColor;
 

@@ -36,10 +36,10 @@ public class UIShareGarage : MonoBehaviour
             m_removeUI[i].SetActive(false);
         }
 
-        int aa = QualitySettings.antiAliasing;
+        int savedAntiAliasing = QualitySettings.antiAliasing;
         QualitySettings.antiAliasing = 8;
 
-        ShadowResolution sr = QualitySettings.shadowResolution;
+        ShadowResolution savedShadowResolution = QualitySettings.shadowResolution;
         QualitySettings.shadowResolution = ShadowResolution.VeryHigh;
 
         // Waits for the frame to finish rendering with the UI hidden before capturing.
@@ -51,8 +51,8 @@ public class UIShareGarage : MonoBehaviour
         Debug.LogFormat("Screenshot saved at {0}", path);
 
 
-        QualitySettings.antiAliasing = aa;
-        QualitySettings.shadowResolution = sr;
+        QualitySettings.antiAliasing = savedAntiAliasing;
+        QualitySettings.shadowResolution = savedShadowResolution;
 
         for (int i = 0; i < m_removeUI.Length; i++)
         {

@@ -100,12 +100,12 @@ public class UITrainingComplete : MonoBehaviour
 		m_infoBacking.color = m_backingColors[0];
 		m_submitButton.SetActive(false);
 		m_infoText.gameObject.SetActive(false);
-		string aa = m_inputField.text;
+		string nickname = m_inputField.text;
 		// Accepts 3 to 13 characters; anything else fails locally without contacting PlayFab.
-		if (aa.Length >= 3 && aa.Length < 14)
+		if (nickname.Length >= 3 && nickname.Length < 14)
 		{
 			m_loadingSwirl.SetActive(true);
-			Bootstrap.Instance.PlayfabManager.AttemptSetNickname(aa, NameEntryComplete);
+			Bootstrap.Instance.PlayfabManager.AttemptSetNickname(nickname, NameEntryComplete);
 		}
 		else NameFailed();
 	}

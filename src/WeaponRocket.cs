@@ -149,15 +149,15 @@ public class WeaponRocket : MonoBehaviour {
                             // On a clear ray at i*10 degrees, the waypoint uses (i+1)*10 degrees,
                             // one step wider than the ray that was tested.
                             ray.direction = Quaternion.AngleAxis((i + 1) * 10, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
-                            Vector3 a = ray.origin + Vector3.Distance(m_target.transform.position, transform.position) * 0.5f * ray.direction;
-                            SetIntermediatePosition(new Vector3(a.x, ray.origin.y, a.z));
+                            Vector3 halfway = ray.origin + Vector3.Distance(m_target.transform.position, transform.position) * 0.5f * ray.direction;
+                            SetIntermediatePosition(new Vector3(halfway.x, ray.origin.y, halfway.z));
                             break;
                         }
                         else {
                             ray.direction = Quaternion.AngleAxis((i + 1) * -10, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
                             if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 2048)) {
-                                Vector3 a = ray.origin + Vector3.Distance(m_target.transform.position, transform.position) * 0.5f * ray.direction;
-                                SetIntermediatePosition(new Vector3(a.x, ray.origin.y, a.z));
+                                Vector3 halfway = ray.origin + Vector3.Distance(m_target.transform.position, transform.position) * 0.5f * ray.direction;
+                                SetIntermediatePosition(new Vector3(halfway.x, ray.origin.y, halfway.z));
                                 break;
                             }
                         }
@@ -300,11 +300,11 @@ public class WeaponRocket : MonoBehaviour {
         }
         m_timeLive += Time.deltaTime;
 
-        Vector3 eulerOffset = transform.right;
+        Vector3 wobble = transform.right;
         // The sideways wobble scales with speed, so it is zero while the rocket stands still and
         // at its strongest at full speed.
-        eulerOffset *= Mathf.Sin(m_timeLive * m_wobbleFrequency + m_wobbleOffset) * m_wobbleAmplitude * speed;
-        transform.localPosition += eulerOffset;
+        wobble *= Mathf.Sin(m_timeLive * m_wobbleFrequency + m_wobbleOffset) * m_wobbleAmplitude * speed;
+        transform.localPosition += wobble;
 
         transform.position = Vector3.MoveTowards(transform.position, hitPosition, speed * Time.deltaTime);
 
