@@ -651,7 +651,7 @@ public class PlayfabManager : MonoBehaviour
     /// </summary>
     public void SetBestRaceTime(float time)
     {
-        int ms = (int)(time * 100);
+        int hundredths = (int)(time * 100);
         if (m_statistics == null)
         {
             m_statistics = new JSONObject();
@@ -660,14 +660,14 @@ public class PlayfabManager : MonoBehaviour
         if (!m_statistics.HasField(Statistics.RaceTime.ID))
         {
             var j = new JSONObject();
-            j.AddField("m", ms);
+            j.AddField("m", hundredths);
             m_statistics.AddField(Statistics.RaceTime.ID, j);
         }
         else
         {
-            if (m_statistics[Statistics.RaceTime.ID]["m"].AsInt > ms)
+            if (m_statistics[Statistics.RaceTime.ID]["m"].AsInt > hundredths)
             {
-                m_statistics[Statistics.RaceTime.ID].SetField("m", ms);
+                m_statistics[Statistics.RaceTime.ID].SetField("m", hundredths);
             }
         }
     }
@@ -1135,20 +1135,20 @@ public class PlayfabManager : MonoBehaviour
             return;
         }
 
-        JsonObject r = (JsonObject)result.FunctionResult;
-        object ob = null;
-        object ob2 = null;
-        object ob3 = null;
-        r.TryGetValue("success", out ob);
-        if ((bool)ob)
+        JsonObject root = (JsonObject)result.FunctionResult;
+        object successValue = null;
+        object xpLevel = null;
+        object xpCurrent = null;
+        root.TryGetValue("success", out successValue);
+        if ((bool)successValue)
         {
-            r.TryGetValue("XPLevel", out ob2);
-            r.TryGetValue("XPCurrent", out ob3);
+            root.TryGetValue("XPLevel", out xpLevel);
+            root.TryGetValue("XPCurrent", out xpCurrent);
             // Whole JSON numbers come back boxed as ulong, so each one is unboxed as ulong before
             // the narrowing cast to int. A direct (int) unbox would throw.
-            UIXPField.m_overrideLevel = (int)(ulong)ob2;
-            UIXPField.m_overrideProgress = XPProgressFor(UIXPField.m_overrideLevel, (int)(ulong)ob3);
-            Debug.Log("XP for ID: " + ob2.ToString() + ", XPP for ID: " + ob3.ToString());
+            UIXPField.m_overrideLevel = (int)(ulong)xpLevel;
+            UIXPField.m_overrideProgress = XPProgressFor(UIXPField.m_overrideLevel, (int)(ulong)xpCurrent);
+            Debug.Log("XP for ID: " + xpLevel.ToString() + ", XPP for ID: " + xpCurrent.ToString());
         }
         ((Action<bool, bool>)result.CustomData)(true, false);
     }
@@ -1458,7 +1458,7 @@ public class PlayfabManager : MonoBehaviour
                 JsonObject rootDict = rootObj as JsonObject;
 
                 object textNews;
-                object imageNewss;
+                object imageNews;
 
                 NewsItem newsItem = new NewsItem();
 
@@ -1467,9 +1467,9 @@ public class PlayfabManager : MonoBehaviour
                 {
                     newsItem.m_text = (string)textNews;
                 }
-                if (rootDict.TryGetValue("image", out imageNewss))
+                if (rootDict.TryGetValue("image", out imageNews))
                 {
-                    newsItem.m_image = (string)imageNewss;
+                    newsItem.m_image = (string)imageNews;
                 }
                 newsItem.m_id = item.NewsId;
                 // Items already marked "News_<id>" are skipped. Because each fetch appends,
@@ -2084,11 +2084,11 @@ public class PlayfabManager : MonoBehaviour
     {
     }
 
-    public void OnUsernameSet(UpdateUserTitleDisplayNameResult resultCallback)
+    public void OnUsernameSet(UpdateUserTitleDisplayNameResult result)
     {
-        m_nickname = resultCallback.DisplayName;
+        m_nickname = result.DisplayName;
 
-        ((Action<string, bool>)resultCallback.CustomData)(resultCallback.DisplayName, true);
+        ((Action<string, bool>)result.CustomData)(result.DisplayName, true);
     }
 
     public void OnUsernameFailed(PlayFabError error)
@@ -2195,10 +2195,10 @@ public class PlayfabManager : MonoBehaviour
                 if (result.FunctionResult != null)
                 {
                     JsonObject root = result.FunctionResult as JsonObject;
-                    object ob = null;
-                    if(root.TryGetValue("success", out ob))
+                    object successValue = null;
+                    if(root.TryGetValue("success", out successValue))
                     {
-                        if (!((bool)ob))
+                        if (!((bool)successValue))
                         {
                             failed = true;
                         }
@@ -2282,15 +2282,15 @@ public class PlayfabManager : MonoBehaviour
         {
             if (result.FunctionResult != null)
             {
-                JsonObject r = result.FunctionResult as JsonObject;
+                JsonObject root = result.FunctionResult as JsonObject;
 
                 bool failed = false;
-                if (r != null)
+                if (root != null)
                 {
-                    object ob = null;
-                    if (r.TryGetValue("success", out ob))
+                    object successValue = null;
+                    if (root.TryGetValue("success", out successValue))
                     {
-                        failed = !((bool)ob);
+                        failed = !((bool)successValue);
                     }
                     if (failed)
                     {
@@ -2298,7 +2298,7 @@ public class PlayfabManager : MonoBehaviour
                     }
                     else
                     {
-                        HandleCurrencyResult(r.ToString());
+                        HandleCurrencyResult(root.ToString());
                         if (result.CustomData != null)
                         {
                             ((Action<bool>)result.CustomData)(true);
@@ -2383,10 +2383,10 @@ public class PlayfabManager : MonoBehaviour
             // moves to the next entry in the list.
             m_doublerAdsWatched++;
             
-            object ob = null;
-            jsonResult.TryGetValue("coins", out ob);
+            object coins = null;
+            jsonResult.TryGetValue("coins", out coins);
 
-            callback(true, (int)(ulong)ob);
+            callback(true, (int)(ulong)coins);
         }, (PlayFabError error) =>
         {
             callback(false, 0);
@@ -2465,13 +2465,13 @@ public class PlayfabManager : MonoBehaviour
                         (ExecuteCloudScriptResult result) =>
                         {
                             JsonObject jsonResult = result.FunctionResult as JsonObject;
-                            object ob;
+                            object id;
                             object carData;
 
-                            if (jsonResult != null && jsonResult.TryGetValue("ID", out ob) && jsonResult.TryGetValue("carData", out carData))
+                            if (jsonResult != null && jsonResult.TryGetValue("ID", out id) && jsonResult.TryGetValue("carData", out carData))
                             {
                                 ItemInstance item = new ItemInstance();
-                                item.ItemInstanceId = ob as string;
+                                item.ItemInstanceId = id as string;
 
                                 JsonObject jsonObject = carData as JsonObject;
                                 item.CustomData = new Dictionary<string, string>();
@@ -2510,12 +2510,12 @@ public class PlayfabManager : MonoBehaviour
 
         JsonObject jsonResult = (JsonObject)result.FunctionResult;
 
-        object ob = null;
-        jsonResult.TryGetValue("success", out ob);
+        object successValue = null;
+        jsonResult.TryGetValue("success", out successValue);
         // Coins and gems are unboxed from ulong, so the server must send both whenever "success"
         // is true. A non-empty item is equipped on the awarded car if there is one, otherwise on
         // the current car, and the change is then uploaded.
-        if ((bool)ob)
+        if ((bool)successValue)
         {
             object obj_coins;
             object obj_gems;
@@ -2541,11 +2541,11 @@ public class PlayfabManager : MonoBehaviour
             {
                 JsonObject jsonObject = (JsonObject)obj_car;
                 ItemInstance instance = new ItemInstance();
-                object ob2;
-                jsonObject.TryGetValue("ID", out ob2);
+                object id;
+                jsonObject.TryGetValue("ID", out id);
                 object carData;
                 jsonObject.TryGetValue("carData", out carData);
-                instance.ItemInstanceId = ob2 as string;
+                instance.ItemInstanceId = id as string;
                 instance.CustomData = new Dictionary<string, string>();
 
                 foreach (string key in ((JsonObject)carData).Keys)
@@ -2649,9 +2649,9 @@ public class PlayfabManager : MonoBehaviour
         {
             JsonObject jsonResult = result.FunctionResult as JsonObject;
 
-            object ob = null;
-            jsonResult.TryGetValue("success", out ob);
-            if ((bool)ob)
+            object successValue = null;
+            jsonResult.TryGetValue("success", out successValue);
+            if ((bool)successValue)
             {
                 JSONCarResult value = JsonUtility.FromJson<JSONCarResult>(jsonResult.ToString());
                 m_team = Bootstrap.Instance.m_tutorialJoinTeam;
@@ -2659,7 +2659,7 @@ public class PlayfabManager : MonoBehaviour
                 CarInstanceDefinition instance = Bootstrap.Instance.InventoryManager.AddInventoryCar(value);
                 AddCarForCategory(instance);
                 m_doneTutorial = true;
-                ((Action<JSONCarResult, bool>)result.CustomData)(value, (bool)ob);
+                ((Action<JSONCarResult, bool>)result.CustomData)(value, (bool)successValue);
             }
             else
             {
@@ -2681,20 +2681,20 @@ public class PlayfabManager : MonoBehaviour
         {
             JsonObject jsonResult = result.FunctionResult as JsonObject;
 
-            object ob = null;
-            jsonResult.TryGetValue("success", out ob);
-            if ((bool)ob)
+            object successValue = null;
+            jsonResult.TryGetValue("success", out successValue);
+            if ((bool)successValue)
             {
                 m_team = Bootstrap.Instance.m_tutorialJoinTeam;
                 Bootstrap.Instance.m_tutorialJoinTeam = -1;
 
                 JsonObject jsonObject = (JsonObject)jsonResult["car"];
                 ItemInstance instance = new ItemInstance();
-                object ob2;
-                jsonObject.TryGetValue("ID", out ob2);
+                object id;
+                jsonObject.TryGetValue("ID", out id);
                 object carData;
                 jsonObject.TryGetValue("carData", out carData);
-                instance.ItemInstanceId = ob2 as string;
+                instance.ItemInstanceId = id as string;
                 instance.CustomData = new Dictionary<string, string>();
 
                 foreach (string key in ((JsonObject)carData).Keys)
@@ -2707,7 +2707,7 @@ public class PlayfabManager : MonoBehaviour
                 CarInstanceDefinition car = Bootstrap.Instance.InventoryManager.AddInventoryCar(instance);
                 Bootstrap.Instance.InventoryManager.SelectCar(instance.ItemInstanceId);
                 m_doneTutorial = true;
-                ((Action<bool>)result.CustomData)((bool)ob);
+                ((Action<bool>)result.CustomData)((bool)successValue);
             }
             else
             {
@@ -2769,11 +2769,11 @@ public class PlayfabManager : MonoBehaviour
         JsonObject jsonResult = (JsonObject)result.FunctionResult;
         if (result.Error == null)
         {
-            object ob = null;
-            object ob2 = null;
-            jsonResult.TryGetValue("success", out ob);
-            jsonResult.TryGetValue("currentDate", out ob2);
-            if ((bool)ob)
+            object successValue = null;
+            object currentDate = null;
+            jsonResult.TryGetValue("success", out successValue);
+            jsonResult.TryGetValue("currentDate", out currentDate);
+            if ((bool)successValue)
             {
                 AddCurrency(CURRENCY_COINS, m_coinsForShare);
                 ((Action<bool>)result.CustomData)(true);
@@ -2784,9 +2784,9 @@ public class PlayfabManager : MonoBehaviour
             }
             // The server's date overrides the one stamped locally in ShareForCoins, even when the
             // grant failed.
-            if (ob2 != null)
+            if (currentDate != null)
             {
-                m_sharingCoinsDateTime = int.Parse((string)ob2);
+                m_sharingCoinsDateTime = int.Parse((string)currentDate);
             }
         }
         else
@@ -2849,35 +2849,35 @@ public class PlayfabManager : MonoBehaviour
         if (result.Error == null)
         {
             JsonObject jsonResult = (JsonObject)result.FunctionResult;
-            object ob = null;
-            jsonResult.TryGetValue("success", out ob);
-            if ((bool)ob)
+            object successValue = null;
+            jsonResult.TryGetValue("success", out successValue);
+            if ((bool)successValue)
             {
-                object ob_json = null;
-                object ob_json2 = null;
-                object ob_json3 = null;
-                object ob_json4 = null;
-                object ob_json5 = null;
-                jsonResult.TryGetValue("Reward", out ob_json);
-                jsonResult.TryGetValue("NextList", out ob_json2);
-                jsonResult.TryGetValue("NextDate", out ob_json3);
-                jsonResult.TryGetValue("Index", out ob_json4);
-                jsonResult.TryGetValue("Car", out ob_json5);
+                object rewardValue = null;
+                object nextList = null;
+                object nextDate = null;
+                object indexValue = null;
+                object carValue = null;
+                jsonResult.TryGetValue("Reward", out rewardValue);
+                jsonResult.TryGetValue("NextList", out nextList);
+                jsonResult.TryGetValue("NextDate", out nextDate);
+                jsonResult.TryGetValue("Index", out indexValue);
+                jsonResult.TryGetValue("Car", out carValue);
                 
                 
-                Bootstrap.Instance.DailyRewardManager.LoadPlayerData((ob_json2 as JsonArray).ToString(), ob_json3 as string);
+                Bootstrap.Instance.DailyRewardManager.LoadPlayerData((nextList as JsonArray).ToString(), nextDate as string);
                 
                 Bootstrap.Instance.NotificationManager.UpdateNotifications();
                 
-                DailyRewardManager.Reward reward = Bootstrap.Instance.DailyRewardManager.FromPlayfab(ob_json as string);
-                if (ob_json5 != null && ((ob_json5 as JsonObject).Count != 0))
+                DailyRewardManager.Reward reward = Bootstrap.Instance.DailyRewardManager.FromPlayfab(rewardValue as string);
+                if (carValue != null && ((carValue as JsonObject).Count != 0))
                 {
-                    JSONCarResult cardata = JsonUtility.FromJson<JSONCarResult>((ob_json5 as JsonObject).ToString());
+                    JSONCarResult cardata = JsonUtility.FromJson<JSONCarResult>((carValue as JsonObject).ToString());
                     Debug.Log(string.Format("Server is giving us {0}:{1}:{2}:{3}", cardata.body, cardata.custom, cardata.custom, cardata.facade, cardata.perks));
                     reward.m_car = Bootstrap.Instance.InventoryManager.AddInventoryCar(cardata);
                     AddCarForCategory(reward.m_car);
                 }
-                ((Action<bool, DailyRewardManager.Reward, int>)result.CustomData)(true, reward, (int)(ulong)ob_json4);
+                ((Action<bool, DailyRewardManager.Reward, int>)result.CustomData)(true, reward, (int)(ulong)indexValue);
             }
             else
             {
@@ -2896,9 +2896,9 @@ public class PlayfabManager : MonoBehaviour
         {
             JsonObject jsonResult = result.FunctionResult as JsonObject;
             
-            object ob = null;
-            jsonResult.TryGetValue("newMissionIndex", out ob);
-            Bootstrap.Instance.MissionManager.CurrentMissionIndex = (int)(ulong)ob;
+            object newMissionIndex = null;
+            jsonResult.TryGetValue("newMissionIndex", out newMissionIndex);
+            Bootstrap.Instance.MissionManager.CurrentMissionIndex = (int)(ulong)newMissionIndex;
             Bootstrap.Instance.MissionManager.AssumedExtraProgress = 0;
             Bootstrap.Instance.MissionManager.Progress = 0;
             callback(true);
@@ -2936,15 +2936,15 @@ public class PlayfabManager : MonoBehaviour
         {
             JsonObject jsonResult = result.FunctionResult as JsonObject;
 
-            object ob = null;
-            jsonResult.TryGetValue("Gems", out ob);
-            object ob2 = null;
-            jsonResult.TryGetValue("NextList", out ob2);
-            object ob3 = null;
-            jsonResult.TryGetValue("NextDate", out ob3);
-            Bootstrap.Instance.DailyRewardManager.LoadPlayerData((ob2 as JsonArray).ToString(), ob3 as string);
+            object gems = null;
+            jsonResult.TryGetValue("Gems", out gems);
+            object nextList = null;
+            jsonResult.TryGetValue("NextList", out nextList);
+            object nextDate = null;
+            jsonResult.TryGetValue("NextDate", out nextDate);
+            Bootstrap.Instance.DailyRewardManager.LoadPlayerData((nextList as JsonArray).ToString(), nextDate as string);
 
-            callback(true, (int)(ulong)ob);
+            callback(true, (int)(ulong)gems);
         }, (PlayFabError PlayFabError) =>
         {
             callback(false, 0);
