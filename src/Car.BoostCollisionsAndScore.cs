@@ -366,9 +366,9 @@ public partial class Car : MonoBehaviour
 
 		if (boostParticles != null)
 		{
-			m_leftBoostParticles = Instantiate(boostParticles, GetWheel(CarWheel.Index.BackLeft).SkidNode.position + boostParticles.transform.position, boostParticles.transform.rotation * GetWheel(CarWheel.Index.BackLeft).SkidNode.rotation, GetWheel(CarWheel.Index.BackLeft).SkidNode) as Transform;
+			m_leftBoostParticles = Instantiate(boostParticles, GetWheel(CarWheel.Index.BackLeft).SkidNode.position + boostParticles.transform.position, boostParticles.transform.rotation * GetWheel(CarWheel.Index.BackLeft).SkidNode.rotation, GetWheel(CarWheel.Index.BackLeft).SkidNode);
 			SetTrailColor(m_leftBoostParticles);
-			m_rightBoostParticles = Instantiate(boostParticles, GetWheel(CarWheel.Index.BackRight).SkidNode.position + boostParticles.transform.position, boostParticles.transform.rotation * GetWheel(CarWheel.Index.BackRight).SkidNode.rotation, GetWheel(CarWheel.Index.BackRight).SkidNode) as Transform;
+			m_rightBoostParticles = Instantiate(boostParticles, GetWheel(CarWheel.Index.BackRight).SkidNode.position + boostParticles.transform.position, boostParticles.transform.rotation * GetWheel(CarWheel.Index.BackRight).SkidNode.rotation, GetWheel(CarWheel.Index.BackRight).SkidNode);
 			SetTrailColor(m_rightBoostParticles);
 		}
 

@@ -321,12 +321,12 @@ public partial class Car : MonoBehaviour
         // Only player cars are registered by actor ID, so AI cars skip this cleanup.
         if (m_isAI == false)
         {
-            if (m_networkActorID != -1 && m_networkActorCars.ContainsKey((int)m_networkActorID))
+            if (m_networkActorID != -1 && m_networkActorCars.ContainsKey(m_networkActorID))
             {
                 m_networkActorCars.Remove(m_networkActorID);
             }
 
-            if (m_networkActorDefinitions.ContainsKey((int)m_networkActorID))
+            if (m_networkActorDefinitions.ContainsKey(m_networkActorID))
             {
                 m_networkActorDefinitions.Remove(m_networkActorID);
             }
@@ -574,7 +574,7 @@ public partial class Car : MonoBehaviour
             {
                 // The crown is created once under the weapon node. It is only shown while the car
                 // holds leaderboard position 1.
-                m_crownInstance = UnityEngine.Object.Instantiate(m_crown, m_weaponNode, false) as Transform;
+                m_crownInstance = UnityEngine.Object.Instantiate(m_crown, m_weaponNode, false);
             }
             m_crownInstance.gameObject.SetActive(LeaderboardPosition == 1);
     
@@ -618,13 +618,13 @@ public partial class Car : MonoBehaviour
         // Remote networked player car
         if (m_isAI == false && m_isLocal == false && m_isNetworked)
         {
-            if (HaveDefinitionSync((int)m_networkActorID))
+            if (HaveDefinitionSync(m_networkActorID))
             {
                 // A remote car starts its body load from the synced definition and skips the rest
                 // of the frame. Without a definition it waits entirely.
                 if(m_bodyLoadRequest == null && m_bodyLoaded == false)
                 {
-                    UpdateFromGarageInfo(GetDefinitionSync((int)m_networkActorID));
+                    UpdateFromGarageInfo(GetDefinitionSync(m_networkActorID));
                     return;
                 }
             }
@@ -662,9 +662,9 @@ public partial class Car : MonoBehaviour
             {
                 m_carDefinition = Bootstrap.Instance.InventoryManager.CurrentCar;
             }
-            else if (HaveDefinitionSync((int)m_networkActorID))
+            else if (HaveDefinitionSync(m_networkActorID))
             {
-                m_carDefinition = GetDefinitionSync((int)m_networkActorID);
+                m_carDefinition = GetDefinitionSync(m_networkActorID);
             }
 
             if (m_carDefinition != null)
@@ -897,7 +897,7 @@ public partial class Car : MonoBehaviour
         
         if (withExplosion)
 		{
-			Transform explosionTransform = Instantiate(m_propVisual.m_carExplosion, transform.position, transform.rotation, null) as Transform;
+			Transform explosionTransform = Instantiate(m_propVisual.m_carExplosion, transform.position, transform.rotation, null);
 
 			// Set up the explosion particles
 			explosionTransform.GetComponent<CarExplosion>().Explode(VelocityVector, (int)m_propWeapons.m_deathCollectibleLimit.Clamp(m_propWeapons.m_scoreToCollectibleDeath * 0), null, this);
@@ -924,7 +924,7 @@ public partial class Car : MonoBehaviour
         
         UnityEngine.Object.Instantiate(m_propVisual.m_carSplash, splashPos, m_propVisual.m_carSplash.rotation, null);
 
-        Transform sinkTransform = Instantiate(m_propVisual.m_carSink, transform.position, transform.rotation, null) as Transform;
+        Transform sinkTransform = Instantiate(m_propVisual.m_carSink, transform.position, transform.rotation, null);
         
         sinkTransform.GetComponent<MeshFilter>().sharedMesh = m_ghostMesh;
 
@@ -949,7 +949,7 @@ public partial class Car : MonoBehaviour
             Game.Instance.m_miniMap.FireExplosion(this);
         }
 
-        Transform explosionTransform = Instantiate(m_propVisual.m_carExplosion, transform.position, transform.rotation, null) as Transform;
+        Transform explosionTransform = Instantiate(m_propVisual.m_carExplosion, transform.position, transform.rotation, null);
 
         // Set up the explosion particles
         explosionTransform.GetComponent<CarExplosion>().Explode(VelocityVector, (int)m_propWeapons.m_deathCollectibleLimit.Clamp(m_propWeapons.m_scoreToCollectibleDeath * score), source, this);

@@ -68,31 +68,31 @@ public partial class Car : MonoBehaviour
                 case Upgrade.ParticleAttachPoint.Body:
                     // The prefab's own position is rotated into body space. The instance is
                     // parented to the body so it follows the car.
-                    Transform particleBody = Instantiate(upgrade.m_particles, m_bodyNode.position + (m_bodyNode.transform.rotation * upgrade.m_particles.transform.position), upgrade.m_particles.transform.rotation * m_bodyNode.transform.rotation, m_bodyNode.transform) as Transform;
+                    Transform particleBody = Instantiate(upgrade.m_particles, m_bodyNode.position + (m_bodyNode.transform.rotation * upgrade.m_particles.transform.position), upgrade.m_particles.transform.rotation * m_bodyNode.transform.rotation, m_bodyNode.transform);
                     m_upgradeParticles[upgrade].Add(particleBody);
                     SetTrailColor(particleBody);
                     AddParticleLookupUpgrade(upgrade, particleBody);
                     break;
 
                 case Upgrade.ParticleAttachPoint.Brakelights:
-                    Transform particleLeft = Instantiate(upgrade.m_particles, m_brakeLightNodeL.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_brakeLightNodeL.rotation, m_bodyNode.transform) as Transform;
+                    Transform particleLeft = Instantiate(upgrade.m_particles, m_brakeLightNodeL.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_brakeLightNodeL.rotation, m_bodyNode.transform);
                     m_upgradeParticles[upgrade].Add(particleLeft);
                     AddParticleLookupUpgrade(upgrade, particleLeft);
                     SetTrailColor(particleLeft);
 
-                    Transform particleRight = Instantiate(upgrade.m_particles, m_brakeLightNodeR.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_brakeLightNodeR.rotation, m_bodyNode.transform) as Transform;
+                    Transform particleRight = Instantiate(upgrade.m_particles, m_brakeLightNodeR.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_brakeLightNodeR.rotation, m_bodyNode.transform);
                     m_upgradeParticles[upgrade].Add(particleRight);
                     AddParticleLookupUpgrade(upgrade, particleRight);
                     SetTrailColor(particleRight);
                     break;
 
                 case Upgrade.ParticleAttachPoint.Wheels:
-                    Transform particleWheel = Instantiate(upgrade.m_particles, GetWheel(CarWheel.Index.BackLeft).SkidNode.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * GetWheel(CarWheel.Index.BackLeft).SkidNode.rotation, GetWheel(CarWheel.Index.BackLeft).SkidNode) as Transform;
+                    Transform particleWheel = Instantiate(upgrade.m_particles, GetWheel(CarWheel.Index.BackLeft).SkidNode.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * GetWheel(CarWheel.Index.BackLeft).SkidNode.rotation, GetWheel(CarWheel.Index.BackLeft).SkidNode);
                     m_upgradeParticles[upgrade].Add(particleWheel);
                     AddParticleLookupUpgrade(upgrade, particleWheel);
                     SetTrailColor(particleWheel);
 
-                    particleWheel = Instantiate(upgrade.m_particles, GetWheel(CarWheel.Index.BackRight).SkidNode.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * GetWheel(CarWheel.Index.BackRight).SkidNode.rotation, GetWheel(CarWheel.Index.BackRight).SkidNode) as Transform;
+                    particleWheel = Instantiate(upgrade.m_particles, GetWheel(CarWheel.Index.BackRight).SkidNode.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * GetWheel(CarWheel.Index.BackRight).SkidNode.rotation, GetWheel(CarWheel.Index.BackRight).SkidNode);
                     m_upgradeParticles[upgrade].Add(particleWheel);
                     AddParticleLookupUpgrade(upgrade, particleWheel);
                     SetTrailColor(particleWheel);
@@ -274,8 +274,7 @@ public partial class Car : MonoBehaviour
 
             if (m_upgradeAudioLoopSlot.ContainsKey(function.m_slot))
             {
-                MasterAudioLoopLink link = m_upgradeAudioLoopSlot[function.m_slot];
-                link.Stop();
+                m_upgradeAudioLoopSlot[function.m_slot].Stop();
             }
         }
 
@@ -419,13 +418,13 @@ public partial class Car : MonoBehaviour
             float x = Random.Range(0, 2) == 0 ? -m_propVisual.m_onCarExplosionRangeX : m_propVisual.m_onCarExplosionRangeX;
             return new Vector3(x,
                                m_propVisual.m_onCarExplosionHeight,
-                               Random.Range(-(float)m_propVisual.m_onCarExplosionRangeZ, m_propVisual.m_onCarExplosionRangeZ));
+                               Random.Range(-m_propVisual.m_onCarExplosionRangeZ, m_propVisual.m_onCarExplosionRangeZ));
         }
         else
         {
             m_lastAxis = 0;
             float z = Random.Range(0, 2) == 0 ? -m_propVisual.m_onCarExplosionRangeZ : m_propVisual.m_onCarExplosionRangeZ;
-            return new Vector3(Random.Range(-(float)m_propVisual.m_onCarExplosionRangeX, m_propVisual.m_onCarExplosionRangeX),
+            return new Vector3(Random.Range(-m_propVisual.m_onCarExplosionRangeX, m_propVisual.m_onCarExplosionRangeX),
                                m_propVisual.m_onCarExplosionHeight,
                                z);
         }
@@ -792,7 +791,7 @@ public partial class Car : MonoBehaviour
 
             if (definition.m_hitExplosion != null)
             {
-                GameObject go = ((Component)Game.Instance.TryPooledInstantiateSelfReturn(definition.m_hitExplosion, transform, worldDestination, definition.m_hitExplosion.rotation)).gameObject;
+                GameObject go = Game.Instance.TryPooledInstantiateSelfReturn(definition.m_hitExplosion, transform, worldDestination, definition.m_hitExplosion.rotation).gameObject;
                 go.GetComponent<SelfReturnToPool>().m_car = this;
 
                 RegisterHitEffect(go.transform);

@@ -282,8 +282,7 @@ public class CarMakeAndModel : ScriptableObject
 		sr.WriteJSONNull("ItemImageUrl");
 		sr.WriteJSONBool("IsLimitedEdition", false);
 		sr.WriteJSONInt("InitialLimitedEditionCount", 0);
-		string customData = GetCustomData(true);
-		sr.WriteJSONString("CustomData", customData);
+		sr.WriteJSONString("CustomData", GetCustomData(true));
 		sr.WriteLine("\t\t},");
 	}
 

@@ -29,8 +29,7 @@ public class FacebookManager : MonoBehaviour
     {
         Debug.Log("Success - Check log for details");
         Debug.Log("Success Response: OnInitComplete Called");
-        string text = string.Format("OnInitCompleteCalled IsLoggedIn='{0}' IsInitialized='{1}'", FB.IsLoggedIn, FB.IsInitialized);
-        Debug.Log(text);
+        Debug.Log(string.Format("OnInitCompleteCalled IsLoggedIn='{0}' IsInitialized='{1}'", FB.IsLoggedIn, FB.IsInitialized));
         if (AccessToken.CurrentAccessToken != null)
         {
             Debug.Log(AccessToken.CurrentAccessToken.ToString());

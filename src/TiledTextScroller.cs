@@ -47,7 +47,7 @@ public class TiledTextScroller : MonoBehaviour
         for (int i = 0; i < m_linesWide - 1; i++)
         {
             // Clones the filled text field, giving m_linesWide columns including the original.
-            m_textDuplicates.Add((GameObject)Instantiate(m_textField.gameObject, transform, false));
+            m_textDuplicates.Add(Instantiate(m_textField.gameObject, transform, false));
         }
 
 

@@ -41,7 +41,7 @@ public class UIPerksUnlocked : MonoBehaviour
 
             if (Bootstrap.Instance.PlayfabManager.HasFoundPerk(perk.name))
             {
-                GameObject newPerk = Instantiate(m_fullPerk, m_fullPerk.transform.parent, false) as GameObject;
+                GameObject newPerk = Instantiate(m_fullPerk, m_fullPerk.transform.parent, false);
                 newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get("Perks/" + perk.m_displayDescription);
                 newPerk.SetActive(true);
                 m_perks.Add(newPerk);
@@ -49,7 +49,7 @@ public class UIPerksUnlocked : MonoBehaviour
             }
             else
             {
-                GameObject newPerk = Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false) as GameObject;
+                GameObject newPerk = Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false);
                 newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get("Perks/" + perk.m_displayDescription);
                 newPerk.SetActive(true);
                 m_perks.Add(newPerk);

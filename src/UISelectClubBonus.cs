@@ -90,7 +90,7 @@ public class UISelectClubBonus : MonoBehaviour
         }
 
         // Event code 59 carries the chosen team index to the other clients.
-        PhotonNetwork.RaiseEvent((byte)59, (int)teamSelected, true, RaiseEventOptions.Default);
+        PhotonNetwork.RaiseEvent((byte)59, teamSelected, true, RaiseEventOptions.Default);
         Car.LocalPlayerCar.m_carDefinition.m_team = teamSelected;
         Car.LocalPlayerCar.UpdateFromGarageInfo(Car.LocalPlayerCar.m_carDefinition);
 
@@ -161,7 +161,7 @@ public class UISelectClubBonus : MonoBehaviour
         if (tokensToGive > 0)
         {
             // Each bonus tab is a clone of the hidden template, placed under the same parent.
-            UIBonusTab tokenPrint = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false) as UIBonusTab;
+            UIBonusTab tokenPrint = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false);
             print("BONUS TAB: " + tokenPrint);
             tokenPrint.m_text.text = string.Format(ScriptLocalization.Get("Tokens Formatted"), tokensToGive);
 
@@ -174,7 +174,7 @@ public class UISelectClubBonus : MonoBehaviour
         {
             string weaponString = ScriptLocalization.Get(Game.Instance.GetWeapon(weaponTogive).m_bottomGetString);
 
-            UIBonusTab weaponPrint = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false) as UIBonusTab;
+            UIBonusTab weaponPrint = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false);
             weaponPrint.m_text.text = weaponString;
 
             m_tabList.Add(weaponPrint);
@@ -186,7 +186,7 @@ public class UISelectClubBonus : MonoBehaviour
         {
             string upgradeString = ScriptLocalization.Get(Game.Instance.GetUpgrade(upgradeToGive).m_nameString);
 
-            UIBonusTab upgradePrint = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false) as UIBonusTab;
+            UIBonusTab upgradePrint = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false);
             upgradePrint.m_text.text = upgradeString;
 
             m_tabList.Add(upgradePrint);
