@@ -125,7 +125,7 @@ public partial class Car : MonoBehaviour
 
 			// The left wheel's surface wins when the wheels disagree and it is not plain "Ground".
 			// This lets special surfaces win out over ordinary ground.
-			if (groundType != groundTypeL && groundTypeL != "Ground")
+			if (groundType != groundTypeL && groundTypeL != Tags.Ground)
 			{
 				groundType = groundTypeL;
 			}
@@ -507,7 +507,7 @@ public partial class Car : MonoBehaviour
 			return; // Don't run for any non-local car.
 		}
 
-		if (collision.gameObject.tag.StartsWith("Ground"))
+		if (collision.gameObject.tag.StartsWith(Tags.Ground))
 		{
 			m_groundCollisions--;
 		}
@@ -614,7 +614,7 @@ public partial class Car : MonoBehaviour
 			return; // Don't run for any non-local car.
 		}
 
-		if (collision.gameObject.tag.StartsWith("Ground"))
+		if (collision.gameObject.tag.StartsWith(Tags.Ground))
 		{
 			m_groundCollisions++;
 		}

@@ -243,7 +243,7 @@ public partial class Car : MonoBehaviour
         m_allCarsList.Add(this);
 
         // Health starts at 3, and ResetHealth restores the same value.
-        m_networkCurrentHealth = m_networkDesiredHealth = 3;
+        m_networkCurrentHealth = m_networkDesiredHealth = (int)HealthValue.Full;
 
         UpdateDamageVisual();
 
@@ -291,7 +291,7 @@ public partial class Car : MonoBehaviour
     
     public void ResetHealth()
     {
-        m_networkDesiredHealth = m_networkCurrentHealth = 3;
+        m_networkDesiredHealth = m_networkCurrentHealth = (int)HealthValue.Full;
         // -1 means no explode source. -2 means the local player is blamed.
         m_explodeSource = -1;
 

@@ -926,7 +926,7 @@ public partial class Car : MonoBehaviour
         else if (m_localHealthEmulation <= 75)
             m_networkDesiredHealth = 2;
         else
-            m_networkDesiredHealth = 3;
+            m_networkDesiredHealth = (int)HealthValue.Full;
     }
 
     public void DoLocalHeal(int amount, Car source)
@@ -947,6 +947,6 @@ public partial class Car : MonoBehaviour
         else if (m_localHealthEmulation <= 75)
             m_networkDesiredHealth = 2;
         else
-            m_networkDesiredHealth = 3;
+            m_networkDesiredHealth = (int)HealthValue.Full;
     }
 }

@@ -133,7 +133,7 @@ public class WeaponRocket : MonoBehaviour {
     private Vector3 m_sourcePosition;
 
     /// <summary>
-    /// For a hit, if layer 2048 (bit 11) blocks the straight line to the target, it tries yawing
+    /// For a hit, if the Walls layer blocks the straight line to the target, it tries yawing
     /// 10, 20 ... 50 degrees. The first clear ray gives a waypoint halfway along, at the source
     /// height. If no ray is clear, the rocket flies straight.
     /// </summary>
@@ -142,10 +142,10 @@ public class WeaponRocket : MonoBehaviour {
             if (m_target != null) {
                 RaycastHit hit;
                 Ray ray = new Ray(m_source.BodyMeshColliderHome.transform.position, (m_target.transform.position - transform.position).normalized);
-                if (Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 2048)) {
+                if (Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 1 << Layers.Walls)) {
                     for (int i = 0; i < 5; i++) {
                         ray.direction = Quaternion.AngleAxis(i * 10, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
-                        if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 2048)) {
+                        if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 1 << Layers.Walls)) {
                             // On a clear ray at i*10 degrees, the waypoint uses (i+1)*10 degrees,
                             // one step wider than the ray that was tested.
                             ray.direction = Quaternion.AngleAxis((i + 1) * 10, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
@@ -155,7 +155,7 @@ public class WeaponRocket : MonoBehaviour {
                         }
                         else {
                             ray.direction = Quaternion.AngleAxis((i + 1) * -10, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
-                            if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 2048)) {
+                            if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 1 << Layers.Walls)) {
                                 Vector3 halfway = ray.origin + Vector3.Distance(m_target.transform.position, transform.position) * 0.5f * ray.direction;
                                 SetIntermediatePosition(new Vector3(halfway.x, ray.origin.y, halfway.z));
                                 break;
