@@ -170,39 +170,39 @@ public partial class Car : MonoBehaviour
             }
         }
 
-        foreach (Car pair in m_localCars)
+        foreach (Car car in m_localCars)
         {
-            if (pair == null)
+            if (car == null)
             {
                 continue;
             }
 
-            if (IsFriend(pair))
+            if (IsFriend(car))
             {
                 continue;
             }
 
-            if (pair == this)
+            if (car == this)
             {
                 continue;
             }
 
-            if (pair.gameObject.activeSelf == false)
+            if (car.gameObject.activeSelf == false)
             {
                 continue;
             }
             
-            if (pair.IsDead)
+            if (car.IsDead)
             {
                 continue;
             }
 
-            float distance = Vector3.Distance(pair.transform.position, transform.position);
+            float distance = Vector3.Distance(car.transform.position, transform.position);
 
             if ((distance <= maxDistance) && (distance < closestDist))
             {
                 closestDist = distance;
-                closestCar = pair;
+                closestCar = car;
             }
         }
 
@@ -243,7 +243,7 @@ public partial class Car : MonoBehaviour
         m_allCarsList.Add(this);
 
         // Health starts at 3, and ResetHealth restores the same value.
-        m_networkCurrentHealth = m_networkDesiredHealth = 3;
+        m_networkCurrentHealth = m_networkDesiredHealth = (int)HealthValue.Full;
 
         UpdateDamageVisual();
 
@@ -291,7 +291,7 @@ public partial class Car : MonoBehaviour
     
     public void ResetHealth()
     {
-        m_networkDesiredHealth = m_networkCurrentHealth = 3;
+        m_networkDesiredHealth = m_networkCurrentHealth = (int)HealthValue.Full;
         // -1 means no explode source. -2 means the local player is blamed.
         m_explodeSource = -1;
 
@@ -321,12 +321,12 @@ public partial class Car : MonoBehaviour
         // Only player cars are registered by actor ID, so AI cars skip this cleanup.
         if (m_isAI == false)
         {
-            if (m_networkActorID != -1 && m_networkActorCars.ContainsKey((int)m_networkActorID))
+            if (m_networkActorID != -1 && m_networkActorCars.ContainsKey(m_networkActorID))
             {
                 m_networkActorCars.Remove(m_networkActorID);
             }
 
-            if (m_networkActorDefinitions.ContainsKey((int)m_networkActorID))
+            if (m_networkActorDefinitions.ContainsKey(m_networkActorID))
             {
                 m_networkActorDefinitions.Remove(m_networkActorID);
             }
@@ -574,7 +574,7 @@ public partial class Car : MonoBehaviour
             {
                 // The crown is created once under the weapon node. It is only shown while the car
                 // holds leaderboard position 1.
-                m_crownInstance = UnityEngine.Object.Instantiate(m_crown, m_weaponNode, false) as Transform;
+                m_crownInstance = UnityEngine.Object.Instantiate(m_crown, m_weaponNode, false);
             }
             m_crownInstance.gameObject.SetActive(LeaderboardPosition == 1);
     
@@ -618,13 +618,13 @@ public partial class Car : MonoBehaviour
         // Remote networked player car
         if (m_isAI == false && m_isLocal == false && m_isNetworked)
         {
-            if (HaveDefinitionSync((int)m_networkActorID))
+            if (HaveDefinitionSync(m_networkActorID))
             {
                 // A remote car starts its body load from the synced definition and skips the rest
                 // of the frame. Without a definition it waits entirely.
                 if(m_bodyLoadRequest == null && m_bodyLoaded == false)
                 {
-                    UpdateFromGarageInfo(GetDefinitionSync((int)m_networkActorID));
+                    UpdateFromGarageInfo(GetDefinitionSync(m_networkActorID));
                     return;
                 }
             }
@@ -662,9 +662,9 @@ public partial class Car : MonoBehaviour
             {
                 m_carDefinition = Bootstrap.Instance.InventoryManager.CurrentCar;
             }
-            else if (HaveDefinitionSync((int)m_networkActorID))
+            else if (HaveDefinitionSync(m_networkActorID))
             {
-                m_carDefinition = GetDefinitionSync((int)m_networkActorID);
+                m_carDefinition = GetDefinitionSync(m_networkActorID);
             }
 
             if (m_carDefinition != null)
@@ -897,7 +897,7 @@ public partial class Car : MonoBehaviour
         
         if (withExplosion)
 		{
-			Transform explosionTransform = Instantiate(m_propVisual.m_carExplosion, transform.position, transform.rotation, null) as Transform;
+			Transform explosionTransform = Instantiate(m_propVisual.m_carExplosion, transform.position, transform.rotation, null);
 
 			// Set up the explosion particles
 			explosionTransform.GetComponent<CarExplosion>().Explode(VelocityVector, (int)m_propWeapons.m_deathCollectibleLimit.Clamp(m_propWeapons.m_scoreToCollectibleDeath * 0), null, this);
@@ -924,9 +924,9 @@ public partial class Car : MonoBehaviour
         
         UnityEngine.Object.Instantiate(m_propVisual.m_carSplash, splashPos, m_propVisual.m_carSplash.rotation, null);
 
-        Transform sinkTransfrom = Instantiate(m_propVisual.m_carSink, transform.position, transform.rotation, null) as Transform;
+        Transform sinkTransform = Instantiate(m_propVisual.m_carSink, transform.position, transform.rotation, null);
         
-        sinkTransfrom.GetComponent<MeshFilter>().sharedMesh = m_ghostMesh;
+        sinkTransform.GetComponent<MeshFilter>().sharedMesh = m_ghostMesh;
 
         m_propAudio.m_splashDeath.Play (transform);
     }
@@ -949,7 +949,7 @@ public partial class Car : MonoBehaviour
             Game.Instance.m_miniMap.FireExplosion(this);
         }
 
-        Transform explosionTransform = Instantiate(m_propVisual.m_carExplosion, transform.position, transform.rotation, null) as Transform;
+        Transform explosionTransform = Instantiate(m_propVisual.m_carExplosion, transform.position, transform.rotation, null);
 
         // Set up the explosion particles
         explosionTransform.GetComponent<CarExplosion>().Explode(VelocityVector, (int)m_propWeapons.m_deathCollectibleLimit.Clamp(m_propWeapons.m_scoreToCollectibleDeath * score), source, this);
