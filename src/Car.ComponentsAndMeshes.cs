@@ -48,7 +48,7 @@ public partial class Car : MonoBehaviour {
             m_bodyLoaded = true;
 
             Transform resource = m_bodyLoadRequest.asset as Transform;
-            m_bodyNode = UnityEngine.Object.Instantiate(resource, m_chassisNode, false) as Transform;
+            m_bodyNode = UnityEngine.Object.Instantiate(resource, m_chassisNode, false);
             m_bodyNode.gameObject.layer = Layers.Car;
             m_meshBodyColliderHome = m_bodyNode;
 
@@ -177,7 +177,7 @@ public partial class Car : MonoBehaviour {
             }
             // UI cars get no ghost. Masked UI lists build one but keep it hidden.
             if (m_forUI == false) {
-                m_ghostObject = Instantiate(GetBodyMeshMeshObject().gameObject, GetBodyMeshMeshObject(), false) as GameObject;
+                m_ghostObject = Instantiate(GetBodyMeshMeshObject().gameObject, GetBodyMeshMeshObject(), false);
                 
                 m_ghostObject.name = "Ghost";
                 m_ghostObject.transform.localPosition = Vector3.zero;
@@ -482,7 +482,7 @@ public partial class Car : MonoBehaviour {
                     }
                 }
                 if (useWholeNode) {
-                    component.m_node = UnityEngine.Object.Instantiate(component.m_resource, m_bodyNode, false) as Transform;
+                    component.m_node = UnityEngine.Object.Instantiate(component.m_resource, m_bodyNode, false);
 
                     // Takes off the chassis Body offset so the part lines up with the body
                     // children, which get the same shift after the body loads.

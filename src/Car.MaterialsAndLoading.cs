@@ -357,7 +357,7 @@ public void DeployShield( float time = 30.0f )
 
 	Game.Instance.Camera.AddDepthTextureUser();
 
-	m_shieldInstance = UnityEngine.Object.Instantiate( m_shieldPrefab ) as Transform;
+	m_shieldInstance = UnityEngine.Object.Instantiate( m_shieldPrefab );
 	m_shieldInstance.GetComponent<Animator>().SetTrigger( "WarmUp" );
 	// The prefab's own position acts as an offset from the weapon node.
 	if ( m_weaponNode != null ) m_shieldInstance.transform.position = m_weaponNode.transform.position + m_shieldPrefab.transform.position;
@@ -438,24 +438,24 @@ private void EnsureAxlesAndSuspension() {
         // This axle is placed and turned from the two back wheel node positions, so the wheel
         // nodes must already be set.
         MathExtensions.GetOrientationBetweenTwoPoints(GetWheel(CarWheel.Index.BackLeft).NodePosition, GetWheel(CarWheel.Index.BackRight).NodePosition, out pos, out rot);
-        m_axles[0] = Instantiate(m_carStandardPartsAxle, pos, rot, m_chassisNode) as Transform;
+        m_axles[0] = Instantiate(m_carStandardPartsAxle, pos, rot, m_chassisNode);
 		m_axles[ 0 ].name = "Axle (back)";
 		SetShadowMode( m_axles[ 0 ].GetComponent<MeshRenderer>() );
 		
 		// The copy keeps its world pose under the axle and is named "Ghost". Masked UI lists hide
 		// it.
-		GameObject ghostAxle = Instantiate( m_axles[ 0 ].gameObject, m_axles[ 0 ], true ) as GameObject;
+		GameObject ghostAxle = Instantiate( m_axles[ 0 ].gameObject, m_axles[ 0 ], true );
 		ghostAxle.name = "Ghost";
 		if ( ForMaskedUIList ) {
 			ghostAxle.SetActive( false );
 		}
 
         MathExtensions.GetOrientationBetweenTwoPoints(GetWheel(CarWheel.Index.First).NodePosition, GetWheel(CarWheel.Index.FrontRight).NodePosition, out pos, out rot);
-        m_axles[ 1 ] = Instantiate( m_carStandardPartsAxle, pos, rot, m_chassisNode ) as Transform;
+        m_axles[ 1 ] = Instantiate( m_carStandardPartsAxle, pos, rot, m_chassisNode );
 		m_axles[ 1 ].name = "Axle (front)";
 		SetShadowMode( m_axles[ 1 ].GetComponent<MeshRenderer>() );
 
-		ghostAxle = Instantiate( m_axles[ 1 ].gameObject, m_axles[ 1 ], true ) as GameObject;
+		ghostAxle = Instantiate( m_axles[ 1 ].gameObject, m_axles[ 1 ], true );
 		ghostAxle.name = "Ghost";
 		if ( ForMaskedUIList ) {
 			ghostAxle.SetActive( false );
@@ -483,7 +483,7 @@ private void EnsureAxlesAndSuspension() {
 
 			MathExtensions.GetOrientationBetweenTwoPoints(wheelOffsetPosition, m_suspensionVisual[(int)wheelIndex].position, out end, out rot);
 
-			m_suspension[(int)wheelIndex] = Instantiate(m_carStandardPartsSuspension, end, rot, m_chassisNode) as Transform;
+			m_suspension[(int)wheelIndex] = Instantiate(m_carStandardPartsSuspension, end, rot, m_chassisNode);
 			m_suspension[(int)wheelIndex].name = "Suspension (" + wheelIndex.ToString() + ")";
 
 			Vector3 localScale = m_suspension[(int)wheelIndex].localScale;
@@ -801,7 +801,7 @@ public void UpdateDamageVisual()
 		// to.
 		if ( m_networkDesiredHealth == 0 && GetWheel(GetCurrentWheelSparksNode()) != null && GetWheel(GetCurrentWheelSparksNode()).Node != null )
 		{
-			m_wheelSparks = Instantiate( m_propVisual.m_wheelDamageEffect, GetWheel(GetCurrentWheelSparksNode()).Node ) as Transform;
+			m_wheelSparks = Instantiate( m_propVisual.m_wheelDamageEffect, GetWheel(GetCurrentWheelSparksNode()).Node );
 			m_wheelSparks.localPosition = Vector3.zero;
 			m_wheelSparks.localRotation = Quaternion.identity;
 		}

@@ -168,11 +168,9 @@ public partial class Car : MonoBehaviour {
         } else if (m_changeInVelocity > 0.0f) {
             // The change is normalised against the setting, so a change of 5 with
             // m_maxAcceleration 10 gives 0.5 before the clamp.
-            float a = m_changeInVelocity / SuspensionSettings.m_maxAcceleration;
-            desPitch = a;
+            desPitch = m_changeInVelocity / SuspensionSettings.m_maxAcceleration;
         } else if (m_changeInVelocity < 0.0f) {
-            float b = m_changeInVelocity / SuspensionSettings.m_maxDeceleration;
-            desPitch = b;
+            desPitch = m_changeInVelocity / SuspensionSettings.m_maxDeceleration;
         }
 
         // Suppression lifts only when velocity exactly equals MaxVelocity.
@@ -539,7 +537,7 @@ public partial class Car : MonoBehaviour {
         // The first call clones the node while it has no children, and that clone becomes child 0,
         // named Ghost. Later calls reuse that child rather than cloning again.
         if (baseNode.transform.childCount == 0) {
-            ghostObj = (GameObject)Instantiate(baseNode.gameObject);
+            ghostObj = Instantiate(baseNode.gameObject);
             ghostObj.name = "Ghost";
 
             ghostObj.transform.SetParent(baseNode.transform, false);

@@ -354,8 +354,7 @@ public class InventoryManager : MonoBehaviour {
 
         m_cars[m_selectedCar] = new CarInstanceDefinition(Bootstrap.Instance.m_carMakeModelList.m_carDefinitionList[index]);
         // Random.Range with ints excludes the maximum, so colour is 0 to 34 and team is 0 to 2.
-        int randomColour = UnityEngine.Random.Range(0, 35);
-        CurrentCar.m_color = randomColour;
+        CurrentCar.m_color = UnityEngine.Random.Range(0, 35);
         CurrentCar.m_team = UnityEngine.Random.Range(0, 3);
     }
 
@@ -922,8 +921,7 @@ public class InventoryManager : MonoBehaviour {
         if (m_cars.Count == 0)
         {
             CarInstanceDefinition car = new CarInstanceDefinition(Bootstrap.Instance.m_carMakeModelList.Random());
-            int randomColour = UnityEngine.Random.Range(0, 15);
-            car.m_color = randomColour;
+            car.m_color = UnityEngine.Random.Range(0, 15);
             car.m_team = UnityEngine.Random.Range(0, 3);
             m_cars.Add(car);
         }

@@ -27,7 +27,7 @@ public class SplineDecorator : MonoBehaviour {
 		int placementCount = 0;
 		for (int p = 0; p < frequency; p++) {
 			for (int i = 0; i < items.Length; i++) {
-				Transform item = Instantiate(items[i]) as Transform;
+				Transform item = Instantiate(items[i]);
 				Vector3 position = spline.GetPoint(placementCount * stepSize);
 				item.localPosition = position;
 				if (lookForward) {

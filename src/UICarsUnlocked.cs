@@ -50,7 +50,7 @@ public class UICarsUnlocked : MonoBehaviour
 				continue;
 			}
 
-			var logo = Instantiate(m_carLogo, m_carLogo.transform.parent, false) as GameObject;
+			var logo = Instantiate(m_carLogo, m_carLogo.transform.parent, false);
 
 			logo.transform.GetChild(0).GetComponent<Image>().sprite = car.m_brandLogo;
 

@@ -40,7 +40,7 @@ public class UIProgressSmashEvents : MonoBehaviour
         {
             if ( entry.Value )
             {
-                GameObject newPerk = Instantiate(m_foundEvent, m_foundEvent.transform.parent, false) as GameObject;
+                GameObject newPerk = Instantiate(m_foundEvent, m_foundEvent.transform.parent, false);
                 newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get(entry.Key);
                 newPerk.SetActive(true);
                 m_perks.Add(newPerk);
@@ -48,7 +48,7 @@ public class UIProgressSmashEvents : MonoBehaviour
             }
             else
             {
-                GameObject newPerk = Instantiate(m_emptyEvent, m_emptyEvent.transform.parent, false) as GameObject;
+                GameObject newPerk = Instantiate(m_emptyEvent, m_emptyEvent.transform.parent, false);
                 newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get(entry.Key);
                 newPerk.SetActive(true);
                 m_perks.Add(newPerk);
