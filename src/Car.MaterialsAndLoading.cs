@@ -75,7 +75,7 @@ private void ApplyBRDF()
 		// Apply Material to each wheel
 		//
 		
-		for (CarWheel.Index i  = CarWheel.Index.First; (int)i < 4; i++ )
+		for (CarWheel.Index i  = CarWheel.Index.First; i < CarWheel.Index.Max; i++ )
 		{
 			GetWheel(i).Node.transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial = m_ghostMaterial;
 			// Reading MeshFilter.mesh gives this renderer its own mesh copy, so colouring it
@@ -472,7 +472,7 @@ private void EnsureAxlesAndSuspension() {
 	if ( m_suspension == null )
 	{
 		m_suspension = new Transform[ 4 ];
-		for ( CarWheel.Index wheelIndex = CarWheel.Index.First; (int)wheelIndex < 4; wheelIndex++ )
+		for ( CarWheel.Index wheelIndex = CarWheel.Index.First; wheelIndex < CarWheel.Index.Max; wheelIndex++ )
 		{
 			Vector3 end;
 			Quaternion rot;
@@ -771,7 +771,7 @@ public void UpdateDamageVisual()
 
 	// Health levels run 0 to 3, and 3 shows no smoke. The effect slot is 2 minus the level, so
 	// level 2 uses slot 0 and level 0 uses slot 2.
-	if ( m_networkCurrentHealth != 3 ) {
+	if ( m_networkCurrentHealth != (int)HealthValue.Full ) {
 		// Stop ends emission but leaves the object active, so particles already emitted live out
 		// their lifetime instead of vanishing.
 		m_damageVisualEffects[ 2 - m_networkCurrentHealth ].GetComponent<ParticleSystem>().Stop();
@@ -786,7 +786,7 @@ public void UpdateDamageVisual()
 
 	m_networkCurrentHealth = m_networkDesiredHealth;
 	
-	if ( m_networkDesiredHealth != 3 ) {
+	if ( m_networkDesiredHealth != (int)HealthValue.Full ) {
 		m_damageVisualEffects[ 2 - m_networkDesiredHealth ].SetActive( true );
         ParticleSystem.EmissionModule emission = m_damageVisualEffects[ 2 - m_networkDesiredHealth ].GetComponent<ParticleSystem>().emission;
         emission.enabled = true;

@@ -251,7 +251,7 @@ public partial class Car : MonoBehaviour {
         int wheelsOnGutter = 0;
         // Indices 0..3 follow the node order in EnsureWheelNodes: front left, front right, back
         // left, back right.
-        for (CarWheel.Index wheelIndex = CarWheel.Index.First; (int)wheelIndex < 4; ++wheelIndex) {
+        for (CarWheel.Index wheelIndex = CarWheel.Index.First; wheelIndex < CarWheel.Index.Max; ++wheelIndex) {
             if (GetWheel(wheelIndex).IsUpOnGutter) {
                 wheelsOnGutter++;
             }
@@ -603,7 +603,7 @@ public partial class Car : MonoBehaviour {
         m_axles[1].rotation = rotation;
         m_axles[1].localScale = new Vector3(1.0f, 1.0f, Vector3.Distance(GetWheel(CarWheel.Index.First).NodePosition, GetWheel(CarWheel.Index.FrontRight).NodePosition) / localScaleParent);
 
-        for (CarWheel.Index wheelIndex = CarWheel.Index.First; (int)wheelIndex < 4; ++wheelIndex) {
+        for (CarWheel.Index wheelIndex = CarWheel.Index.First; wheelIndex < CarWheel.Index.Max; ++wheelIndex) {
             float offset = m_propVisual.m_suspensionSpringOffset;
             Vector3 suspstart = GetWheel(wheelIndex).NodePosition + GetWheel(wheelIndex).NodeRight * offset;
             MathExtensions.GetOrientationBetweenTwoPoints(suspstart, m_suspensionVisual[(int)wheelIndex].position,
