@@ -376,11 +376,11 @@ public partial class Car : MonoBehaviour {
     /// change the renderer.
     /// </summary>
     public void SwitchEmergencyMaterialTo(Material m) {
-        foreach (KeyValuePair<MeshRenderer, int> renderer in m_emergencyLights) {
-            if (renderer.Key != null) {
-                Material[] mats = renderer.Key.sharedMaterials;
-                mats[renderer.Value] = m;
-                renderer.Key.sharedMaterials = mats;
+        foreach (KeyValuePair<MeshRenderer, int> entry in m_emergencyLights) {
+            if (entry.Key != null) {
+                Material[] mats = entry.Key.sharedMaterials;
+                mats[entry.Value] = m;
+                entry.Key.sharedMaterials = mats;
             }
         }
     }
@@ -451,32 +451,32 @@ public partial class Car : MonoBehaviour {
                         continue;
                     }
 
-                    MeshFilter renderer = target.GetComponent<MeshFilter>();
-                    MeshRenderer materials = target.GetComponent<MeshRenderer>();
+                    MeshFilter meshFilter = target.GetComponent<MeshFilter>();
+                    MeshRenderer meshRenderer = target.GetComponent<MeshRenderer>();
 
                     // here we check to make sure all the submeshes have submatch submaterial names in the body - if not we cannot make this work, UNLESS it's the UI - Magneto is an oddball parent set where he has 3 doors but 2 door materials, so it cannot fit, but it doesn't _matter_ for the UI.
-                    for (int j = 0; j < renderer.sharedMesh.subMeshCount; j++) {
-                        int index = GetMaterialIndex(materials.sharedMaterials[j].name);
+                    for (int j = 0; j < meshFilter.sharedMesh.subMeshCount; j++) {
+                        int index = GetMaterialIndex(meshRenderer.sharedMaterials[j].name);
                         if (index == -1) {
-                            Debug.LogWarning("Car has no " + materials.sharedMaterials[j].name + " material, cannot merge!");
+                            Debug.LogWarning("Car has no " + meshRenderer.sharedMaterials[j].name + " material, cannot merge!");
                             useWholeNode = true;
                             break;
                         }
                     }
                     if (useWholeNode == false) {
                         List<Tuple<int, int>> meshMapping = new List<Tuple<int, int>>();
-                        for (int j = 0; j < renderer.sharedMesh.subMeshCount; j++) {
-                            int index = GetMaterialIndex(materials.sharedMaterials[j].name);
+                        for (int j = 0; j < meshFilter.sharedMesh.subMeshCount; j++) {
+                            int index = GetMaterialIndex(meshRenderer.sharedMaterials[j].name);
                             meshMapping.Add(new Tuple<int, int>(index, j));
                         }
 
                         // The .mesh getter gives this renderer its own copy of the body mesh, so
                         // merging never changes the shared asset used by other cars.
-                        MergeIntoB(GetBodyMeshMeshObject().GetComponent<MeshFilter>().mesh, renderer.sharedMesh, meshMapping);
+                        MergeIntoBody(GetBodyMeshMeshObject().GetComponent<MeshFilter>().mesh, meshFilter.sharedMesh, meshMapping);
                         // m_ghostMesh is null when the car is for UI, and that case takes the
                         // whole-node branch above. A non-UI car reaching here without a ghost
                         // would fail.
-                        MergeIntoA(m_ghostMesh, renderer.sharedMesh, materials.sharedMaterials);
+                        MergeIntoGhost(m_ghostMesh, meshFilter.sharedMesh, meshRenderer.sharedMaterials);
                         hasForUIComponent = true;
                         hasPhysicsComponent = true;
                     }
@@ -539,7 +539,7 @@ public partial class Car : MonoBehaviour {
         renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 
         if (m_ghostObject != null) {
-            MergeIntoA(m_ghostMesh, renderer.GetComponent<MeshFilter>().sharedMesh, mats);
+            MergeIntoGhost(m_ghostMesh, renderer.GetComponent<MeshFilter>().sharedMesh, mats);
         }
     }
     /// <summary>
@@ -547,7 +547,7 @@ public partial class Car : MonoBehaviour {
     /// single submesh that MergedSubmeshes produces. Submeshes whose material is the emergency
     /// material are left out so they do not show in the ghost.
     /// </summary>
-    private void MergeIntoA(Mesh destination, Mesh source, Material[] materials) {
+    private void MergeIntoGhost(Mesh destination, Mesh source, Material[] materials) {
         Vector3[] destinationVertices = destination.vertices;
         Vector3[] sourceVertices = source.vertices;
         Vector3[] allVertices = new Vector3[destinationVertices.Length + sourceVertices.Length];
@@ -612,7 +612,7 @@ public partial class Car : MonoBehaviour {
     /// (body submesh, source submesh) pair to that body submesh. Source indices are shifted by the
     /// old vertex count, e.g. 400 body vertices make source index 0 become 400.
     /// </summary>
-    private Mesh MergeIntoB(Mesh destination, Mesh source, List<Tuple<int, int>> m_meshMapping) {
+    private Mesh MergeIntoBody(Mesh destination, Mesh source, List<Tuple<int, int>> meshMapping) {
         Vector3[] destinationVertices = destination.vertices;
         Vector3[] sourceVertices = source.vertices;
         Vector3[] allVertices = new Vector3[destinationVertices.Length + sourceVertices.Length];
@@ -644,16 +644,16 @@ public partial class Car : MonoBehaviour {
         destination.uv = allUV;
         destination.normals = allNormals;
 
-        for (int i = 0; i < m_meshMapping.Count; i++) {
-            int[] sourceTriangles = source.GetTriangles(m_meshMapping[i].second);
-            int[] destinationTriangles = destination.GetTriangles(m_meshMapping[i].first);
+        for (int i = 0; i < meshMapping.Count; i++) {
+            int[] sourceTriangles = source.GetTriangles(meshMapping[i].second);
+            int[] destinationTriangles = destination.GetTriangles(meshMapping[i].first);
             int[] allTriangles = new int[sourceTriangles.Length + destinationTriangles.Length];
             Array.Copy(destinationTriangles, 0, allTriangles, 0, destinationTriangles.Length);
             for (int j = 0; j < sourceTriangles.Length; j++) {
                 sourceTriangles[j] += destinationLength;
             }
             Array.Copy(sourceTriangles, 0, allTriangles, destinationTriangles.Length, sourceTriangles.Length);
-            destination.SetTriangles(allTriangles, m_meshMapping[i].first);
+            destination.SetTriangles(allTriangles, meshMapping[i].first);
         }
         return destination;
     }

@@ -195,13 +195,13 @@ public void ReplaceMaterial( string name, Material m )
 {
 	Material[] materials = GetBodyMeshMeshObject().GetComponent<MeshRenderer>().sharedMaterials;
 		
-	for( int m2=0; m2<materials.Length; m2++ )
+	for( int i=0; i<materials.Length; i++ )
 	{
 		
 		// Every matching slot is replaced, then the copied array is assigned back.
-		if( materials[m2].name.StartsWith( name ) == true )
+		if( materials[i].name.StartsWith( name ) == true )
 		{
-			materials[m2] = m;
+			materials[i] = m;
 		}
 	}
 	
