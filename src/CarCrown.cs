@@ -24,8 +24,8 @@ public class CarCrown : MonoBehaviour
 			m_emission = base.transform.FindChild("SPFX").FindChild("Confetti").GetComponent<ParticleSystem>().emission;
 		}
 		// GetBursts fills at most the two slots of m_bursts; only that many are rescaled.
-		int num = m_emission.Value.GetBursts(m_bursts);
-		for (int i = 0; i < num; i++)
+		int count = m_emission.Value.GetBursts(m_bursts);
+		for (int i = 0; i < count; i++)
 		{
 			// Burst size grows with speed, e.g. SpeedFactor 0.5 gives 7 to 10 particles.
 			m_bursts[i].minCount = (short)(15f * m_car.SpeedFactor);

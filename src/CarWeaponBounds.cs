@@ -16,32 +16,32 @@ public class CarWeaponBounds : MonoBehaviour
 	/// </summary>
 	private void OnTriggerEnter(Collider other)
 	{
-		Car component = other.transform.GetComponent<Car>();
-		if (m_car != null && m_car.IsLocal && component != null)
+		Car otherCar = other.transform.GetComponent<Car>();
+		if (m_car != null && m_car.IsLocal && otherCar != null)
 		{
-			if (m_car.IsOpponent(component))
+			if (m_car.IsOpponent(otherCar))
 			{
-				m_car.AddEnemyBound(component);
+				m_car.AddEnemyBound(otherCar);
 			}
-			else if (m_car.IsFriend(component))
+			else if (m_car.IsFriend(otherCar))
 			{
-				m_car.AddAllyBound(component);
+				m_car.AddAllyBound(otherCar);
 			}
 		}
 	}
 
 	private void OnTriggerExit(Collider other)
 	{
-		Car component = other.transform.GetComponent<Car>();
-		if (m_car != null && m_car.IsLocal && component != null)
+		Car otherCar = other.transform.GetComponent<Car>();
+		if (m_car != null && m_car.IsLocal && otherCar != null)
 		{
-			if (m_car.IsOpponent(component))
+			if (m_car.IsOpponent(otherCar))
 			{
-				m_car.RemoveEnemyBound(component);
+				m_car.RemoveEnemyBound(otherCar);
 			}
-			else if (m_car.IsFriend(component))
+			else if (m_car.IsFriend(otherCar))
 			{
-				m_car.RemoveAllyBound(component);
+				m_car.RemoveAllyBound(otherCar);
 			}
 		}
 	}

@@ -97,11 +97,11 @@ public class EquipItemProperties : ScriptableObject
 
                     Color32[] srcPixels = (m_compression[0].m_texture as Texture2D).GetPixels32();
 
-                    int s = (((m_compression[0].m_texture as Texture2D).height - 1 - m_compression[0].yPixelFrom) * (m_compression[0].m_texture as Texture2D).width);
+                    int srcStart = (((m_compression[0].m_texture as Texture2D).height - 1 - m_compression[0].yPixelFrom) * (m_compression[0].m_texture as Texture2D).width);
 
                     for (int yDest = m_compression[0].yPixelToStart; yDest < (int)m_decompressedSize.y; yDest++)
                     {
-                        Array.Copy(srcPixels, s, outputTexturePixels, (yDest * (int)m_decompressedSize.x), (int)m_decompressedSize.x);
+                        Array.Copy(srcPixels, srcStart, outputTexturePixels, (yDest * (int)m_decompressedSize.x), (int)m_decompressedSize.x);
                     }
 
                     (m_dynamicTexture as Texture2D).SetPixels32(outputTexturePixels);

@@ -232,14 +232,14 @@ public class Smashable : MonoBehaviour
                 m_gemSpawner = false;
 
                 SmashableMaster.Instance.ClearGemMarker(this);
-                var g = Game.Instance.PooledInstantiate(m_smashProps.m_gemProps.m_collectiblePrefab.gameObject, m_smashParticleLocation, m_smashParticleLocation.position, m_smashParticleLocation.rotation).GetComponent<Collectible>();
-                g.SetUpCollectible(collidingCar, forceDirection, m_smashProps.m_gemProps, false, m_smashProps.m_gemProps.m_collectiblePrefab.gameObject);
+                var gem = Game.Instance.PooledInstantiate(m_smashProps.m_gemProps.m_collectiblePrefab.gameObject, m_smashParticleLocation, m_smashParticleLocation.position, m_smashParticleLocation.rotation).GetComponent<Collectible>();
+                gem.SetUpCollectible(collidingCar, forceDirection, m_smashProps.m_gemProps, false, m_smashProps.m_gemProps.m_collectiblePrefab.gameObject);
                 // Cancels the parent's scale so the collectible keeps its prefab size. For
                 // example, a parent scale of 2 gives 0.5.
-                g.transform.localScale = new Vector3(1f / transform.parent.localScale.x, 1f / transform.parent.localScale.y, 1f / transform.parent.localScale.z);
+                gem.transform.localScale = new Vector3(1f / transform.parent.localScale.x, 1f / transform.parent.localScale.y, 1f / transform.parent.localScale.z);
 
-                g.m_isForToken = false;
-                g.m_smashableIndex = m_guid;
+                gem.m_isForToken = false;
+                gem.m_smashableIndex = m_guid;
 
                 if (m_smashProps.m_gemEffect != null)
                 {
@@ -253,11 +253,11 @@ public class Smashable : MonoBehaviour
 
         if (showToken)
         {
-            var tke = Game.Instance.PooledInstantiate(m_smashProps.m_tokenProps.m_collectiblePrefab.gameObject, m_smashParticleLocation, m_smashParticleLocation.position, m_smashParticleLocation.rotation).GetComponent<Collectible>();
-            tke.SetUpCollectible(collidingCar, forceDirection, m_smashProps.m_tokenProps, false, m_smashProps.m_tokenProps.m_collectiblePrefab.gameObject);
-            tke.transform.localScale = new Vector3(1f / transform.parent.localScale.x, 1f / transform.parent.localScale.y, 1f / transform.parent.localScale.z);
+            var token = Game.Instance.PooledInstantiate(m_smashProps.m_tokenProps.m_collectiblePrefab.gameObject, m_smashParticleLocation, m_smashParticleLocation.position, m_smashParticleLocation.rotation).GetComponent<Collectible>();
+            token.SetUpCollectible(collidingCar, forceDirection, m_smashProps.m_tokenProps, false, m_smashProps.m_tokenProps.m_collectiblePrefab.gameObject);
+            token.transform.localScale = new Vector3(1f / transform.parent.localScale.x, 1f / transform.parent.localScale.y, 1f / transform.parent.localScale.z);
 
-            tke.m_isForToken = true;
+            token.m_isForToken = true;
 
             if (m_smashProps.m_tokenEffect != null)
             {

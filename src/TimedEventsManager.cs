@@ -258,27 +258,27 @@ public class TimedEventsManager : MonoBehaviour
                 var rewards = obj["tournamentRewards"];
                 for (int i = 0; i < rewards.Count; ++i)
                 {
-                    var r = new Events.Event.TournamentReward();
-                    r.m_topPlaces = rewards[i]["topPlaces"].AsInt;
+                    var reward = new Events.Event.TournamentReward();
+                    reward.m_topPlaces = rewards[i]["topPlaces"].AsInt;
                     if (rewards[i].HasField("coins"))
                     {
-                        r.m_coinReward = rewards[i]["coins"].AsInt;
+                        reward.m_coinReward = rewards[i]["coins"].AsInt;
                     }
                     if (rewards[i].HasField("gems"))
                     {
-                        r.m_gemReward = rewards[i]["gems"].AsInt;
+                        reward.m_gemReward = rewards[i]["gems"].AsInt;
                     }
                     if (rewards[i].HasField("car"))
                     {
                         // Reverses the quote escaping from TournamentReward.Serialize before
                         // building the car.
-                        r.m_car = new CarInstanceDefinition(rewards[i]["car"].AsString.Replace("\\\"", "\""), null);
+                        reward.m_car = new CarInstanceDefinition(rewards[i]["car"].AsString.Replace("\\\"", "\""), null);
                     }
                     if (rewards[i].HasField("item"))
                     {
-                        r.m_equipableReward = Bootstrap.Instance.InventoryManager.FindEquippableItem(rewards[i]["item"].AsString);
+                        reward.m_equipableReward = Bootstrap.Instance.InventoryManager.FindEquippableItem(rewards[i]["item"].AsString);
                     }
-                    m_tournamentRewards.Add(r);
+                    m_tournamentRewards.Add(reward);
                 }
             }
         }
@@ -446,13 +446,13 @@ public class TimedEventsManager : MonoBehaviour
             {
                 if (result.Leaderboard != null && result.Leaderboard.Count != 0)
                 {
-                    foreach (var a in m_tournamentRewards)
+                    foreach (var reward in m_tournamentRewards)
                     {
                         // m_topPlaces is a 1-based rank, so rank 10 matches PlayFab position 9.
-                        if (a.m_topPlaces - 1 == result.Leaderboard[0].Position)
+                        if (reward.m_topPlaces - 1 == result.Leaderboard[0].Position)
                         {
                             // have found score (they're sorted so hopefully only one will match)
-                            a.m_currentScoreForPosition = result.Leaderboard[0].StatValue;
+                            reward.m_currentScoreForPosition = result.Leaderboard[0].StatValue;
                         }
                     }
                 }

@@ -62,46 +62,46 @@ public class UIHitDamageMessages : MonoBehaviour
 
     public void CreateMessage(int damage, WeaponInstance.HitType hitType)
     {
-        UIHitNumber g = Instantiate(m_template, transform, true);
+        UIHitNumber hitNumber = Instantiate(m_template, transform, true);
 
-        g.m_damage.text = damage.ToString();
+        hitNumber.m_damage.text = damage.ToString();
 
         if (hitType == WeaponInstance.HitType.Miss)
         {
-            g.m_damage.text = I2.Loc.ScriptLocalization.Get(m_missLocalisation);
+            hitNumber.m_damage.text = I2.Loc.ScriptLocalization.Get(m_missLocalisation);
         }
 
         // This overload always tracks _debugTransforms[0], so it needs at least one debug
         // transform assigned.
-        StartCoroutine(ShowDamage(g, hitType, _debugTransforms[0], Vector3.zero, damage, false));
+        StartCoroutine(ShowDamage(hitNumber, hitType, _debugTransforms[0], Vector3.zero, damage, false));
     }
 
     public void CreateMessage(int damage, WeaponInstance.HitType hitType, Transform target, Vector3 targetPosition, bool isWeaponHit = true)
     {
-        UIHitNumber g = Instantiate(m_template, transform, true);     
+        UIHitNumber hitNumber = Instantiate(m_template, transform, true);     
 
         if (!m_isKilledMessage)
         {
-            g.m_damage.text = damage.ToString();
+            hitNumber.m_damage.text = damage.ToString();
         }
         else
         {
-			g.m_damage.text = "+" + damage.ToString();
+			hitNumber.m_damage.text = "+" + damage.ToString();
 		}
 
 		// The miss text overrides the number, including the "+" prefix used on kill messages.
 		if (hitType == WeaponInstance.HitType.Miss)
 		{
-			g.m_damage.text = I2.Loc.ScriptLocalization.Get(m_missLocalisation);
+			hitNumber.m_damage.text = I2.Loc.ScriptLocalization.Get(m_missLocalisation);
 		}
 
-        StartCoroutine(ShowDamage(g, hitType, target, targetPosition, damage, isWeaponHit));
+        StartCoroutine(ShowDamage(hitNumber, hitType, target, targetPosition, damage, isWeaponHit));
     }
 
     /// <summary>
     /// Each message animates over a random duration, then unregisters and destroys itself.
     /// </summary>
-    IEnumerator ShowDamage(UIHitNumber g, WeaponInstance.HitType hitType, Transform transformToTrack, Vector3 targetPosition, int damage, bool isWeaponHit)
+    IEnumerator ShowDamage(UIHitNumber hitNumber, WeaponInstance.HitType hitType, Transform transformToTrack, Vector3 targetPosition, int damage, bool isWeaponHit)
     {        
         float messageTimer = 0.0f;
         float messageTime = m_regularTime.Random();
@@ -153,25 +153,25 @@ public class UIHitDamageMessages : MonoBehaviour
 
         Vector3 position = transformToTrack != null ? transformToTrack.position : targetPosition;
 
-        g.gameObject.SetActive(true);
+        hitNumber.gameObject.SetActive(true);
         // Viewport coordinates (0 to 1) are scaled to canvas units. For example, x 0.5 on an
         // 800-wide canvas gives 400.
-        g.m_desiredPos = new Vector3(Camera.main.WorldToViewportPoint(position).x * m_canvas.rect.width, Camera.main.WorldToViewportPoint(position).y * m_canvas.rect.height);
-        g.m_offset.x += UnityEngine.Random.Range(-m_startPositionJitter, m_startPositionJitter);
-        g.m_offset.y += UnityEngine.Random.Range(-m_startPositionJitter, m_startPositionJitter);
+        hitNumber.m_desiredPos = new Vector3(Camera.main.WorldToViewportPoint(position).x * m_canvas.rect.width, Camera.main.WorldToViewportPoint(position).y * m_canvas.rect.height);
+        hitNumber.m_offset.x += UnityEngine.Random.Range(-m_startPositionJitter, m_startPositionJitter);
+        hitNumber.m_offset.y += UnityEngine.Random.Range(-m_startPositionJitter, m_startPositionJitter);
 
         if (transformToTrack == Car.LocalPlayerCar.transform)
         {
             // Hits on the local player's own car are lifted 80 units, presumably to clear the car
             // on screen.
-            g.m_offset.y += 80.0f;
+            hitNumber.m_offset.y += 80.0f;
         }
 
-        m_hitPositions.Add(g);
-        g.m_transformPos = transformToTrack;
+        m_hitPositions.Add(hitNumber);
+        hitNumber.m_transformPos = transformToTrack;
         // m_lastPos is still unset until the number's first LateUpdate, so on the first frame
         // spacing is measured from its default value.
-        g.m_finalPosition = g.MyDesiredClampedPosition();
+        hitNumber.m_finalPosition = hitNumber.MyDesiredClampedPosition();
 
         Vector2 spreadVel = Vector2.zero;
 
@@ -180,12 +180,12 @@ public class UIHitDamageMessages : MonoBehaviour
             float t = messageTimer / messageTime;
 
             // The damage-based size factor is capped at 5 so huge hits don't fill the screen.
-            g.gameObject.transform.localScale = Vector3.one * scaleCurve.Evaluate(t) * scale * Mathf.Min(m_damageToScaleCurve.Evaluate((float)damage), 5.0f);
+            hitNumber.gameObject.transform.localScale = Vector3.one * scaleCurve.Evaluate(t) * scale * Mathf.Min(m_damageToScaleCurve.Evaluate((float)damage), 5.0f);
             col.a = alphaCurve.Evaluate(t);
-            g.m_damage.color = col;
-            g.m_movePos = movement * moveCurve.Evaluate(t);
+            hitNumber.m_damage.color = col;
+            hitNumber.m_movePos = movement * moveCurve.Evaluate(t);
 
-            UIHitNumber closestHit = g;
+            UIHitNumber closestHit = hitNumber;
             // Only the closest neighbour within m_minDistForSpread counts. Starting at that
             // threshold filters out everything farther away.
             float closestDist = m_minDistForSpread;
@@ -193,9 +193,9 @@ public class UIHitDamageMessages : MonoBehaviour
 
             for (int i = 0; i < m_hitPositions.Count; ++i)
             {
-                if (Vector2.Distance(m_hitPositions[i].MyDesiredClampedPosition(), g.MyDesiredClampedPosition()) < closestDist && (m_hitPositions[i] != g))
+                if (Vector2.Distance(m_hitPositions[i].MyDesiredClampedPosition(), hitNumber.MyDesiredClampedPosition()) < closestDist && (m_hitPositions[i] != hitNumber))
                 {
-                    closestDist = Vector2.Distance(m_hitPositions[i].MyDesiredClampedPosition(), g.MyDesiredClampedPosition());
+                    closestDist = Vector2.Distance(m_hitPositions[i].MyDesiredClampedPosition(), hitNumber.MyDesiredClampedPosition());
                     closestHit = m_hitPositions[i];
                     isTooClose = true;
                 }
@@ -203,7 +203,7 @@ public class UIHitDamageMessages : MonoBehaviour
             
             if (isTooClose)
             {    
-                Vector2 diff = g.MyDesiredClampedPosition() - closestHit.MyDesiredClampedPosition();
+                Vector2 diff = hitNumber.MyDesiredClampedPosition() - closestHit.MyDesiredClampedPosition();
 
                 // The push grows as the pair gets closer, targeting 1.1 times the threshold. For
                 // example, with a threshold of 100 and a gap of 40, the push is 70 × factor. Being
@@ -218,14 +218,14 @@ public class UIHitDamageMessages : MonoBehaviour
                 spreadVel *= m_moveAwayFriction;
             }
 
-            g.m_offset += spreadVel;
-			m_uiElementsToAvoid.CheckForOverlap(g);
+            hitNumber.m_offset += spreadVel;
+			m_uiElementsToAvoid.CheckForOverlap(hitNumber);
 
 			messageTimer += Time.deltaTime;
             yield return null;
         }
 
-        m_hitPositions.Remove(g);
-		Destroy(g.gameObject);
+        m_hitPositions.Remove(hitNumber);
+		Destroy(hitNumber.gameObject);
     }
 }

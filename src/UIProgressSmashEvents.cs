@@ -13,18 +13,18 @@ public class UIProgressSmashEvents : MonoBehaviour
 
     public float m_completionRatio;
 
-    List<GameObject> m_perks = new List<GameObject>();
+    List<GameObject> m_entries = new List<GameObject>();
 
     void OnEnable()
     {
         m_foundEvent.SetActive(false);
         m_emptyEvent.SetActive(false);
 
-        foreach (GameObject g in m_perks)
+        foreach (GameObject g in m_entries)
         {
             Destroy(g);
         }
-        m_perks.Clear();
+        m_entries.Clear();
 
         int numberUnlocked = 0;
 
@@ -40,18 +40,18 @@ public class UIProgressSmashEvents : MonoBehaviour
         {
             if ( entry.Value )
             {
-                GameObject newPerk = Instantiate(m_foundEvent, m_foundEvent.transform.parent, false);
-                newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get(entry.Key);
-                newPerk.SetActive(true);
-                m_perks.Add(newPerk);
+                GameObject newEntry = Instantiate(m_foundEvent, m_foundEvent.transform.parent, false);
+                newEntry.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get(entry.Key);
+                newEntry.SetActive(true);
+                m_entries.Add(newEntry);
                 ++numberUnlocked;
             }
             else
             {
-                GameObject newPerk = Instantiate(m_emptyEvent, m_emptyEvent.transform.parent, false);
-                newPerk.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get(entry.Key);
-                newPerk.SetActive(true);
-                m_perks.Add(newPerk);
+                GameObject newEntry = Instantiate(m_emptyEvent, m_emptyEvent.transform.parent, false);
+                newEntry.GetComponentInChildren<Text>(true).text = I2.Loc.ScriptLocalization.Get(entry.Key);
+                newEntry.SetActive(true);
+                m_entries.Add(newEntry);
             }
         }
 

@@ -21,10 +21,10 @@ public class UIShowSelectedColour : MonoBehaviour
         {
             foreach (Transform t2 in t)
             {
-                UIColorSelectButton slate = t2.GetComponent<UIColorSelectButton>();
-                if (slate != null)
+                UIColorSelectButton button = t2.GetComponent<UIColorSelectButton>();
+                if (button != null)
                 {
-                    m_colorButtons.Add(slate);
+                    m_colorButtons.Add(button);
                 }
             }
         }

@@ -150,25 +150,25 @@ public class UITutorialMessagesManager : MonoBehaviour
     /// A shop-enter message is skipped entirely if the player has already been in the shop, so the
     /// tutorial does not stall.
     /// </summary>
-    private IEnumerator ShowMessage(TutorialMessage t, float delay)
+    private IEnumerator ShowMessage(TutorialMessage message, float delay)
     {
         // in shop already
-        if (m_beenInShop && t.m_triggerExitAction == TutorialMessage.TriggerAction.ShopEnter)
+        if (m_beenInShop && message.m_triggerExitAction == TutorialMessage.TriggerAction.ShopEnter)
         {
             m_messageShowing = false;
             yield break;
         }
 
         m_messageShowing = true;
-        m_currentMessage = t;
+        m_currentMessage = message;
         m_triggered = false;
         bool useEnterTrigger = true;
         // A shop-exit message does not wait if the player already entered and left the shop.
-        if(m_beenInShop && !Car.LocalPlayerCar.InShop && t.m_triggerEnterAction == TutorialMessage.TriggerAction.ShopExit)
+        if(m_beenInShop && !Car.LocalPlayerCar.InShop && message.m_triggerEnterAction == TutorialMessage.TriggerAction.ShopExit)
         {
             useEnterTrigger = false;
         }
-        if(useEnterTrigger && t.m_triggerEnterAction != TutorialMessage.TriggerAction.None)
+        if(useEnterTrigger && message.m_triggerEnterAction != TutorialMessage.TriggerAction.None)
         {
             while (!m_triggered)
             {
@@ -178,30 +178,30 @@ public class UITutorialMessagesManager : MonoBehaviour
         }
 
         // Points are counted from zero for each Points message.
-        if(t.m_triggerExitAction == TutorialMessage.TriggerAction.Points)
+        if(message.m_triggerExitAction == TutorialMessage.TriggerAction.Points)
         {
             m_pointsCollected = 0;
         }
 
-        RunAction(t.m_onEnter);
+        RunAction(message.m_onEnter);
 
         yield return new WaitForSeconds(delay);
-        t.m_message.gameObject.SetActive(true);
+        message.m_message.gameObject.SetActive(true);
         m_whooshSFX.Play();
 
         float timer = 0f;
         while(timer < m_animateTime)
         {
             float ratio = timer / m_animateTime;
-            t.m_message.localScale = Vector3.one * m_scaleCurve.Evaluate(ratio);
-            t.m_message.localRotation = Quaternion.AngleAxis(m_zRotation.Evaluate(ratio) * m_rotationAmount, Vector3.forward);
+            message.m_message.localScale = Vector3.one * m_scaleCurve.Evaluate(ratio);
+            message.m_message.localRotation = Quaternion.AngleAxis(m_zRotation.Evaluate(ratio) * m_rotationAmount, Vector3.forward);
             timer += Time.deltaTime;
             yield return null;
         }
-        t.m_message.localScale = Vector3.one * m_scaleCurve.Evaluate(1);
-        t.m_message.localRotation = Quaternion.AngleAxis(m_zRotation.Evaluate(1) * m_rotationAmount, Vector3.forward);
+        message.m_message.localScale = Vector3.one * m_scaleCurve.Evaluate(1);
+        message.m_message.localRotation = Quaternion.AngleAxis(m_zRotation.Evaluate(1) * m_rotationAmount, Vector3.forward);
 
-        if (t.m_triggerExitAction != TutorialMessage.TriggerAction.None)
+        if (message.m_triggerExitAction != TutorialMessage.TriggerAction.None)
         {
             while (!m_triggered)
             {
@@ -211,21 +211,21 @@ public class UITutorialMessagesManager : MonoBehaviour
         }
         else
         {
-            yield return new WaitForSeconds(t.m_timeOnScreen);
+            yield return new WaitForSeconds(message.m_timeOnScreen);
         }
 
         timer = 0f;
         while (timer < m_animateTime)
         {
             float ratio = 1 - (timer / m_animateTime);
-            t.m_message.localScale = Vector3.one * m_scaleCurve.Evaluate(ratio);
-            t.m_message.localRotation = Quaternion.AngleAxis(m_zRotation.Evaluate(ratio) * m_rotationAmount, Vector3.forward);
+            message.m_message.localScale = Vector3.one * m_scaleCurve.Evaluate(ratio);
+            message.m_message.localRotation = Quaternion.AngleAxis(m_zRotation.Evaluate(ratio) * m_rotationAmount, Vector3.forward);
             timer += Time.deltaTime;
             yield return null;
         }
 
-        RunAction(t.m_onExit);
-        t.m_message.gameObject.SetActive(false);
+        RunAction(message.m_onExit);
+        message.m_message.gameObject.SetActive(false);
         m_messageShowing = false;
         m_currentMessage = null;
     }
