@@ -75,7 +75,7 @@ private void ApplyBRDF()
 		// Apply Material to each wheel
 		//
 		
-		for (CarWheel.Index i  = CarWheel.Index.First; (int)i < 4; i++ )
+		for (CarWheel.Index i  = CarWheel.Index.First; i < CarWheel.Index.Max; i++ )
 		{
 			GetWheel(i).Node.transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial = m_ghostMaterial;
 			// Reading MeshFilter.mesh gives this renderer its own mesh copy, so colouring it
@@ -195,13 +195,13 @@ public void ReplaceMaterial( string name, Material m )
 {
 	Material[] materials = GetBodyMeshMeshObject().GetComponent<MeshRenderer>().sharedMaterials;
 		
-	for( int m2=0; m2<materials.Length; m2++ )
+	for( int i=0; i<materials.Length; i++ )
 	{
 		
 		// Every matching slot is replaced, then the copied array is assigned back.
-		if( materials[m2].name.StartsWith( name ) == true )
+		if( materials[i].name.StartsWith( name ) == true )
 		{
-			materials[m2] = m;
+			materials[i] = m;
 		}
 	}
 	
@@ -357,7 +357,7 @@ public void DeployShield( float time = 30.0f )
 
 	Game.Instance.Camera.AddDepthTextureUser();
 
-	m_shieldInstance = UnityEngine.Object.Instantiate( m_shieldPrefab ) as Transform;
+	m_shieldInstance = UnityEngine.Object.Instantiate( m_shieldPrefab );
 	m_shieldInstance.GetComponent<Animator>().SetTrigger( "WarmUp" );
 	// The prefab's own position acts as an offset from the weapon node.
 	if ( m_weaponNode != null ) m_shieldInstance.transform.position = m_weaponNode.transform.position + m_shieldPrefab.transform.position;
@@ -438,24 +438,24 @@ private void EnsureAxlesAndSuspension() {
         // This axle is placed and turned from the two back wheel node positions, so the wheel
         // nodes must already be set.
         MathExtensions.GetOrientationBetweenTwoPoints(GetWheel(CarWheel.Index.BackLeft).NodePosition, GetWheel(CarWheel.Index.BackRight).NodePosition, out pos, out rot);
-        m_axles[0] = Instantiate(m_carStandardPartsAxle, pos, rot, m_chassisNode) as Transform;
+        m_axles[0] = Instantiate(m_carStandardPartsAxle, pos, rot, m_chassisNode);
 		m_axles[ 0 ].name = "Axle (back)";
 		SetShadowMode( m_axles[ 0 ].GetComponent<MeshRenderer>() );
 		
 		// The copy keeps its world pose under the axle and is named "Ghost". Masked UI lists hide
 		// it.
-		GameObject ghostAxle = Instantiate( m_axles[ 0 ].gameObject, m_axles[ 0 ], true ) as GameObject;
+		GameObject ghostAxle = Instantiate( m_axles[ 0 ].gameObject, m_axles[ 0 ], true );
 		ghostAxle.name = "Ghost";
 		if ( ForMaskedUIList ) {
 			ghostAxle.SetActive( false );
 		}
 
         MathExtensions.GetOrientationBetweenTwoPoints(GetWheel(CarWheel.Index.First).NodePosition, GetWheel(CarWheel.Index.FrontRight).NodePosition, out pos, out rot);
-        m_axles[ 1 ] = Instantiate( m_carStandardPartsAxle, pos, rot, m_chassisNode ) as Transform;
+        m_axles[ 1 ] = Instantiate( m_carStandardPartsAxle, pos, rot, m_chassisNode );
 		m_axles[ 1 ].name = "Axle (front)";
 		SetShadowMode( m_axles[ 1 ].GetComponent<MeshRenderer>() );
 
-		ghostAxle = Instantiate( m_axles[ 1 ].gameObject, m_axles[ 1 ], true ) as GameObject;
+		ghostAxle = Instantiate( m_axles[ 1 ].gameObject, m_axles[ 1 ], true );
 		ghostAxle.name = "Ghost";
 		if ( ForMaskedUIList ) {
 			ghostAxle.SetActive( false );
@@ -472,7 +472,7 @@ private void EnsureAxlesAndSuspension() {
 	if ( m_suspension == null )
 	{
 		m_suspension = new Transform[ 4 ];
-		for ( CarWheel.Index wheelIndex = CarWheel.Index.First; (int)wheelIndex < 4; wheelIndex++ )
+		for ( CarWheel.Index wheelIndex = CarWheel.Index.First; wheelIndex < CarWheel.Index.Max; wheelIndex++ )
 		{
 			Vector3 end;
 			Quaternion rot;
@@ -483,7 +483,7 @@ private void EnsureAxlesAndSuspension() {
 
 			MathExtensions.GetOrientationBetweenTwoPoints(wheelOffsetPosition, m_suspensionVisual[(int)wheelIndex].position, out end, out rot);
 
-			m_suspension[(int)wheelIndex] = Instantiate(m_carStandardPartsSuspension, end, rot, m_chassisNode) as Transform;
+			m_suspension[(int)wheelIndex] = Instantiate(m_carStandardPartsSuspension, end, rot, m_chassisNode);
 			m_suspension[(int)wheelIndex].name = "Suspension (" + wheelIndex.ToString() + ")";
 
 			Vector3 localScale = m_suspension[(int)wheelIndex].localScale;
@@ -771,7 +771,7 @@ public void UpdateDamageVisual()
 
 	// Health levels run 0 to 3, and 3 shows no smoke. The effect slot is 2 minus the level, so
 	// level 2 uses slot 0 and level 0 uses slot 2.
-	if ( m_networkCurrentHealth != 3 ) {
+	if ( m_networkCurrentHealth != (int)HealthValue.Full ) {
 		// Stop ends emission but leaves the object active, so particles already emitted live out
 		// their lifetime instead of vanishing.
 		m_damageVisualEffects[ 2 - m_networkCurrentHealth ].GetComponent<ParticleSystem>().Stop();
@@ -786,7 +786,7 @@ public void UpdateDamageVisual()
 
 	m_networkCurrentHealth = m_networkDesiredHealth;
 	
-	if ( m_networkDesiredHealth != 3 ) {
+	if ( m_networkDesiredHealth != (int)HealthValue.Full ) {
 		m_damageVisualEffects[ 2 - m_networkDesiredHealth ].SetActive( true );
         ParticleSystem.EmissionModule emission = m_damageVisualEffects[ 2 - m_networkDesiredHealth ].GetComponent<ParticleSystem>().emission;
         emission.enabled = true;
@@ -801,7 +801,7 @@ public void UpdateDamageVisual()
 		// to.
 		if ( m_networkDesiredHealth == 0 && GetWheel(GetCurrentWheelSparksNode()) != null && GetWheel(GetCurrentWheelSparksNode()).Node != null )
 		{
-			m_wheelSparks = Instantiate( m_propVisual.m_wheelDamageEffect, GetWheel(GetCurrentWheelSparksNode()).Node ) as Transform;
+			m_wheelSparks = Instantiate( m_propVisual.m_wheelDamageEffect, GetWheel(GetCurrentWheelSparksNode()).Node );
 			m_wheelSparks.localPosition = Vector3.zero;
 			m_wheelSparks.localRotation = Quaternion.identity;
 		}

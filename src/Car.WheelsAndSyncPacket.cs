@@ -168,11 +168,9 @@ public partial class Car : MonoBehaviour {
         } else if (m_changeInVelocity > 0.0f) {
             // The change is normalised against the setting, so a change of 5 with
             // m_maxAcceleration 10 gives 0.5 before the clamp.
-            float a = m_changeInVelocity / SuspensionSettings.m_maxAcceleration;
-            desPitch = a;
+            desPitch = m_changeInVelocity / SuspensionSettings.m_maxAcceleration;
         } else if (m_changeInVelocity < 0.0f) {
-            float b = m_changeInVelocity / SuspensionSettings.m_maxDeceleration;
-            desPitch = b;
+            desPitch = m_changeInVelocity / SuspensionSettings.m_maxDeceleration;
         }
 
         // Suppression lifts only when velocity exactly equals MaxVelocity.
@@ -253,7 +251,7 @@ public partial class Car : MonoBehaviour {
         int wheelsOnGutter = 0;
         // Indices 0..3 follow the node order in EnsureWheelNodes: front left, front right, back
         // left, back right.
-        for (CarWheel.Index wheelIndex = CarWheel.Index.First; (int)wheelIndex < 4; ++wheelIndex) {
+        for (CarWheel.Index wheelIndex = CarWheel.Index.First; wheelIndex < CarWheel.Index.Max; ++wheelIndex) {
             if (GetWheel(wheelIndex).IsUpOnGutter) {
                 wheelsOnGutter++;
             }
@@ -539,7 +537,7 @@ public partial class Car : MonoBehaviour {
         // The first call clones the node while it has no children, and that clone becomes child 0,
         // named Ghost. Later calls reuse that child rather than cloning again.
         if (baseNode.transform.childCount == 0) {
-            ghostObj = (GameObject)Instantiate(baseNode.gameObject);
+            ghostObj = Instantiate(baseNode.gameObject);
             ghostObj.name = "Ghost";
 
             ghostObj.transform.SetParent(baseNode.transform, false);
@@ -605,7 +603,7 @@ public partial class Car : MonoBehaviour {
         m_axles[1].rotation = rotation;
         m_axles[1].localScale = new Vector3(1.0f, 1.0f, Vector3.Distance(GetWheel(CarWheel.Index.First).NodePosition, GetWheel(CarWheel.Index.FrontRight).NodePosition) / localScaleParent);
 
-        for (CarWheel.Index wheelIndex = CarWheel.Index.First; (int)wheelIndex < 4; ++wheelIndex) {
+        for (CarWheel.Index wheelIndex = CarWheel.Index.First; wheelIndex < CarWheel.Index.Max; ++wheelIndex) {
             float offset = m_propVisual.m_suspensionSpringOffset;
             Vector3 suspstart = GetWheel(wheelIndex).NodePosition + GetWheel(wheelIndex).NodeRight * offset;
             MathExtensions.GetOrientationBetweenTwoPoints(suspstart, m_suspensionVisual[(int)wheelIndex].position,
