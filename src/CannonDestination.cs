@@ -16,15 +16,15 @@ public class CannonDestination : MonoBehaviour
 
     /// <summary>
     /// Snaps the point onto ground below by casting down from 10 units above against the Ground
-    /// and HigherGround layers. If nothing is hit, hit.point stays zero.
+    /// and HigherGround layers. If nothing is hit, the point keeps its position.
     /// </summary>
     void Start()
     {
         // Move position to be downwards into any ground that may be there
         RaycastHit hit;
         var ray = new Ray(transform.position + new Vector3(0, 10, 0), Vector3.down);
-        Physics.Raycast(ray, out hit, float.MaxValue, ((1 << Layers.Ground) | (1 << Layers.HigherGround)));
-        transform.position = hit.point;
+        if (Physics.Raycast(ray, out hit, float.MaxValue, ((1 << Layers.Ground) | (1 << Layers.HigherGround))))
+            transform.position = hit.point;
 
         if (m_shop != null)
         {

@@ -361,6 +361,12 @@ public class MatchTests : GameTest
 		Assert.InRange( Vector3.Distance( destination, Me.transform.position ), 0f, 1f );
 		Assert.Equal( Car.KinematicState.None, Me.NetworkShopState );
 		Assert.True( Me.HaveUpgrade( boost ) );
+
+		GameObject overNothing = new GameObject( "Destination" );
+		overNothing.transform.position = new Vector3( 300, 2, 300 );
+		overNothing.AddComponent<CannonDestination>();
+		RunFor( 0.1f );
+		Assert.Equal( new Vector3( 300, 2, 300 ), overNothing.transform.position );
 		NoExceptions();
 	}
 }
