@@ -756,12 +756,12 @@ public Transform SuspensionSpring( int index )
 
 public Transform FrontAxle()
 {
-	return m_axles[ 0 ];
+	return m_axles[ 1 ];
 }
 
 public Transform BackAxle()
 {
-	return m_axles[ 1 ];
+	return m_axles[ 0 ];
 }
 
 public void UpdateDamageVisual()
