@@ -104,6 +104,7 @@ public class RaceManager : MonoBehaviour
 
 	public void StartedRace()
 	{
+		m_currentTime = 0;
 		Game.Instance.UIMessageManager.CreateMessage(UIMessageManager.MessageSprite.RACE,
 													m_startColour, "Start Race");
 		m_startRaceSFX.Play();

@@ -162,6 +162,13 @@ public class MatchFlowTests : GameTest
 		Assert.Null( race.CurrentCheckpoint );
 		Assert.Equal( 2, Raised( 72 ).Length );
 		Assert.False( Shown( game.transform, "HUD/Race/Panel" ) );
+
+		foreach ( int checkpoint in new[] { 0, 3, 0, 3, 2, 1, 0 } )
+		{
+			track[checkpoint].OnTriggerEnter( car );
+			RunFor( 0.5f );
+		}
+		Assert.InRange( Raised( 73 ).Cast<float>().Last(), 1.9f, 2.1f );
 	}
 
 	[Fact]
