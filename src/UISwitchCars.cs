@@ -51,13 +51,13 @@ public class UISwitchCars : MonoBehaviour
 		// Recorded before the early return so MoveGift can restore this car even when it is
 		// already the current car.
 		m_lastCar = cid;
-		// Cancels any running slide so two animations never fight over the stand position.
-		StopAllCoroutines();
 		if (cid == Bootstrap.Instance.InventoryManager.CurrentCar)
 		{
 			Debug.Log("Nothing to do here, this already the car we have");
 			return;
 		}
+		// Cancels any running slide so two animations never fight over the stand position.
+		StopAllCoroutines();
 		
 		// Selection is stored in both managers before the animation starts, so it holds even if
 		// the slide is interrupted.

@@ -48,6 +48,8 @@ public class GarageTests : GameTest
 		CarInstanceDefinition sedan = Inventory.CarList.Single( c => c.m_carMakeAndModel.name == "Sedan1" );
 
 		garage.GetComponentInChildren<UISwitchCars>().SwitchCar( sedan );
+		RunFor( 0.1f );
+		garage.GetComponentInChildren<UISwitchCars>().SwitchCar( sedan );
 		RunFor( 1f );
 
 		Assert.Same( sedan, Inventory.CurrentCar );
