@@ -97,7 +97,7 @@ public class Button3D : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 		// Only the most recently enabled back button answers the back key; buttons join the shared
 		// stack in OnEnable and leave it in OnDisable, so this one is present while enabled. The
 		// release follows 0.1 s later.
-		if (m_isBackButton && Input.GetKey (KeyCode.Escape) && m_backButtonStack[m_backButtonStack.Count-1] == this) {
+		if (m_isBackButton && Input.GetKeyDown (KeyCode.Escape) && m_backButtonStack[m_backButtonStack.Count-1] == this) {
 			// Fake a click
 			OnPointerDown (null);
 			Invoke ("TriggerPointerUpBackButton", 0.1f);
@@ -328,7 +328,9 @@ public class Button3D : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 			yield return null;
 		}
 
-		while (gameObject.activeInHierarchy && isActiveAndEnabled && !m_isDisabled) {
+		// The loop goes on while this component is switched off by it, and ends once it is switched
+		// back on, as OnEnable starts the next check.
+		while (gameObject.activeInHierarchy && (isActiveAndEnabled || !isChildrenActive) && !m_isDisabled) {
 			// Beyond the main camera's far clip plane the button, its Image and its text are
 			// switched off.
 			if ((transform.position - m_myCam.transform.position).magnitude > m_myCam.farClipPlane) {
@@ -346,6 +348,7 @@ public class Button3D : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 					GetComponent<Image> ().enabled = true;
 					if (buttonText != null)
 						buttonText.enabled = true;
+					yield break;
 				}
 			}
 			yield return null;
@@ -356,7 +359,8 @@ public class Button3D : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 		if (m_isBackButton) {
 			m_backButtonStack.Remove (this);
 		}
-		StopAllCoroutines ();
+		if (isChildrenActive)
+			StopAllCoroutines ();
 	}
 
 	public void ResetColour(Color c){

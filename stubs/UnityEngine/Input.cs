@@ -1,5 +1,5 @@
 // Stand-in for the engine's input, screen and device queries (not the engine itself): nothing is
-// pressed unless a caller queues touches for coming frames.
+// pressed unless a caller queues touches or keys for coming frames.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -21,16 +21,23 @@ namespace UnityEngine
 	{
 		static readonly Queue<Touch[]> s_queued = new Queue<Touch[]>();
 		static Touch[] s_touches = new Touch[0];
+		static readonly Queue<KeyCode[]> s_queuedKeys = new Queue<KeyCode[]>();
+		static KeyCode[] s_keys = new KeyCode[0], s_lastKeys = new KeyCode[0];
 
 		/// <summary>Queues the touches of one coming frame; a frame with nothing queued has none.</summary>
 		public static void QueueTouches( params Touch[] touches ) { s_queued.Enqueue( touches ); }
 
+		/// <summary>Queues the keys held down in one coming frame.</summary>
+		public static void QueueKeys( params KeyCode[] keys ) { s_queuedKeys.Enqueue( keys ); }
+
 		internal static void NextFrame()
 		{
 			s_touches = s_queued.Count > 0 ? s_queued.Dequeue() : new Touch[0];
+			s_lastKeys = s_keys;
+			s_keys = s_queuedKeys.Count > 0 ? s_queuedKeys.Dequeue() : new KeyCode[0];
 		}
 
-		internal static void ResetInput() { s_queued.Clear(); s_touches = new Touch[0]; }
+		internal static void ResetInput() { s_queued.Clear(); s_touches = new Touch[0]; s_queuedKeys.Clear(); s_keys = s_lastKeys = new KeyCode[0]; }
 
 		public static int touchCount { get { return s_touches.Length; } }
 		public static Touch GetTouch( int index ) { return s_touches[index]; }
@@ -42,8 +49,8 @@ namespace UnityEngine
 			return s_touches[0].phase == a || s_touches[0].phase == b;
 		}
 		public static bool GetMouseButtonDown( int button ) { return Phase( button, TouchPhase.Began, TouchPhase.Began ); }
-		public static bool GetKey( KeyCode key ) { return false; }
-		public static bool GetKeyDown( KeyCode key ) { return false; }
+		public static bool GetKey( KeyCode key ) { return System.Array.IndexOf( s_keys, key ) >= 0; }
+		public static bool GetKeyDown( KeyCode key ) { return GetKey( key ) && System.Array.IndexOf( s_lastKeys, key ) < 0; }
 	}
 
 	public static partial class Screen

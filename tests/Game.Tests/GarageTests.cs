@@ -219,4 +219,25 @@ public class GarageTests : GameTest
 		RunFor( 0.5f );
 		Assert.Equal( "24.7%", TextOf( garage.transform, "Wall/Profile/Overall" ) );
 	}
+
+	[Fact]
+	public void TheBackKeyPressesTheBackButtonOnceAndAButtonOutOfRangeComesBack()
+	{
+		GameObject garage = OpenGarage( null, "Compact1" );
+		Press( garage.transform, "Wall/Garage/ProfileButton" );
+		RunFor( 0.5f );
+		for ( int i = 0; i < 15; i++ ) Input.QueueKeys( KeyCode.Escape );
+		RunFor( 0.5f );
+		Assert.Equal( "Garage", WallController.instance.m_currentCanvas.name );
+		Assert.DoesNotContain( Log, l => l.Contains( "Could not rotate menu" ) );
+
+		Button3D profile = garage.transform.Find( "Wall/Garage/ProfileButton" ).GetComponent<Button3D>();
+		Vector3 home = profile.transform.position;
+		profile.transform.position = Camera.main.transform.position + Vector3.forward * ( Camera.main.farClipPlane + 10f );
+		RunFor( 1.5f );
+		Assert.False( profile.GetComponent<Image>().enabled );
+		profile.transform.position = home;
+		RunFor( 0.1f );
+		Assert.True( profile.enabled && profile.GetComponent<Image>().enabled );
+	}
 }
