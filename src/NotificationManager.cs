@@ -190,8 +190,8 @@ public class NotificationManager : MonoBehaviour
     /// </summary>
     public void UpdateNotifications()
     {
-        // Clearing first keeps repeated calls from stacking duplicates; the IDs 0, 1 and 2
-        // separate the event, gift and gem notifications.
+        // Clearing first keeps repeated calls from stacking duplicates; the IDs 0, 1, 2 and 3
+        // separate the event, gift, gem and tournament-end notifications.
         ClearNotifications();
 
         if (AskedState != NotificationAskedState.AskedWant)
@@ -210,9 +210,8 @@ public class NotificationManager : MonoBehaviour
                 SetNotificationAtTime(0, startDate, locString);
                 if (currentEvent.IsTournament)
                 {
-                    // Tournaments also get an end notice under ID 0, the same ID as the start
-                    // notice.
-                    SetNotificationAtTime(0, currentEvent.m_endDate, "EventComplete");
+                    // Tournaments also get an end notice under its own ID, 3.
+                    SetNotificationAtTime(3, currentEvent.m_endDate, "EventComplete");
                 }
             }
         }

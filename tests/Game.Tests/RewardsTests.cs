@@ -393,7 +393,7 @@ public class RewardsTests : GameTest
 		Transform events = gift.root;
 		events.Find( "Wall/Leaderboard" ).gameObject.SetActive( true );
 		Press( events, "Wall/Leaderboard/BackButton" );
-		Assert.Contains( AndroidLocalNotification.Sent, n => n.id == 0 && n.message == "The tournament is over. Come and see how you did!" );
+		Assert.Contains( AndroidLocalNotification.Sent, n => n.id == 3 && n.message == "The tournament is over. Come and see how you did!" );
 
 		AndroidLocalNotification.Sent.Clear();
 		events.Find( "Messages/NotificationAsk" ).GetComponent<UIEventNotification>().AskDontWant();
