@@ -38,8 +38,8 @@ public class UIHitNumber : MonoBehaviour
         if (m_cam == null)
             m_cam = Camera.main;
 
-        // With no tracked transform, the position is never updated, and the number stays at its
-        // spawn location.
+        // With no tracked transform, the number stays over the screen position of the world point
+        // it was created for.
         if (m_transformPos != null)
         {
             Vector3 viewportPos = m_cam.WorldToViewportPoint(m_transformPos.position);
@@ -50,6 +50,11 @@ public class UIHitNumber : MonoBehaviour
 
             transform.localPosition = m_lastPos;
 
+        }
+        else
+        {
+            m_lastPos = MyPosition() + m_movePos;
+            transform.localPosition = m_lastPos;
         }
     }
 }

@@ -179,6 +179,12 @@ public class MatchTests : GameTest
 
 		RoomServer.Send( 9, new object[] { 5001, (byte)2, (byte)1, 0, 0, 0, 0 } );
 		SendFireResult( 2, 1, 1 );
+		RunUntil( () => Find( "HUD/HitDamage" ).GetComponentsInChildren<UIHitNumber>().Any( n => n.m_damage.text == "Miss" ), 1f, "miss shown" );
+		EngineLoop.Step();
+		Transform miss = Find( "HUD/HitDamage" ).GetComponentsInChildren<UIHitNumber>().Single( n => n.m_damage.text == "Miss" ).transform;
+		Rect hud = Find( "HUD" ).GetComponent<RectTransform>().rect;
+		Vector3 onScreen = Game.Instance.Camera.Camera.WorldToViewportPoint( target.transform.position );
+		Assert.InRange( Vector2.Distance( miss.localPosition, new Vector2( onScreen.x * hud.width, onScreen.y * hud.height ) ), 0f, 20f );
 		RunUntil( () => Me.IsReloading, 1f, "reload" );
 		RunFor( 0.5f );
 		Assert.Equal( 2 * 4 + 6, Me.Score );
