@@ -1801,7 +1801,7 @@ public class PlayfabManager : MonoBehaviour
         }
 
         m_hasStatistics.Clear();
-        foreach (StatisticValue statisticValue in request.PlayerStatistics)
+        foreach (StatisticValue statisticValue in request.PlayerStatistics ?? new List<StatisticValue>())
         {
             m_hasStatistics.Add(statisticValue.StatisticName);
         }
