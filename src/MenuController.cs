@@ -78,6 +78,7 @@ public class MenuController : MonoBehaviour
 
             if(Bootstrap.Instance.m_goToRewardsList)
             {
+                Bootstrap.Instance.m_goToRewardsList = false;
                 EnterEndGame();
                 Bootstrap.Instance.PlayfabManager.RequestTitleData();
                 Bootstrap.Instance.InventoryManager.UpdateStatsForCar(Bootstrap.Instance.InventoryManager.CurrentCar.m_playfabID);

@@ -250,6 +250,14 @@ public class MatchTests : GameTest
 		RunFor( 0.1f );
 		Assert.Equal( coins + 120, Bootstrap.Instance.PlayfabManager.GetCurrency( "CN" ) );
 		Assert.Equal( 1, Bootstrap.Instance.PlayfabManager.XPLevel );
+
+		Resources.Load<GameObject>( "Managers/PhotonManager" ).GetComponent<PhotonManager>().JoinGame();
+		RunUntil( () => SceneManager.GetActiveScene().name == "game", 5f, "game scene" );
+		RoomServer.Drop();
+		RunUntil( () => SceneManager.GetActiveScene().name == "mainMenu", 2f, "main menu" );
+		menu = Object.Instantiate( Resources.Load<GameObject>( "UI/MainMenu" ) ).transform;
+		RunFor( 0.1f );
+		Assert.False( Shown( menu, "Showroom/Results" ) );
 		NoExceptions();
 	}
 
