@@ -1472,9 +1472,9 @@ public class PlayfabManager : MonoBehaviour
                     newsItem.m_image = (string)imageNews;
                 }
                 newsItem.m_id = item.NewsId;
-                // Items already marked "News_<id>" are skipped. Because each fetch appends,
-                // repeated fetches can queue the same unread item again.
-                if (!PlayerPrefs.HasKey("News_" + item.NewsId))
+                // Items already marked "News_<id>" are skipped, and so are items a fetch before
+                // this one has queued.
+                if (!PlayerPrefs.HasKey("News_" + item.NewsId) && !m_unreadNews.Exists(n => n.m_id == item.NewsId))
                 {
                     m_unreadNews.Add(newsItem);
                 }

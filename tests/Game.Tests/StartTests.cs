@@ -84,5 +84,6 @@ public class StartTests : GameTest
 		EngineLoop.Broadcast( "OnApplicationPause", false );
 		RunFor( 0.5f );
 		Assert.Equal( 7, playfab.MaxDailyGems );
+		Assert.Equal( new[] { "welcome" }, playfab.m_unreadNews.ConvertAll( n => n.m_id ) );
 	}
 }
