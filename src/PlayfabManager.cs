@@ -3305,7 +3305,7 @@ public class PlayfabManager : MonoBehaviour
             {
                 id = result.Data[0].PlayFabId
             }
-        }, OnGetXPForAccount, OnCloudError, result.CustomData);
+        }, OnGetXPForAccount, OnGetLinkedAccountsError, result.CustomData);
 
     }
 
